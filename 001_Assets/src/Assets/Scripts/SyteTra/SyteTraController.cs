@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class SyteTraController : MonoBehaviour {
+
+	void Start () {
+	  
+	}
+	
+	void Update () {
+	  
+	}
+}

@@ -1,0 +1,361 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+public class RequestUserQuestionController : MonoBehaviour, IRequest
+{
+	private void Start ()
+	{
+        List ();
+    }
+
+    public void List ()
+    {
+        Dictionary<string, string> param = new Dictionary<string, string> ();
+        param.Add ("access_token", SecurePlayerPrefs.GetString ("access_token"));
+
+        Dictionary<string, object> dictionaryObjects = new Dictionary<string, object> ();
+        dictionaryObjects.Add ("endpoint", Endpoints.Instance.userQuestions);
+        dictionaryObjects.Add ("params", param);
+        dictionaryObjects.Add ("success", new Action<IApiSuccess> (Success));
+        dictionaryObjects.Add ("error", new Action<IApiError> (Error));
+
+        StartCoroutine (Process (dictionaryObjects));
+	}
+
+    /// <param name="dictionaryObjects">
+    /// endpoint - path url, you can find this in Endpoints file
+    /// params - param of the request function
+    /// success - callback function if response status success
+    /// error - callback function if response status failed
+    /// </param>
+    public IEnumerator Process(Dictionary<string, object> dictionaryObjects)
+    {
+        string endpoint = null;
+        Dictionary<string, string> param = null;
+        Action<IApiSuccess> success = null;
+        Action<IApiError> error = null;
+
+        foreach (KeyValuePair<string, object> entry in dictionaryObjects)
+        {
+            if (entry.Key.Equals("endpoint"))
+            {
+                endpoint = (string)entry.Value;
+            }
+
+            if (entry.Key.Equals("params"))
+            {
+                param = (Dictionary<string, string>) entry.Value;
+            }
+
+            if (entry.Key.Equals("success"))
+            {
+                success = (Action<IApiSuccess>) entry.Value;
+            }
+
+            if (entry.Key.Equals("error"))
+            {
+                error = (Action<IApiError>) entry.Value;
+            }
+        }
+
+		string accessToken = null;
+        string categoryId = null;
+
+        foreach (KeyValuePair<string, string> entry in param)
+        {
+            if (entry.Key.Equals("access_token"))
+            {
+                accessToken = "?" + entry.Key + "=" + entry.Value;
+            }
+
+            if (entry.Key.Equals ("category_id"))
+            {
+                categoryId = "/" + entry.Value;
+            }
+        }
+
+        string url = Api.Instance.GetURLEndpoint(endpoint);
+		url += categoryId;
+        url += accessToken;
+
+        Debug.Log (string.IsNullOrEmpty (accessToken) ? url : url.Replace (accessToken, "?access_token=***"));
+
+        WWW w = new WWW(url);
+        yield return w;
+
+        IApiSuccess successResponse = new ApiSuccess ();
+        IApiError errorResponse = new ApiError ();
+
+        string response = Api.Instance.HandleWWWResponse (w);
+        JSONObject j = new JSONObject(response);
+
+        QuestionModel questionModel = new QuestionModel ();
+        List<QuestionModel> collectionQuestionModel = new List<QuestionModel> ();
+        CategoryModel categoryModel = new CategoryModel ();
+        AnswerModel answerModel = new AnswerModel ();
+        List<AnswerModel> collectionAnswerModel = new List<AnswerModel> ();
+
+        if (j.type == JSONObject.Type.ARRAY)
+        {
+            foreach (JSONObject obj in j.list)
+            {
+                int responseCount = obj.list.Count;
+                questionModel = new QuestionModel ();
+
+                for (int ctr = 0; ctr < responseCount; ctr++)
+                {
+                    string key = (string)obj.keys [ctr];
+                    JSONObject value = (JSONObject)obj.list [ctr];
+
+                    if (key == "id")
+                    {
+                        questionModel.id = Convert.ToInt32(value.str);
+                    }
+
+                    if (key == "question")
+                    {
+                        questionModel.question = value.str;
+                    }
+
+                    if (key == "category")
+                    {
+                        categoryModel = new CategoryModel ();
+
+                        if (value.type == JSONObject.Type.OBJECT)
+                        {
+                            int responseCount2 = value.list.Count;
+                            for (int ctr2 = 0; ctr2 < responseCount2; ctr2++)
+                            {
+                                string key2 = (string)value.keys [ctr2];
+                                JSONObject value2 = (JSONObject)value.list [ctr2];
+
+                                if (key2 == "id")
+                                {
+                                    categoryModel.id = Convert.ToInt32 (value2.str);
+                                }
+
+                                if (key2 == "category")
+                                {
+                                    categoryModel.category = value2.str;
+                                }
+
+                                if (key2 == "type")
+                                {
+                                    categoryModel.typeId = Convert.ToInt32 (value2.str);
+                                }
+                                
+                                if (key2 == "status")
+                                {
+                                    categoryModel.status = Convert.ToInt32 (value2.str);
+                                }
+
+                                if (key2 == "mocash_to_unlock")
+                                {
+                                    categoryModel.mocashToUnlock = Convert.ToInt32 (value2.str);
+                                }
+
+                                if (key2 == "is_locked")
+                                {
+                                    categoryModel.isLocked = Convert.ToInt32 (value2.str);
+                                }
+
+                                if (key2 == "image")
+                                {
+                                    categoryModel.imageURL = value2.str;
+                                }
+                            }
+                        }
+
+                        questionModel.category = categoryModel;
+                    }
+
+					if (key == "image")
+					{
+						questionModel.imageURL = value.str;
+					}
+
+					if (key == "video")
+					{
+						questionModel.videoURL = value.str;
+					}
+
+                    if (key == "is_comment_type")
+                    {
+						questionModel.isCommentType = (value.str == "0") ? false : true;
+                    }
+
+                    if (key == "created_at")
+                    {
+                        questionModel.createdAt = value.str;
+                    }
+
+                    if (key == "updated_at")
+                    {
+                        questionModel.updatedAt = value.str;
+                    }
+
+                    if (key == "answers")
+                    {
+                        collectionAnswerModel = new List<AnswerModel> ();
+
+                        if (value.type == JSONObject.Type.ARRAY)
+                        {
+                            foreach (JSONObject value2 in value.list)
+                            {
+                                int responseCount3 = value2.list.Count;
+                                answerModel = new AnswerModel ();
+
+                                for (int ctr3 = 0; ctr3 < responseCount3; ctr3++)
+                                {
+                                    string key3 = (string)value2.keys [ctr3];
+                                    JSONObject value3 = (JSONObject)value2.list [ctr3];
+
+                                    if (key3 == "id")
+                                    {
+                                        answerModel.id = Convert.ToInt32(value3.str);
+                                    }
+
+                                    if (key3 == "answer")
+                                    {
+                                        answerModel.answer = value3.str;
+                                    }
+
+                                    if (key3 == "points")
+                                    {
+                                        answerModel.points = Convert.ToInt32(value3.str);
+                                    }
+
+                                    if (key3 == "created_at")
+                                    {
+                                        answerModel.createdAt = value3.str;
+                                    }
+
+                                    if (key3 == "updated_at")
+                                    {
+                                        answerModel.updatedAt = value3.str;
+                                    }
+                                }
+
+                                collectionAnswerModel.Add (answerModel);
+                            }
+                        }
+
+                        questionModel.answers = collectionAnswerModel;
+                    }
+                }
+
+                collectionQuestionModel.Add (questionModel);
+            }
+        }
+        else
+        {
+            errorResponse.SetResponse ("Error");
+        }
+
+        successResponse.SetResponse (collectionQuestionModel);
+        if (success != null)
+            success (successResponse);
+
+        if (error != null)
+            error (errorResponse);
+    }
+
+    /// <param name="success">
+    /// Sample reponse
+    /// {
+    ///     data: [
+    /// {
+    ///     id: 2,
+    ///         question: "Do you know how to play ragtime?",
+    ///         description: "Do you know how to play ragtime?",
+    ///         category: {
+    ///             id: 20,
+    ///             category: "Music",
+    ///             description: "Music, genre, artists, vocals, guitar, bass, drum, synthesize, pop, classic, spanish, country, broadway, etc.",
+    ///             type: 1
+    ///         },
+    /// image: null,
+    /// video: null,
+    /// is_comment_type: 0,
+    /// created_at: "2015-08-20 06:36:57",
+    /// updated_at: "2015-08-20 06:36:57",
+    ///         answers: [
+    /// {
+    ///     id: 1,
+    ///             answer: "best answer",
+    ///             points: 2000,
+    ///             created_at: "2015-08-20 06:56:10",
+    ///             updated_at: "2015-08-20 06:56:10"
+    ///         },
+    /// {
+    ///     id: 2,
+    ///             answer: "nothin'",
+    ///             points: 1000,
+    ///             created_at: "2015-08-20 06:57:55",
+    ///             updated_at: "2015-08-20 06:57:55"
+    ///         }
+    ///         ]
+    ///     },
+    /// {.....}
+    ///     ]
+    /// }
+    /// </param>
+    public void Success (IApiSuccess success)
+    {
+        if (success.Response () != null)
+        {
+            Debug.Log ("Success:" + success.Response ().ToString ());
+            List<QuestionModel> l = (List<QuestionModel>)success.Response ();
+
+            foreach (QuestionModel as1 in l)
+            {
+                Debug.Log (as1.id);
+                Debug.Log (as1.question);
+                Debug.Log (as1.description);
+                CategoryModel l1 = as1.category;
+                Debug.Log ("==========================================");
+                Debug.Log ("category_id:" + l1.id);
+                Debug.Log ("category:" + l1.category);
+                Debug.Log ("typeId:" + l1.typeId);
+                Debug.Log ("status:" + l1.status);
+                Debug.Log ("imageURL:" + l1.imageURL);
+                Debug.Log ("createdAt:" + l1.createdAt);
+                Debug.Log ("updatedAt:" + l1.updatedAt);
+                Debug.Log ("==========================================");
+                List<AnswerModel> le = as1.answers;
+
+                foreach (AnswerModel u in le)
+                {
+                    Debug.Log ("+++++++++++++++++++++++++++++++++++++++++");
+                    Debug.Log (u.id);
+                    Debug.Log (u.answer);
+                    Debug.Log (u.points);
+                    Debug.Log (u.createdAt);
+                    Debug.Log (u.updatedAt);
+                    Debug.Log ("+++++++++++++++++++++++++++++++++++++++++");
+                }
+            }
+        }
+    }
+
+    /// <param name="error">
+    /// Sample error
+    /// {
+    ///     error: {
+    ///               400: [
+    ///                 error 1,
+    ///                 error 2
+    ///               ]
+    ///             }
+    /// }
+    /// </param>
+    public void Error (IApiError error)
+    {
+        if (error.Response () != null)
+        {
+            Debug.Log ("Error:" + error.Response ().ToString ());
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class iPhoneSpeaker : MonoBehaviour
+{
+    public static void ForceToSpeaker ()
+    {
+    }
+}

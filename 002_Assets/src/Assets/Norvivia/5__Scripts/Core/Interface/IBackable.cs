@@ -1,0 +1,4 @@
+public interface IBackable
+{
+    void OnBack();
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Norvivia.Native
+{
+    public enum MediaType
+    {
+        Image,
+        Video
+    }
+}

@@ -1,0 +1,5 @@
+public interface IUserInfo
+{
+    string key { get; set; }
+    string value { get; set; }
+}

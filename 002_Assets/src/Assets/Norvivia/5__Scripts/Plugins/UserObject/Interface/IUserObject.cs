@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public interface IUserObject
+{
+    string id { get; }
+
+    List<SocialObject> social { get; }
+
+    SocialObject GetSocial(string key);
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using ElicitIce;
+
+namespace Norvivia.Native
+{
+	public class MediaPickerBridge : MonoBehaviour
+	{
+
+
+	}
+}

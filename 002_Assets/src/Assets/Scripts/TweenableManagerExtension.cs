@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public static class TweenableManagerExtension
+{
+    public static void AddToGroups(this ITweenableGroup group)
+    {
+        iTweenManager.Instance.Add(group);
+    }
+
+    public static void PlayGroup()
+    {
+
+    }
+
+    public static ITweenableGroup Group(this MonoBehaviour mono, string key)
+    {
+        ITweenableGroup group = null;
+
+        if(iTweenManager.Instance.ContainsKey(key))
+        {
+            group = iTweenManager.Instance.GetGroup(key);
+        }
+
+        return group;
+    }
+}
