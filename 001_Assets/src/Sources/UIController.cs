@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using AskSteve;
 using UnityEngine.UI;
-using Facebook.Unity;
 
 public partial class UIController : MonoBehaviour {
 

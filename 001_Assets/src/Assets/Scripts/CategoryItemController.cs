@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using JalsaLio;
-using NorviVia.Tweening;
 using AskSteve;
 
 public class CategoryItemController : TweenRectScale {

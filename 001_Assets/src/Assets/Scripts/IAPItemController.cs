@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using CallBackAndroidPurchase;
-using HTTP;
 using System;
-using UnityEngine.Purchasing;
 
 public class IAPItemController : MonoBehaviour {
     [SerializeField] Text itemName;

@@ -2,9 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using UnityEngine.Networking;
 using UnityEngine.Advertisements;
-using CameraShot;
 
 public partial class UIController : MonoBehaviour {
   #region Events

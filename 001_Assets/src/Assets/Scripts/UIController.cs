@@ -1,10 +1,6 @@
 using UnityEngine;
 using UnityEngine.Advertisements;
 using System;
-using General;
-using Events;
-using CameraShot;
-using Facebook.Unity;
 using Categories;
 using AskSteve;
 

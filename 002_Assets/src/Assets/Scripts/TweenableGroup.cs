@@ -153,6 +153,11 @@ public abstract class TweenableGroup : MonoBehaviour, ITweenableGroup{
     #region TweenableGroup multiple methods
 
     #region Sequence virtual methods
+    public virtual void PlaySequence()
+    {
+        PlaySequence(null);
+    }
+
     public virtual void PlaySequence(Action actionCallback)
     {
         if (!gameObject.activeSelf)
@@ -481,6 +486,11 @@ public abstract class TweenableGroup : MonoBehaviour, ITweenableGroup{
         }
     }
 
+    public virtual void PlayAtOnce(Action actionCallback)
+    {
+        PlayAtOnce(actionCallback, false);
+    }
+
     public virtual void PlayAtOnce(Action actionCallback,bool onStart)
     {
         if (!gameObject.activeSelf)
@@ -542,6 +552,11 @@ public abstract class TweenableGroup : MonoBehaviour, ITweenableGroup{
         {
             tweenable[i].PlayReverse();
         }
+    }
+
+    public virtual void PlayAtOnceReverse(Action actionCallback)
+    {
+        PlayAtOnceReverse(actionCallback, false);
     }
 
     public virtual void PlayAtOnceReverse(Action actionCallback,bool onStart)

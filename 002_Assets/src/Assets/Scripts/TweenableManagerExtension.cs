@@ -23,4 +23,9 @@ public static class TweenableManagerExtension
 
         return group;
     }
+
+    public static T Group<T>(this MonoBehaviour mono, string key)
+    {
+        return (T)mono.Group(key);
+    }
 }

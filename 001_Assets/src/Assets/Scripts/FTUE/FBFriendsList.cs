@@ -4,8 +4,6 @@ using System;
 using System.Linq;
 using UnityEngine.UI;
 using UnityEngine.Advertisements;
-using UnityEngine.Events;
-using Facebook.Unity;
 
 public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 {

@@ -1,10 +1,8 @@
 using UnityEngine;
-using HTTP;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using JalsaLio.MiniJSON;
-using Facebook.Unity;
 
 public class ForgotPassword : SelectableGroup, ITweenableGroup
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using LitJson;
 using JalsaLio;
 
 [System.Serializable]

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using System;
 using System.Linq;
-using LitJson;
 using JalsaLio;
 
 [System.Serializable]

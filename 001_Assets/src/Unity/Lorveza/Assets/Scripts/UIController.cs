@@ -1,5 +1,4 @@
 using AskLorveza;
-using Facebook.Unity;
 using Game;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using SimpleJSON;
 using System.Text;
 
 public class RequestUserFollowingListController : MonoBehaviour, IRequest {

@@ -12,4 +12,9 @@ public static class ObjectExtentions
             NorviviaDebugger.DebugLog(message, context);
         }
     } // end of Log()
+
+    public static void DebugLog(this System.Object message, System.Object context = null, string methodName = null)
+    {
+        NorviviaDebugger.DebugLog(message, context as Object, methodName);
+    } // end of DebugLog()
 } // end of class ObjectExtentions

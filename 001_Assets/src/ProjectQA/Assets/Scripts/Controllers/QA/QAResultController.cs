@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using AskSteve;
 using UnityEngine.UI;
-using DS.AdService;
 
 public class QAResultController : SelectableGroup, ITweenableGroup
 {

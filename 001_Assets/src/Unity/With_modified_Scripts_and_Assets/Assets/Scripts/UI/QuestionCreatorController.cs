@@ -5,7 +5,6 @@ using UnityEngine.UI;
 
 using AskSteve;
 
-using DeltaDNA;
 
 public class QuestionCreatorController : SelectableGroup, ITweenableGroup {
 

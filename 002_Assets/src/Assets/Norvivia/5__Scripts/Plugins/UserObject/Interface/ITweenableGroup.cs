@@ -13,6 +13,8 @@ public interface ITweenableGroup
 
     void Play(int id, Action actionCallback);
 
+    void PlaySequence();
+
     void PlaySequence(Action actionCallback);
 
     void PlaySequence(Action actionCallback, bool onStart);
@@ -31,9 +33,13 @@ public interface ITweenableGroup
 
     void PlayAtOnce();
 
+    void PlayAtOnce(Action actionCallback);
+
     void PlayAtOnce(Action actionCallback, bool onStart);
 
     void PlayAtOnceReverse();
+
+    void PlayAtOnceReverse(Action actionCallback);
 
     void PlayAtOnceReverse(Action actionCallback, bool onStart);
 

@@ -1,0 +1,6 @@
+public interface ISelectableGroup
+{
+    void EnableObjects();
+
+    void DisableObjects();
+}

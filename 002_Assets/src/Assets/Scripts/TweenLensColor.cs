@@ -1,0 +1,30 @@
+using UnityEngine;
+
+public class TweenLensColor : Tweenable<Color, LensFlare> {
+
+    [SerializeField]
+    private bool playOnStart;
+
+    protected virtual void Awake () {
+        component = GetComponent<LensFlare>();
+        if (playOnStart)
+        {
+            Play();
+        }
+    }
+
+    protected override void UpdateValue(Color value)
+    {
+        component.color = value;
+    }
+
+    public override void SetFrom(Color value)
+    {
+        from = value;
+    }
+
+    public override void SetTo(Color value)
+    {
+        to = value;
+    }
+}

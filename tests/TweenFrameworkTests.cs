@@ -1,0 +1,74 @@
+using System;
+using UnityEngine;
+using JalsaLio;
+using Xunit;
+
+public class TweenFrameworkTests
+{
+    public TweenFrameworkTests()
+    {
+        Engine.Reset();
+    }
+
+    static TweenCanvasGroupAlpha Tween(GameObject panel, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(panel.transform);
+        go.AddComponent<CanvasGroup>().alpha = 0f;
+        var tween = go.AddComponent<TweenCanvasGroupAlpha>();
+        Serialized.Set(tween, "from", 0f);
+        Serialized.Set(tween, "to", 1f);
+        Serialized.Set(tween, "time", 0.5f);
+        return tween;
+    }
+
+    [Fact]
+    public void PanelRegistersByKeyAndPlaysItsTweensInOrderThenCallsBack()
+    {
+        var panel = new GameObject("Panel");
+        panel.SetActive(false);
+        var first = Tween(panel, "First");
+        var second = Tween(panel, "Second");
+        var group = panel.AddComponent<SelectableGroup>();
+        Serialized.Set(group, "key", "Panel");
+        Serialized.Set(group, "tweenable", new BaseTweenable[] { first, second });
+        panel.SetActive(true);
+
+        Assert.Same(group, new GameObject("caller").AddComponent<SelectableGroup>().Group<SelectableGroup>("Panel"));
+
+        var firstAlpha = first.GetComponent<CanvasGroup>();
+        var secondAlpha = second.GetComponent<CanvasGroup>();
+        bool done = false;
+        group.PlaySequence(() => done = true);
+        Assert.True(Engine.RunUntil(() => firstAlpha.alpha == 1f, 100));
+        Assert.True(secondAlpha.alpha < 1f);
+        Assert.False(done);
+        Assert.True(Engine.RunUntil(() => done, 100));
+        Assert.Equal(1f, secondAlpha.alpha);
+
+        done = false;
+        group.PlaySequenceReverse(() => done = true);
+        Assert.True(Engine.RunUntil(() => secondAlpha.alpha == 0f, 100));
+        Assert.True(firstAlpha.alpha > 0f);
+        Assert.True(Engine.RunUntil(() => done, 100));
+        Assert.Equal(0f, firstAlpha.alpha);
+    }
+
+    [Fact]
+    public void JSONExtensionFillsModelsByTheirJSONableKeys()
+    {
+        var category = "{\"id\":7,\"category\":\"Love\",\"mocash_to_unlock\":\"150\",\"is_locked\":1,\"image\":\"http://x/love.png\",\"unknown\":3}".JSONToObject<CategoryModel>();
+        Assert.Equal(7, category.id);
+        Assert.Equal("Love", category.category);
+        Assert.Equal(150, category.mocashToUnlock);
+        Assert.Equal(1, category.isLocked);
+        Assert.Equal("http://x/love.png", category.imageURL);
+
+        var paginate = "{\"total\":31,\"per_page\":10,\"current_page\":2,\"last_page\":4,\"from\":11,\"to\":20}".JSONToObject<Paginate>();
+        Assert.Equal(31, paginate.total);
+        Assert.Equal(10, paginate.perPage);
+        Assert.Equal(2, paginate.currentPage);
+        Assert.Equal(4, paginate.lastPage);
+        Assert.Equal(11, paginate.from);
+    }
+}
