@@ -118,6 +118,17 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     }
 
+    /// <summary>
+    /// Shows the given question in this panel (the deep-linked question).
+    /// </summary>
+    public void SetQuestion(QuestionModel questionModel)
+    {
+        Categories.Manager.SetCurrentCategory(Categories.Manager.categories.Find(c => c.id == questionModel.category.id), questionModel);
+        gameObject.SetActive(true);
+        InitializeQuestion();
+        PlaySequence(EnableObjects);
+    }
+
     [ContextMenu("CountCharacters")]
     public void CountCharacters()
     {

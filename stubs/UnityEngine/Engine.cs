@@ -26,6 +26,9 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit().</summary>
         public static bool QuitRequested;
 
+        /// Whether any WWW request is still waiting for its answer (the host's "UI settled" check).
+        public static bool RequestsInFlight => WWW.Pending;
+
         /// <summary>
         /// Runs one frame: Starts, Updates, coroutines, Invokes, end-of-frame coroutines, then destroys.
         /// A frame first waits up to 50 ms of real time for WWW requests in flight.

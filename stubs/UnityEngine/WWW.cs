@@ -78,6 +78,8 @@ namespace UnityEngine
             if (!done) cancel.Cancel();
         }
 
+        internal static bool Pending { get { lock (sync) return inFlight > 0; } }
+
         // Lets a frame wait (real time, at most ms) for requests in flight, so simulated frames do not outrun the network.
         internal static void WaitForRequests(int ms)
         {

@@ -100,9 +100,9 @@ public partial class UIController : MonoBehaviour {
 	}
 	private void OtherProfileToMyProfile()
 	{
-		this.Group<OtherProfileController>("OtherProfile").DisableObjects();
-		this.Group<OtherProfileController>("OtherProfile").PlaySequenceReverse(() => {
-			this.Group<OtherProfileController>("OtherProfile").gameObject.SetActive(false);
+		this.Group<OtherUserProfile>("OtherProfile").DisableObjects();
+		this.Group<OtherUserProfile>("OtherProfile").PlaySequenceReverse(() => {
+			this.Group<OtherUserProfile>("OtherProfile").gameObject.SetActive(false);
 			this.Group<UserProfileController>("UserProfile").PlaySequence(() => {
 				backButton.Play(() => {
 					this.Group<UserProfileController>("UserProfile").EnableObjects();
@@ -401,7 +401,7 @@ public partial class UIController : MonoBehaviour {
 			this.Group<CreatedQuestionsController>("CreatedQuestions").header.text = "These questions are great, keep them coming!";
 	        if (this.Group<CreatedQuestionsController>("CreatedQuestions").ViewerId != id) this.Group<CreatedQuestionsController>("CreatedQuestions").ClearList();
 		} else {
-	        selectablePanel = this.Group<OtherProfileController>("OtherProfile");
+	        selectablePanel = this.Group<OtherUserProfile>("OtherProfile");
 			this.Group<CreatedQuestionsController>("CreatedQuestions").header.text = "Questions Created";
 	        if (this.Group<CreatedQuestionsController>("CreatedQuestions").ViewerId != id) this.Group<CreatedQuestionsController>("CreatedQuestions").ClearList();
 		}

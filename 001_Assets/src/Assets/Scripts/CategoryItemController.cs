@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using JalsaLio;
 using AskSteve;
 
-public class CategoryItemController : TweenRectScale {
+public partial class CategoryItemController : TweenRectScale {
 
     public CategoryProperty categoryProperties;
     public Text categoryName;

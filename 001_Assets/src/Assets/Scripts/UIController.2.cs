@@ -9,7 +9,7 @@ public partial class UIController : MonoBehaviour {
   public void OnSelectCreatedQuestion(CategoryProperty category, QuestionModel questionModel) {
     if (inTransition) return;
 
-    nextState = UIState.OnCreatedQuestions;
+    nextState = UIState.OnAskQuestion;
     inTransition = true;
 
     onBack = null;
@@ -19,32 +19,7 @@ public partial class UIController : MonoBehaviour {
     ((CategoryMenuController)this.Group("Categories")).DisableObjects();
     ((CategoryMenuController)this.Group("Categories")).EnableScrolling(false);
     
-    backButton.PlayReverse(() =>
-      ((CategoryMenuController)this.Group("Categories")).OpenCategory(category, () => {
-        switch (questionModel.questionType) {
-        case QuestionType.Dialogue:
-          ((QuestionController)this.Group("Question")).SetDialogue(new DialogueFormModel(category, questionModel), () =>
-            bringQuestionInEffect());
-          nextState = UIState.OnShowDialogue;
-          break;
-        case QuestionType.Decision:
-          ((QuestionController)this.Group("Question")).SetDecision(new DecisionFormModel(category, questionModel), () =>
-            bringQuestionInEffect());
-          nextState = UIState.OnShowDecision;
-          break;
-        case QuestionType.MultipleChoiceQuestion:
-          ((QuestionController)this.Group("Question")).SetMultipleChoice(new MultipleChoiceFormModel(category, questionModel), () =>
-            bringQuestionInEffect());
-          nextState = UIState.OnShowMultipleChoice;
-          break;
-        default:
-          // NOTE: If we reach this part of the code it's likely
-          // that we forgot to add a case for when a new
-          // QuestionType is added
-          throw new Exception(string.Format("Fatal Error: QuestionType not supported ({0})", questionModel.questionType));
-        }
-      })
-    , "oncomplete");
+    backButton.PlayReverse(() => SaveQuestion(category, questionModel), "oncomplete");
   }
 
   public void BackToCreatedQuestions() {
@@ -305,82 +280,13 @@ public partial class UIController : MonoBehaviour {
   public void OnAnsweredQuestionResult(CategoryProperty category, QuestionModel questionModel) {
     if (inTransition) return;
 
-    nextState = UIState.OnAnsweredQuestion;
+    nextState = UIState.OnAnswerResults;
     inTransition = true;
 
     var tempBack = onBack;
     onBack = null;
 
-    OnLoading();
-
-    var answerResponse = new AnswerResponseModel();
-    var statisticModels = new List<AnswerStatisticsModel>();
-
-    var loadUrl = Api.Instance.GetURLEndpoint("question/stats");
-    var wwwStatForm = new WWWForm();
-    wwwStatForm.AddField("access_token", SecurePlayerPrefs.GetString("access_token"));
-    wwwStatForm.AddField("question_id", questionModel.id);
-
-    Action success = () => {
-      AnswerResultController statisticsController = (AnswerResultController)this.Group("AnswerResultStatistics");
-
-      Action goToStatistics = delegate () {
-        if (questionModel is DialogueQuestionModel) {
-          statisticsController.SetDialogue(new SetupAnswerResultModel(category, questionModel, answerResponse, statisticModels));
-        } else if (questionModel is DecisionQuestionModel) {
-          statisticsController.SetDecision(new SetupAnswerResultModel(category, questionModel, answerResponse, statisticModels));
-        } else if (questionModel is MultipleChoiceQuestionModel) {
-          statisticsController.SetMultipleChoice(new SetupAnswerResultModel(category, questionModel, answerResponse, statisticModels));
-        }
-
-        nextState = UIState.OnAnswerResults;
-        onBack = tempBack;
-        inTransition = false;
-
-        avatarController.PlayReverse((int)AvatarAnimation.Avatar, () =>
-          ((ISelectableGroup)this.Group("Question")).DisableObjects());
-      };
-
-      if (questionModel.hasImage && Advertisement.IsReady()) {
-        ShowOptions option = new ShowOptions();
-        option.resultCallback = (result) => goToStatistics();
-        Advertisement.Show(null, option);
-      } else {
-        goToStatistics();
-      }
-    };
-
-    WWWExtensions.LoadUrl(this, loadUrl, wwwStatForm, (wwwStat) => {
-      if (!wwwStat.EnsureSuccess()) return;
-
-      AnswerStatisticsData[] answerStatsDatas = WWWExtensions.GetSpecificData<AnswerStatisticsData[]>(wwwStat.text);
-
-      foreach (var answerStatsData in answerStatsDatas) {
-        statisticModels.Add(answerStatsData.ToModel());
-
-        if (statisticModels.Count >= 2) break;
-      }
-            
-      var loadUrl2 = Api.Instance.GetURLEndpoint("answers/store");
-      var wwwAnswerForm = new WWWForm();
-      wwwAnswerForm.AddField("access_token", SecurePlayerPrefs.GetString("access_token"));
-      wwwAnswerForm.AddField("question_id", questionModel.id);
-      wwwAnswerForm.AddField("option_number", questionModel.selectedOptionIndex + 1);
-      WWWExtensions.LoadUrl(this, loadUrl2, wwwAnswerForm, (wwwAnswer) => {     
-        if (!wwwAnswer.EnsureSuccess()) return;
-
-        JsonData answerData = JsonUtility.FromJson<JsonData>(wwwAnswer.text);
-        answerResponse.correctOptionIndex = int.Parse(answerData.data[0]);
-        answerResponse.questionSolutionModel = new QuestionSolutionModel() {
-          discoverBody = answerData.data[1],
-          discoverImage = answerData.data[2],
-          factBody = answerData.data[3],
-          factImage = answerData.data[4],
-        };
-
-        success();
-      });
-    });
+    ShowAnsweredQuestionQuestionPanel(category, questionModel, new AnswerResponseModel(), tempBack);
   }
   #endregion
 
@@ -450,7 +356,7 @@ public partial class UIController : MonoBehaviour {
   public void OnSelectSavedQuestion(CategoryProperty category, QuestionModel questionModel) {
     if (inTransition) return;
 
-    nextState = UIState.OnSavedQuestions;
+    nextState = UIState.OnAskQuestion;
     inTransition = true;
 
     onBack = null;
@@ -460,32 +366,7 @@ public partial class UIController : MonoBehaviour {
     ((CategoryMenuController)this.Group("Categories")).DisableObjects();
     ((CategoryMenuController)this.Group("Categories")).EnableScrolling(false);
     
-    backButton.PlayReverse(() =>
-      ((CategoryMenuController)this.Group("Categories")).OpenCategory(category, () => {
-        switch (questionModel.questionType) {
-        case QuestionType.Dialogue:
-          ((QuestionController)this.Group("Question")).SetDialogue(new DialogueFormModel(category, questionModel), () =>
-            bringQuestionInEffect());
-          nextState = UIState.OnShowDialogue;
-          break;
-        case QuestionType.Decision:
-          ((QuestionController)this.Group("Question")).SetDecision(new DecisionFormModel(category, questionModel), () =>
-            bringQuestionInEffect());
-          nextState = UIState.OnShowDecision;
-          break;
-        case QuestionType.MultipleChoiceQuestion:
-          ((QuestionController)this.Group("Question")).SetMultipleChoice(new MultipleChoiceFormModel(category, questionModel), () =>
-            bringQuestionInEffect());
-          nextState = UIState.OnShowMultipleChoice;
-          break;
-        default:
-          // NOTE: If we reach this part of the code it's likely
-          // that we forgot to add a case for when a new
-          // QuestionType is added
-          throw new Exception(string.Format("Fatal Error: QuestionType not supported ({0})", questionModel.questionType));
-        }
-      })
-    , "oncomplete");
+    ShowSavedQuestionsQuestionPanel(category, questionModel);
   }
 
   public void BackToSavedQuestions() {

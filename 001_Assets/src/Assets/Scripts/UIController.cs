@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Advertisements;
 using System;
-using Categories;
+using static Categories;
 using AskSteve;
 
 public partial class UIController : MonoBehaviour
@@ -51,7 +51,7 @@ public partial class UIController : MonoBehaviour
 
         this.Group<CategoryMenuController>("Categories").DisableObjects();
 
-        this.Group<Tweenable>("Question").PlaySequenceReverse(() =>
+        this.Group<TweenableGroup>("Question").PlaySequenceReverse(() =>
         {
             avatarController.PlayReverse(1, () =>
             {
@@ -316,7 +316,7 @@ public partial class UIController : MonoBehaviour
             });
         };
 
-        this.Group<Tweenable>("Question Creator").PlaySequenceReverse(() =>
+        this.Group<TweenableGroup>("Question Creator").PlaySequenceReverse(() =>
         {
             onCompleteTransition = () =>
             {

@@ -23,6 +23,8 @@ public class FeedController : SelectableGroup, ITweenableGroup, IListing
 
 	private int nextPage = 1;
 
+	public string ViewerId { get; set; }
+
 	[SerializeField]
 	private Dictionary<string, BaseMessageModel> messages = new Dictionary<string, BaseMessageModel>();
 	[SerializeField]
@@ -110,7 +112,7 @@ public class FeedController : SelectableGroup, ITweenableGroup, IListing
 						case ActivityType.QuestionCreated:
 						case ActivityType.Vote:
 							{
-								MessageModel<QuestionModel> questMModel = new MessageModel<QuestionModel> (userModel.id.ToString (), userModel.user.id.ToString(), TelbeZa.User.current.id.ToString (), userModel.activity, ActivityType.QuestionCreated, userModel.question, userModel.user);
+								MessageModel<QuestionModel> questMModel = new MessageModel<QuestionModel> (userModel.id.ToString (), userModel.user.id.ToString(), AskSteve.User.current.id.ToString (), userModel.activity, ActivityType.QuestionCreated, userModel.question, userModel.user);
 								questMModel.param.creatorUserID = userModel.user.id.ToString ();
 								questMModel.param.creatorProfileImage = userModel.user.defaultProfileImage;
 								if (!string.IsNullOrEmpty (userModel.user.displayName)) 
@@ -128,7 +130,7 @@ public class FeedController : SelectableGroup, ITweenableGroup, IListing
 							break;
 						case ActivityType.Follow:
 							{						
-								MessageModel<UserModel> userMModel = new MessageModel<UserModel> (userModel.id.ToString (), userModel.user.id.ToString(), TelbeZa.User.current.id.ToString (), userModel.activity, ActivityType.Follow, userModel.user, userModel.user);
+								MessageModel<UserModel> userMModel = new MessageModel<UserModel> (userModel.id.ToString (), userModel.user.id.ToString(), AskSteve.User.current.id.ToString (), userModel.activity, ActivityType.Follow, userModel.user, userModel.user);
 								if (!string.IsNullOrEmpty (userModel.user.displayName)) {
 									if (userMModel.message.Contains(userModel.user.username))
 									{
@@ -140,7 +142,7 @@ public class FeedController : SelectableGroup, ITweenableGroup, IListing
 							break;
 						case ActivityType.Comment:
 							{						
-								MessageModel<QuestionModel> questMModel = new MessageModel<QuestionModel> (userModel.id.ToString (), userModel.user.id.ToString(), TelbeZa.User.current.id.ToString (), userModel.activity, ActivityType.Comment, userModel.question, userModel.user);
+								MessageModel<QuestionModel> questMModel = new MessageModel<QuestionModel> (userModel.id.ToString (), userModel.user.id.ToString(), AskSteve.User.current.id.ToString (), userModel.activity, ActivityType.Comment, userModel.question, userModel.user);
 								if (!string.IsNullOrEmpty (userModel.user.displayName)) {
 									if (questMModel.message.Contains(userModel.user.username))
 									{
@@ -153,7 +155,7 @@ public class FeedController : SelectableGroup, ITweenableGroup, IListing
 						case ActivityType.Admin:
 							{
 								// same model as Follow
-								MessageModel<UserModel> userMModel = new MessageModel<UserModel> (userModel.id.ToString (), userModel.user.id.ToString (),TelbeZa.User.current.id.ToString (), userModel.activity, ActivityType.Admin, userModel.user, userModel.user);
+								MessageModel<UserModel> userMModel = new MessageModel<UserModel> (userModel.id.ToString (), userModel.user.id.ToString (),AskSteve.User.current.id.ToString (), userModel.activity, ActivityType.Admin, userModel.user, userModel.user);
 								if (!string.IsNullOrEmpty (userModel.user.displayName)) {
 									if (userMModel.message.Contains(userModel.user.username))
 									{
@@ -165,7 +167,7 @@ public class FeedController : SelectableGroup, ITweenableGroup, IListing
 							break;	
 						case ActivityType.Link:
 							{
-								MessageModel<string> userMModel = new MessageModel<string> (userModel.id.ToString (), userModel.user.id.ToString (),TelbeZa.User.current.id.ToString (), userModel.activity, ActivityType.Link, userModel.link, userModel.user);
+								MessageModel<string> userMModel = new MessageModel<string> (userModel.id.ToString (), userModel.user.id.ToString (),AskSteve.User.current.id.ToString (), userModel.activity, ActivityType.Link, userModel.link, userModel.user);
 								if (!string.IsNullOrEmpty (userModel.user.displayName)) {
 									if (userMModel.message.Contains(userModel.user.username))
 									{

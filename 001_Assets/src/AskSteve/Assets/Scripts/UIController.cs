@@ -5,9 +5,6 @@ using System.Linq;
 
 
 using AskSteve;
-using AskSteveHelp;
-using Game;
-using Categories;
 
 /// <summary>
 /// Handle GUI at main menu and categories state
@@ -25,7 +22,7 @@ public partial class UIController : MonoBehaviour
 		this.Log ();
 		onBack = null;
 
-		((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).SetOnStartEvent (((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginOptions")).DisableObjects);
+		((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).SetOnStartEvent (((SelectableGroup)TweenableManagerExtension.Group (this, "LoginOptions")).DisableObjects);
 		TweenableManagerExtension.Group (this, "LoginOptions").PlaySequenceReverse (() => {
 			cameraMan.Play ();
 			((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).gameObject.SetActive (false);
@@ -120,10 +117,10 @@ public partial class UIController : MonoBehaviour
 		onBack = null;
 		OffLoading ();
 		fadeBlackBackground.PlayReverse (() => {
-			((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).SetOnStartEvent (((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginOptions")).DisableObjects);
+			((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).SetOnStartEvent (((SelectableGroup)TweenableManagerExtension.Group (this, "LoginOptions")).DisableObjects);
 			TweenableManagerExtension.Group (this, "LoginOptions").PlaySequence (() => {
 				fadeBlackBackground.gameObject.SetActive (false);
-				((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginOptions")).EnableObjects ();
+				((SelectableGroup)TweenableManagerExtension.Group (this, "LoginOptions")).EnableObjects ();
 				onBack = OnCancelLogin;
 			});
 			cameraMan.PlayReverse ();
@@ -141,12 +138,12 @@ public partial class UIController : MonoBehaviour
 		onBack = null;
 
 		backButton.PlayReverse (() => {
-			((TweenablesGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).DisableObjects ();
+			((SelectableGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).DisableObjects ();
 
 			((SignUpLoginController)TweenableManagerExtension.Group (this, "SignUpLogin")).OpenPopUp (() => {
 				onBack = CloseEmailPopup;
 				inTransition = false;
-				((TweenablesGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).EnableObjects ();
+				((SelectableGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).EnableObjects ();
 			});
 
 		},"oncomplete");
@@ -158,12 +155,12 @@ public partial class UIController : MonoBehaviour
 			return;
 
 		inTransition = true;
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).DisableObjects ();
+		((SelectableGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).DisableObjects ();
 
 		((SignUpLoginController)TweenableManagerExtension.Group (this, "SignUpLogin")).ClosePopup (() => {
 			backButton.Play (() => {
 				onBack = OnCancelLogin;
-				((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginOptions")).EnableObjects ();
+				((SelectableGroup)TweenableManagerExtension.Group (this, "LoginOptions")).EnableObjects ();
 				((SignUpLoginController)TweenableManagerExtension.Group (this, "SignUpLogin")).gameObject.SetActive (false);
 				inTransition = false;
 			},"oncomplete");
@@ -178,16 +175,16 @@ public partial class UIController : MonoBehaviour
 		inTransition = true;
 		onBack = null;
 
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).DisableObjects ();
+		((SelectableGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).DisableObjects ();
 		((SignUpLoginController)TweenableManagerExtension.Group (this, "SignUpLogin")).ClosePopup (() => {
-			((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).SetOnStartEvent (((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginOptions")).DisableObjects);
+			((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).SetOnStartEvent (((SelectableGroup)TweenableManagerExtension.Group (this, "LoginOptions")).DisableObjects);
 			TweenableManagerExtension.Group (this, "LoginOptions").PlaySequenceReverse (() => {
 				fadeBlackBackground.gameObject.SetActive (true);
 				fadeBlackBackground.Play (() => {
 					cameraMan.Play ();
-					((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginForm")).SetOnStartEvent (((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginForm")).DisableObjects);
+					((SelectableGroup)TweenableManagerExtension.Group (this, "LoginForm")).SetOnStartEvent (((SelectableGroup)TweenableManagerExtension.Group (this, "LoginForm")).DisableObjects);
 					TweenableManagerExtension.Group (this, "LoginForm").PlaySequence (() => {
-						((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginForm")).EnableObjects ();
+						((SelectableGroup)TweenableManagerExtension.Group (this, "LoginForm")).EnableObjects ();
 						onBack = OnCancelEmailLogin;
 						((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).gameObject.SetActive (false);
 						((SignUpLoginController)TweenableManagerExtension.Group (this, "SignUpLogin")).gameObject.SetActive (false);
@@ -201,20 +198,20 @@ public partial class UIController : MonoBehaviour
 	public void OnCancelEmailLogin ()
 	{
 		onBack = null;
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginForm")).SetOnStartEvent (((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginForm")).DisableObjects);
+		((SelectableGroup)TweenableManagerExtension.Group (this, "LoginForm")).SetOnStartEvent (((SelectableGroup)TweenableManagerExtension.Group (this, "LoginForm")).DisableObjects);
 		TweenableManagerExtension.Group (this, "LoginForm").PlaySequenceReverse (() => {
 			fadeBlackBackground.PlayReverse (() => {
-				((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).SetOnStartEvent (((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginOptions")).DisableObjects);
+				((LoginOptionsController)TweenableManagerExtension.Group (this, "LoginOptions")).SetOnStartEvent (((SelectableGroup)TweenableManagerExtension.Group (this, "LoginOptions")).DisableObjects);
 				TweenableManagerExtension.Group (this, "LoginOptions").PlaySequence (() => {
 					fadeBlackBackground.gameObject.SetActive (false);
 					((LoginFormController)TweenableManagerExtension.Group (this, "LoginForm")).gameObject.SetActive (false);
 
 					backButton.PlayReverse (() => {
-						((TweenablesGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).DisableObjects ();
+						((SelectableGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).DisableObjects ();
 						((SignUpLoginController)TweenableManagerExtension.Group (this, "SignUpLogin")).OpenPopUp (() => {
 							onBack = CloseEmailPopup;
 							inTransition = false;
-							((TweenablesGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).EnableObjects ();
+							((SelectableGroup)TweenableManagerExtension.Group (this, "SignUpLogin")).EnableObjects ();
 						});
 					},"oncomplete");
 				});
@@ -226,7 +223,7 @@ public partial class UIController : MonoBehaviour
 	public void OnEmailLoginSucceeded ()
 	{
 		onBack = null;
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginForm")).SetOnStartEvent (((TweenablesGroup)TweenableManagerExtension.Group (this, "LoginForm")).DisableObjects);
+		((SelectableGroup)TweenableManagerExtension.Group (this, "LoginForm")).SetOnStartEvent (((SelectableGroup)TweenableManagerExtension.Group (this, "LoginForm")).DisableObjects);
 		TweenableManagerExtension.Group (this, "LoginForm").PlaySequenceReverse (() => {
 			Audio.Manager.PlaySfx ("SFX/Applause");
 			fadeBlackBackground.PlayReverse (() => {
@@ -299,7 +296,7 @@ public partial class UIController : MonoBehaviour
 		if (state != UIState.LetsGetStarted)
 			return;
 
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "LetsGetStarted")).DisableObjects ();
+		((SelectableGroup)TweenableManagerExtension.Group (this, "LetsGetStarted")).DisableObjects ();
 		Action toMenuOptions = () => {
 			Audio.Manager.PlaySfx ("SFX/Applause");
 
@@ -313,7 +310,7 @@ public partial class UIController : MonoBehaviour
 						askSteveController.PlayAtOnce (() => {
 							askSteveController.gameObject.SetActive (false);	
 						}, false);
-						((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
+						((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
 						TweenableManagerExtension.Group (this, "MenuOptions").PlaySequence (() => {
 							UpdateStateCallback ();
 							((LetsGetStartedController)TweenableManagerExtension.Group (this, "LetsGetStarted")).gameObject.SetActive (false);
@@ -323,12 +320,12 @@ public partial class UIController : MonoBehaviour
 								if(FTUETutorial.ftue_tutorialIndex == 1){
 									((MenuOptionsController)TweenableManagerExtension.Group (this, "MenuOptions")).EnableButton (0);
 									TweenableManagerExtension.Group (this, "FTUE-Tutorial1").PlaySequence (()=>{
-										((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
+										((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
 										backButton.GetComponent<Button>().interactable = false;
 									});
 								}
 							} else {
-								((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
+								((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
 								backButton.GetComponent<Button>().interactable = true;
 								onBack = OnLetsGetStarted;
 							}
@@ -365,7 +362,7 @@ public partial class UIController : MonoBehaviour
 				((CategoryMenuController)TweenableManagerExtension.Group (this, "Categories")).ResetTweeners();
 				((CategoryMenuController)TweenableManagerExtension.Group (this, "Categories")).gameObject.SetActive (false);
 			},"oncomplete");
-			((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
+			((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
 			TweenableManagerExtension.Group (this, "MenuOptions").PlaySequence (() => {
 
 				UpdateStateCallback ();
@@ -377,26 +374,26 @@ public partial class UIController : MonoBehaviour
 
 						});
 						TweenableManagerExtension.Group (this, "FTUE-Tutorial5").PlaySequence (()=>{
-							((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
+							((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
 							backButton.GetComponent<Button>().interactable = false;
 						});
 					}
 				}else if( FTUETutorial.ftue_tutorialIndex == 3){
 					((FTUETutorial)TweenableManagerExtension.Group (this, "FTUE-Tutorial7")).SetCallback(()=> {
 						AskSteve.User.current.is_tutorial_done = true;
-						((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
+						((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
 						backButton.GetComponent<Button>().interactable = true;
 						FTUETutorial.ftue_tutorialIndex = 4;
 						onBack = OnLetsGetStarted;
 					});
 					TweenableManagerExtension.Group (this, "FTUE-Tutorial7").PlaySequence (()=>{
 						((MenuOptionsController)TweenableManagerExtension.Group (this, "MenuOptions")).DisableDim();
-						((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
+						((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
 						((CategoryMenuController)TweenableManagerExtension.Group (this, "Categories")).DeleteCategories ();
 						backButton.GetComponent<Button>().interactable = false;
 					});
 				}else{
-					((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
+					((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
 					backButton.GetComponent<Button>().interactable = true;
 					onBack = OnLetsGetStarted;
 				}
@@ -409,14 +406,14 @@ public partial class UIController : MonoBehaviour
 		if (state != UIState.OnProfile)
 			return;
 
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "UserProfile")).DisableObjects ();
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "UserProfile")).PlaySequenceReverse (()=>{
+		((SelectableGroup)TweenableManagerExtension.Group (this, "UserProfile")).DisableObjects ();
+		((SelectableGroup)TweenableManagerExtension.Group (this, "UserProfile")).PlaySequenceReverse (()=>{
 			backButton.PlayReverse (()=>{
 				((UserProfileController)TweenableManagerExtension.Group (this, "UserProfile")).gameObject.SetActive (false);
 			});
-			((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
+			((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
 			TweenableManagerExtension.Group (this, "MenuOptions").PlaySequence (()=>{
-				((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
+				((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
 				UpdateStateCallback();
 				onBack = OnLetsGetStarted;
 			});
@@ -428,14 +425,14 @@ public partial class UIController : MonoBehaviour
 		if (state != UIState.OnYourDilemma)
 			return;
 
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "YourDilemma")).DisableObjects ();
+		((SelectableGroup)TweenableManagerExtension.Group (this, "YourDilemma")).DisableObjects ();
 		TweenableManagerExtension.Group (this, "YourDilemma").PlaySequenceReverse (()=>{
 			backButton.PlayReverse (()=>{
 				((YourDilemmaController)TweenableManagerExtension.Group (this, "YourDilemma")).gameObject.SetActive (false);
 			},"oncomplete");
-			((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
+			((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
 			TweenableManagerExtension.Group (this, "MenuOptions").PlaySequence (()=>{
-				((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
+				((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
 				UpdateStateCallback();
 				onBack = OnLetsGetStarted;
 			});
@@ -447,15 +444,15 @@ public partial class UIController : MonoBehaviour
 		if (state != UIState.OnSavedQuestions)
 			return;
 		
-		((TweenablesGroup)TweenableManagerExtension.Group (this, "SavedQuestion")).DisableObjects ();
+		((SelectableGroup)TweenableManagerExtension.Group (this, "SavedQuestion")).DisableObjects ();
 
 		backButton.PlayReverse (()=>{
 			avatarController.PlayReverse (2, () => {
 				TweenableManagerExtension.Group (this, "SavedQuestion").PlaySequenceReverse (()=>{
-					((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
+					((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
 					TweenableManagerExtension.Group (this, "MenuOptions").PlaySequence (()=>{
 						((SavedQuestionController)TweenableManagerExtension.Group (this, "SavedQuestion")).gameObject.SetActive (false);
-						((TweenablesGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
+						((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).EnableObjects ();
 						UpdateStateCallback();
 						onBack = OnLetsGetStarted;
 					});

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using AskSteve;
-using AskSteveAds;
-using Categories;
 
 public partial class UIController : MonoBehaviour
 {
@@ -99,12 +97,12 @@ public partial class UIController : MonoBehaviour
         else
         {
             selectablePanel = this.Group<OtherUserProfile> ("OtherProfile");
-            this.Group<FollowersPanelController>("Followers").ClearList();
+            this.Group<FollowerPanelController>("Followers").ClearList();
             
         }
         selectablePanel.DisableObjects();   
 
-        this.Group<FollowersPanelController>("Followers").DisableObjects(); 
+        this.Group<FollowerPanelController>("Followers").DisableObjects(); 
         this.Group<MenuOptionsController>("MenuOptions").DisableObjects();       
         
         backButton.PlayReverse(() =>
@@ -112,13 +110,13 @@ public partial class UIController : MonoBehaviour
             selectablePanel.PlaySequenceReverse(() => 
             {   
                 selectablePanel.gameObject.SetActive(false);
-                this.Group<FollowersPanelController>("Followers").PlaySequence(() => 
+                this.Group<FollowerPanelController>("Followers").PlaySequence(() => 
                 {                   
                     backButton.Play(() => 
                     {  
                         
-                        this.Group<FollowersPanelController>("Followers").EnableObjects();
-                        this.Group<FollowersPanelController>("Followers").LoadList(id);
+                        this.Group<FollowerPanelController>("Followers").EnableObjects();
+                        this.Group<FollowerPanelController>("Followers").LoadList(id);
 
                         this.Group<MenuOptionsController>("MenuOptions").EnableObjects();
                         
@@ -163,18 +161,18 @@ public partial class UIController : MonoBehaviour
                 list = this.Group<FollowingPanelController>("Followings");
                 break;
             case UIState.OnFollowers:
-                selectableList = this.Group<FollowersPanelController>("Followers");
-                list = this.Group<FollowersPanelController>("Followers");
+                selectableList = this.Group<FollowerPanelController>("Followers");
+                list = this.Group<FollowerPanelController>("Followers");
                 break;
             case UIState.OnUserSearch:
-                selectableList = this.Group<SearchUsersController>("SearchPanel");
+                selectableList = this.Group<SearchPanelController>("SearchPanel");
                 break;
             case UIState.OnFeed:
                 selectableList = this.Group<FeedController>("FeedPanel");
                 break;
             
             case UIState.OnFriendsList:
-                selectableList = this.Group<FriendsListPanelController>("FriendsList");
+                selectableList = this.Group<FBFriendsList>("FriendsList");
                 break;
         }
 
@@ -227,7 +225,7 @@ public partial class UIController : MonoBehaviour
                                 OnUserProfile();
                             };
                             
-                            if (selectableList == this.Group<FriendsListPanelController>("FriendsList"))
+                            if (selectableList == this.Group<FBFriendsList>("FriendsList"))
                             {
                                 if (User.current.following == 0)
                                     onBack = () => { FriendsListToSearch(); };
@@ -492,20 +490,7 @@ public partial class UIController : MonoBehaviour
 
         Action animate = () =>
         {                       
-            this.Group<CategoryMenuController>("Categories").OpenCategory(tempCategory, () =>
-            {   
-                this.Group<CategoryMenuController>("Categories").ResetTweeners();                
-
-                setInAnimation();
-                askSteveController.PlayAtOnce(null,false);
-                this.Group<QuestionController>("Question").OpenQuestion(questionModel, () => 
-                {  
-                    backButton.Play(() =>
-                    {
-                        animateOutMenu();
-                    });
-                });
-            });
+            ShowStevesCategory(tempCategory, questionModel, questionModel);
         };
 
         Action fetchCategories = () =>
@@ -614,7 +599,7 @@ public partial class UIController : MonoBehaviour
     {      
         while (inTransition) yield return new WaitForEndOfFrame();
 
-        AskSteve.Audio.Manager.PlaySfx("SFX/Get Free MoCash");
+        Audio.Manager.PlaySfx("SFX/Get Free MoCash");
         User.AddMocash(this, 50, (IApiSuccess success) => 
         {
             if(success.Response() != null)

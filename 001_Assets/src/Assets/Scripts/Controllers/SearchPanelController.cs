@@ -103,7 +103,7 @@ public class SearchPanelController : SelectableGroup {
 							Debug.Log(uo.username);
 							Debug.Log(uo.email);
 							Debug.Log("=====================");
-							if (!this.searchResult.ContainsKey(uo.id.ToString()) && uo.id.ToString() != TelbeZa.User.current.id.ToString()) {
+							if (!this.searchResult.ContainsKey(uo.id.ToString()) && uo.id.ToString() != AskSteve.User.current.id.ToString()) {
 								this.searchResult.Add(uo.id.ToString(), uo);
 								UserItemController temp = Instantiate(prefabUser).GetComponent<UserItemController>();
 								users.Add(temp);
@@ -154,8 +154,8 @@ public class SearchPanelController : SelectableGroup {
 		#if (PRODUCTION_IOS)
 		#elif (PRODUCTION_GOOGLEPLAY) 
 		#else
-		if(TelbeZa.User.current != null ) {
-			if(TelbeZa.User.current.following == 0 ) {
+		if(AskSteve.User.current != null ) {
+			if(AskSteve.User.current.following == 0 ) {
 				searchText = "a";
 			}
 		}

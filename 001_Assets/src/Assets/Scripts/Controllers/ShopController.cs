@@ -23,8 +23,8 @@ public class ShopController : SelectableGroup {
 	}
 
 	public void FreeMoCash() {
-		if(TelbeZaAds.Manager.IsAdPlacementReady("rewardedVideo")) {
-			TelbeZaAds.Manager.ShowAdPlacement("rewardedVideo");
+		if(AskSteveAds.Manager.IsAdPlacementReady("rewardedVideo")) {
+			AskSteveAds.Manager.ShowAdPlacement("rewardedVideo");
 		}
 	}
 
@@ -34,7 +34,7 @@ public class ShopController : SelectableGroup {
 			return;
 		}
 
-		if(TelbeZaAds.Manager.IsAdPlacementReady("rewardedVideo")) {
+		if(AskSteveAds.Manager.IsAdPlacementReady("rewardedVideo")) {
 			freeMoCash.interactable = true;
 		} else {
 			freeMoCash.interactable = false;

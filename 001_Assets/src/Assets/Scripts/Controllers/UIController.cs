@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using AskLorveza;
+using AskSteve;
 using System.Text.RegularExpressions;
 using System.Text;
 using JalsaLio.MiniJSON;
@@ -17,8 +17,8 @@ public partial class UIController : MonoBehaviour
 		if(state != UIState.SignUp) return;
 
 		shBrandingOnScreen.Play(()=>{
-			askLorvezaController.gameObject.SetActive(true);
-			askLorvezaController.PlayAtOnceReverse(()=>{
+			askSteveController.gameObject.SetActive(true);
+			askSteveController.PlayAtOnceReverse(()=>{
 				shBrandingOnScreen.gameObject.SetActive(false);
 			});
 		}, "onstart");
@@ -64,8 +64,8 @@ public partial class UIController : MonoBehaviour
 		NorviviaDebugger.DebugLog("CloseLogin", this);
 
 		shBrandingOnScreen.Play(()=>{
-			askLorvezaController.gameObject.SetActive(true);
-			askLorvezaController.PlayAtOnceReverse(()=>{
+			askSteveController.gameObject.SetActive(true);
+			askSteveController.PlayAtOnceReverse(()=>{
 				shBrandingOnScreen.gameObject.SetActive(false);
 			});
 		}, "onstart");
@@ -194,7 +194,7 @@ public partial class UIController : MonoBehaviour
 								NorviviaDebugger.DebugLog(message, this, "SplashToLetsGetStarted");
 								OnDeeplinkedQuestion(message);
 							}
-						});
+						}, false);
 
 						
 					}
@@ -353,7 +353,7 @@ public partial class UIController : MonoBehaviour
 				this.Group("LetsGetStarted").PlayAtOnce(()=>{
 					UpdateStateCallback();
 
-					((AskQuestionController)this.Group("OnAskQuestion")).SetQuestion(questionModel);
+					((QuestionController)this.Group("Question")).SetQuestion(questionModel);
 					((TweenableGroup)this.Group("LetsGetStarted")).gameObject.SetActive(false);
 				}, false);
 
@@ -364,8 +364,8 @@ public partial class UIController : MonoBehaviour
 	{
 		if(state != UIState.Settings) return;
 
-		askLorvezaController.gameObject.SetActive(true);
-		askLorvezaController.PlayAtOnceReverse();
+		askSteveController.gameObject.SetActive(true);
+		askSteveController.PlayAtOnceReverse();
 		this.Group("Settings").DisableObjects();
 		((SettingsController)this.Group("Settings")).FadeOut(()=>{
 			this.Group("Settings").ResetTweeners();
@@ -401,8 +401,8 @@ public partial class UIController : MonoBehaviour
 		onBack = null;
 
 		backButton.PlayReverse(()=>{
-			askLorvezaController.gameObject.SetActive(true);
-			askLorvezaController.PlayAtOnceReverse();
+			askSteveController.gameObject.SetActive(true);
+			askSteveController.PlayAtOnceReverse();
 			this.Group("FeedPanel").PlaySequenceReverse(()=>{
 				this.onCompleteTransition = ()=>{
 
@@ -431,8 +431,8 @@ public partial class UIController : MonoBehaviour
 	{
 		if(state != UIState.MenuOptions) return;
 
-		askLorvezaController.gameObject.SetActive(true);
-		askLorvezaController.PlayAtOnceReverse();
+		askSteveController.gameObject.SetActive(true);
+		askSteveController.PlayAtOnceReverse();
 		((MenuOptionsController)this.Group("MenuOptions")).DisableObjects();
 		((MenuOptionsController)this.Group("MenuOptions")).PlaySequenceReverse(()=>{
 			this.onCompleteTransition = ()=>{
@@ -475,14 +475,14 @@ public partial class UIController : MonoBehaviour
 						if(hasConnection){
 							NorviviaDebugger.DebugLog("facebook is reachable..", this, "OnFacebook");
 							NorviviaDebugger.DebugLog("Logging user in..", this, "OnFacebook");
-							AskLorvezaFacebook.Login(Game.Manager.facebookReadPermissions , (AskLorvezaFBResult result)=>{
+							AskSteveFacebook.Login(Game.Manager.facebookReadPermissions , (AskSteveFBResult result)=>{
 								
 								if(!string.IsNullOrEmpty(result.Error)){
 									NorviviaDebugger.DebugLog("login error:" + result.Error, this, "OnFacebook");
 									NorviviaDebugger.DebugLog(result.Error, this, "OnFacebook");
 									AlertController.Instance.Alert("oops..something went wrong!", OnCancelFacebook);
-								}else if(AskLorvezaFacebook.IsLoggedIn){
-									NorviviaDebugger.DebugLog("AskLorvezaFacebook.IsLoggedIn:" + AskLorvezaFacebook.IsLoggedIn, this, "OnFacebook");
+								}else if(AskSteveFacebook.IsLoggedIn){
+									NorviviaDebugger.DebugLog("AskSteveFacebook.IsLoggedIn:" + AskSteveFacebook.IsLoggedIn, this, "OnFacebook");
 									GetFacebookProfile();
 								}else{
 									if(result != null)
@@ -490,7 +490,7 @@ public partial class UIController : MonoBehaviour
 									if(!string.IsNullOrEmpty(result.Text))
 										NorviviaDebugger.DebugLog(result.Text, this, "OnFacebook");
 
-									NorviviaDebugger.DebugLog("AskLorvezaFacebook.IsLoggedIn:" + AskLorvezaFacebook.IsLoggedIn, this, "OnFacebook");
+									NorviviaDebugger.DebugLog("AskSteveFacebook.IsLoggedIn:" + AskSteveFacebook.IsLoggedIn, this, "OnFacebook");
 
 									AlertController.Instance.Alert("You have canceled facebook login", OnCancelFacebook);
 								}
@@ -509,7 +509,7 @@ public partial class UIController : MonoBehaviour
 
 	void GetFacebookProfile()
 	{
-		AskLorvezaFacebook.GetMe((data)=>{
+		AskSteveFacebook.GetMe((data)=>{
 			
 			string firstname = data["first_name"].ToString();
 			string lastname = data["last_name"].ToString();
@@ -548,7 +548,7 @@ public partial class UIController : MonoBehaviour
 
 			if(s.Response() != null){
 
-				AskLorvezaFacebook.GetProfilePic(200, 200, (Texture2D tex, string error)=>{
+				AskSteveFacebook.GetProfilePic(200, 200, (Texture2D tex, string error)=>{
 					if(string.IsNullOrEmpty(error) && tex != null)
 					{
 						User.current = (ASUserObject)s.Response();
@@ -621,7 +621,7 @@ public partial class UIController : MonoBehaviour
 			fadeBlackBackground.gameObject.SetActive(false);
 			Game.Manager.OnLogin(true);
 
-			AskLorvezaHelp.Manager.Login(((UserObject)User.current).id, User.current.username, User.current.email);
+			AskSteveHelp.Manager.Login(((UserObject)User.current).id, User.current.username, User.current.email);
 		}, "oncomplete");
 	}
 }

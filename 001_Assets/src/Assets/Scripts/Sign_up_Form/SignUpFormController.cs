@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using AskSteve;
-using Game;
+using static Game;
 
 public class SignUpFormController : SelectableGroup, ITweenableGroup {
 

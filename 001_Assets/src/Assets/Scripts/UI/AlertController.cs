@@ -253,8 +253,8 @@ public class AlertController : SelectableGroup, ITweenableGroup {
 					this.onDoneAlert = onButtonPress;
 
 					ParticleExtension.PlayParticle(this, "Cash");
-					AlertInititalMoCash(TelbeZa.User.current.intialCash);
-					Game.Manager.MoCash = TelbeZa.User.current.intialCash;
+					AlertInititalMoCash(AskSteve.User.current.intialCash);
+					Game.Manager.MoCash = AskSteve.User.current.intialCash;
 				}
 			}else {
 				Debug.Log(w.error);
@@ -705,7 +705,7 @@ public class AlertController : SelectableGroup, ITweenableGroup {
 					
 					UIController.Instance.OnLoading();
 
-					TelbeZaAds.Manager.AdUnlock(this.categoryToUnlock, (success, error) => {
+					AskSteveAds.Manager.AdUnlock(this.categoryToUnlock, (success, error) => {
 
 						UIController.Instance.OffLoading();
 

@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Norvivia.Native;
-using TelbeZa;
+using AskSteve;
 
 public class UserProfileController : SelectableGroup, ITweenableGroup {
 

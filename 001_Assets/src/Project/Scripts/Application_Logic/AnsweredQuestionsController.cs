@@ -44,7 +44,7 @@ public class AnsweredQuestionsController : SelectableGroup, ITweenableGroup, ILi
 	public void LoadList(string id, Action<bool, string> callback){
 		if (string.IsNullOrEmpty(id)) {
 			id = string.Empty;
-			if(AskLorveza.User.current.questionsAnswered == 0){
+			if(AskSteve.User.current.questionsAnswered == 0){
 				return;
 			}
 		}

@@ -132,7 +132,7 @@ public class FollowingPanelController : SelectableGroup, ITweenableGroup, IListi
 			var list = randomUser.listUserObject;
 			if(!followingPaginatedList.ContainsKey(pagination.currentPage))
 				followingPaginatedList.Add (pagination.currentPage, randomUser);
-			foreach (ASUserObject user in list) 
+			foreach (ASFriendObject user in list) 
 			{
 				NorviviaDebugger.DebugLog ("=====================", this, "LoadList");
 				NorviviaDebugger.DebugLog (user.id, this, "LoadList");
@@ -248,7 +248,7 @@ public class FollowingPanelController : SelectableGroup, ITweenableGroup, IListi
 					pagination = randomUser.paginate;
 					NorviviaDebugger.DebugLog ("page:" + pagination.currentPage, this, "SearchUsers");
 					var list = randomUser.listUserObject;
-					foreach(ASUserObject user in list) 
+					foreach(ASFriendObject user in list) 
 					{
 						NorviviaDebugger.DebugLog("=====================", this, "SearchUsers");
 						NorviviaDebugger.DebugLog(user.id, this, "SearchUsers");

@@ -304,7 +304,7 @@ public class AnswerController : TweenRectPosition {
 
 			eventParams.Add("questionType", questionType);
 			eventParams.Add("topic", this.questionModel.category.category);
-			eventParams.Add("user", ((UserObject)AskLorveza.User.current).id);
+			eventParams.Add("user", ((UserObject)AskSteve.User.current).id);
 			DeltaDnaHandler.Instance.RecordEvent("onAnswerQuestion", eventParams);
 		}
 	}

@@ -347,7 +347,7 @@ public partial class UIController : MonoBehaviour
         }; // end of loadStats
 
         AnswersCountManager.LoadAnswerStats(questionModel.id.ToString(), loadStats);
-        LoadingProcess();
+        OnLoading();
     }
 
     private void ShowSavedQuestionsQuestionPanel(CategoryProperty category, QuestionModel questionModel)
@@ -456,62 +456,42 @@ public partial class UIController : MonoBehaviour
         };
     } // end of ShowProfile()
 
+    /// <summary>
+    /// from a listing, transition to the profile of another user
+    /// </summary>
+    public void OnOtherUserProfile(string id)
+    {
+        if (inTransition || state == UIState.OnOtherProfile) return;
+
+        SelectableGroup selectableList = null;
+        switch (state)
+        {
+            case UIState.OnFollowings: selectableList = this.Group<FollowingPanelController>("Followings"); break;
+            case UIState.OnFollowers: selectableList = this.Group<FollowerPanelController>("Followers"); break;
+            case UIState.OnUserSearch: selectableList = this.Group<SearchPanelController>("SearchPanel"); break;
+            case UIState.OnFriendsList: selectableList = this.Group<FBFriendsList>("FriendsList"); break;
+            case UIState.OnCreatedQuestions: selectableList = this.Group<CreatedQuestionsController>("CreatedQuestions"); break;
+            case UIState.OnAnsweredQuestion: selectableList = this.Group<AnsweredQuestionsController>("AnsweredQuestions"); break;
+            case UIState.OnFeed: InboxToOtherUserProfile(id); return;
+            default: return;
+        }
+
+        nextState = UIState.OnOtherProfile;
+        inTransition = true;
+        selectableList.DisableObjects();
+        this.Group<OtherUserProfile>("OtherProfile").gameObject.SetActive(true);
+        this.Group<OtherUserProfile>("OtherProfile").DisableObjects();
+        this.Group<OtherUserProfile>("OtherProfile").LoadProfile(id, ShowProfile(id, selectableList, this.Group<OtherUserProfile>("OtherProfile"), avatarController.PlayReverse));
+    } // end of OnOtherUserProfile()
 
     /// <summary>
-    /// from the question panel, transition back to created questions panel
+    /// the categories could not be loaded: stay on the menu options
     /// </summary>
-    void BackToCreatedQuestions()
+    void BackToMenuOptions()
     {
-        backButton.PlayReverse(() =>
-        {
-            avatarController.PlayReverse(2, () =>
-            {
-                this.Group("Question").PlaySequenceReverse(() =>
-                {
-                    this.Group<CreatedQuestionsController>("CreatedQuestions").gameObject.SetActive(true);
-
-                    this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
-                    {
-                        this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
-                        {
-                            UpdateStateCallback();
-                            this.Group<QuestionController>("Question").gameObject.SetActive(false);
-                            this.Group<CategoryMenuController>("Categories").gameObject.SetActive(false);
-
-                            this.Group("CreatedQuestions").PlaySequence();
-                        });
-                    }, "onstart"); // end of Categories.groupCanvas.Play()
-                }); // end of Question.PlaySequenceReverse()
-            }); // end of avatarController.PlayReverse()
-        }, "oncomplete"); // end of backButton.PlayReverse()
-    } // end of BackToCreatedQuestions()
-
-    /// <summary>
-    /// from the question panel, transition back to saved questions panel
-    /// </summary>
-    void BackToSavedQuestions()
-    {
-        backButton.PlayReverse(() =>
-        {
-            avatarController.PlayReverse(2, () =>
-            {
-                this.Group<QuestionController>("Question").PlaySequenceReverse(() =>
-                {
-                    this.Group<SavedQuestionController>("SavedQuestion").gameObject.SetActive(true);
-
-                    this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
-                    {
-                        this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
-                        {
-                            UpdateStateCallback();
-                            this.Group<QuestionController>("Question").gameObject.SetActive(false);
-                            this.Group<CategoryMenuController>("Categories").gameObject.SetActive(false);
-
-                            this.Group("SavedQuestion").PlaySequence();
-                        });
-                    }, "onstart"); // end of Categories.groupCanvas.Play()
-                }); // end of Question.PlaySequenceReverse()
-            }); // end of avatarController.PlayReverse()
-        }, "oncomplete"); // end of backButton.PlayReverse()
-    } // end of BackToSavedQuestions()
+        nextState = UIState.None;
+        inTransition = false;
+        onBack = OnLetsGetStarted;
+        this.Group<MenuOptionsController>("MenuOptions").EnableObjects();
+    } // end of BackToMenuOptions()
 } // end of class UIController

@@ -74,7 +74,7 @@ public class QAController : SelectableGroup, ITweenableGroup {
 		
 		base.EnableObjects();
 
-		if (!AskLorveza.User.current.is_tutorial_done) {
+		if (!AskSteve.User.current.is_tutorial_done) {
 			mocashButton.GetComponent<Button> ().interactable = false;
 		} else {
 			mocashButton.GetComponent<Button> ().interactable = true;

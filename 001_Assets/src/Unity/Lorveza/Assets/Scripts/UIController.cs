@@ -1,5 +1,5 @@
-using AskLorveza;
-using Game;
+using AskSteve;
+using static Game;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -28,9 +28,9 @@ public partial class UIController : MonoBehaviour
 		{
 			if (hasConnection)
 			{
-				if (!AskLorvezaFacebook.IsLoggedIn)
+				if (!AskSteveFacebook.IsLoggedIn)
 				{
-					AskLorvezaFacebook.Login(Manager.facebookReadPermissions, delegate(AskLorvezaFBResult result)
+					AskSteveFacebook.Login(Manager.facebookReadPermissions, delegate(AskSteveFBResult result)
 					{
 						if (!string.IsNullOrEmpty(result.Error))
 						{
@@ -44,9 +44,9 @@ public partial class UIController : MonoBehaviour
 								((ISelectableGroup)this.Group("Followings")).EnableObjects();
 							});
 						}
-						else if (AskLorvezaFacebook.IsLoggedIn)
+						else if (AskSteveFacebook.IsLoggedIn)
 						{
-							AskLorvezaFacebook.GetMe(delegate(Dictionary<string, object> data)
+							AskSteveFacebook.GetMe(delegate(Dictionary<string, object> data)
 							{
 								string firstname = data["first_name"].ToString();
 								string lastname = data["last_name"].ToString();

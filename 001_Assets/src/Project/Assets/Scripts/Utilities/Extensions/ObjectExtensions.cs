@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class ObjectExtentions
 {
-    public static void Log(this Object context, System.Object message, bool onEditorOnly = true)
+    public static void Log(this Object context, System.Object message = null, bool onEditorOnly = true)
     {
         if (onEditorOnly)
         {

@@ -356,13 +356,13 @@ public class QuestionCreatorController : SelectableGroup, ITweenableGroup {
 			Debug.Log ("isCommentType:" + questionModel.isCommentType);
 
 			Debug.Log ("=========================================");
-			AskSteve.CategoryModel category = questionModel.category;
+			CategoryModel category = questionModel.category;
 			Debug.Log ("category id:" + category.id);
 			Debug.Log ("category name:" + category.category);
 			Debug.Log ("=========================================");
 
-			List<AskSteve.AnswerModel> answers = questionModel.answers;
-			foreach(AskSteve.AnswerModel answer in answers){
+			List<AnswerModel> answers = questionModel.answers;
+			foreach(AnswerModel answer in answers){
 				Debug.Log ("+++++++++++++++++++++++++++++++++++++++");
 				Debug.Log ("answer id:" + answer.id);
 				Debug.Log ("answer answer:" + answer.answer);

@@ -51,7 +51,7 @@ public class SavedQuestionController : SelectableGroup, ITweenableGroup {
 						Debug.Log(question.id);
 						Debug.Log(question.question);
 						question.isFavorite = true;
-						AskSteve.CategoryModel category = question.category;
+						CategoryModel category = question.category;
 
 						Debug.Log ("==========================================");
 						Debug.Log ("category_id:" + category.id);

@@ -5,6 +5,12 @@ public interface ITweenableGroup
 {
     string Key { get; }
 
+    GameObject gameObject { get; }
+
+    void EnableObjects() { (this as ISelectableGroup)?.EnableObjects(); }
+
+    void DisableObjects() { (this as ISelectableGroup)?.DisableObjects(); }
+
     void Play(int id);
 
     void Play(int id, GameObject eventReceiver, string callback);

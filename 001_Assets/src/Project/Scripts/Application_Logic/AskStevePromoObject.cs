@@ -2,16 +2,16 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class AskLorvezaPromoObject : NorviViaAdObject, INorviViaAdObject, INorviViaAd {
+public class AskStevePromoObject : NorviViaAdObject, INorviViaAdObject, INorviViaAd {
 	[SerializeField] private BaseTweenable adTweener = default(BaseTweenable);
 	[SerializeField] private BaseTweenable bgTweener = default(BaseTweenable);
 	public Image image;
 	public Sprite sprite;
 	[Range(0f, 1f)]public float randomValue;
-	private AskLorvezaPromotionController promotionController;
+	private AskStevePromotionController promotionController;
 
 	void Awake(){
-		promotionController = FindObjectOfType<AskLorvezaPromotionController>();
+		promotionController = FindObjectOfType<AskStevePromotionController>();
 	}
 
 	public void Initialize(string name, string link, string text, Sprite sprite){

@@ -1,0 +1,194 @@
+// The start: builds the scene Unity would load (JOBS.md 1.1, 1.5): the managers, the UI root with its Animator,
+// one child per panel key, and plain objects of the declared type in every serialized reference, as a scene file would.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Scene
+{
+    /// <summary>Every panel key the scripts look up, with the class the scene gives it.</summary>
+    public static readonly Dictionary<string, Type> Panels = new Dictionary<string, Type>
+    {
+        ["SignUpLogin"] = typeof(SignUpLoginController), ["SignUpForm"] = typeof(SignUpFormController),
+        ["LoginOptions"] = typeof(LoginOptionsController), ["LoginForm"] = typeof(LoginFormController),
+        ["ForgotPassword"] = typeof(ForgotPassword), ["ChangePassword"] = typeof(ChangePassword),
+        ["EditProfile"] = typeof(SignUpFormController), ["ProfilePicEditor"] = typeof(ProfilePicEditor),
+        ["LetsGetStarted"] = typeof(LetsGetStartedController), ["MenuOptions"] = typeof(MenuOptionsController),
+        ["Settings"] = typeof(SettingsController), ["Shop"] = typeof(ShopController),
+        ["Categories"] = typeof(CategoryMenuController), ["Question"] = typeof(QuestionController),
+        ["QA"] = typeof(QAController), ["QAResult"] = typeof(QAResultController),
+        ["CommentWall"] = typeof(CommentWallController), ["ProfilePopUp"] = typeof(UserPopUpController),
+        ["YourDilemma"] = typeof(YourDilemmaController), ["Question Creator"] = typeof(QuestionCreatorController),
+        ["MediaUploader"] = typeof(MediaUploadController), ["SavedQuestion"] = typeof(SavedQuestionController),
+        ["CreatedQuestions"] = typeof(CreatedQuestionsController), ["AnsweredQuestions"] = typeof(AnsweredQuestionsController),
+        ["UserProfile"] = typeof(UserProfileController), ["OtherProfile"] = typeof(OtherUserProfile),
+        ["FeedPanel"] = typeof(FeedController), ["SearchPanel"] = typeof(SearchPanelController),
+        ["Followers"] = typeof(FollowerPanelController), ["Followings"] = typeof(FollowingPanelController),
+        ["FriendsList"] = typeof(FBFriendsList),
+        ["FTUE-ChooseDisplayName"] = typeof(FTUEDisplayName), ["FTUE-StartTutorial"] = typeof(FTUETutorial),
+        ["FTUE-Tutorial1"] = typeof(FTUETutorial), ["FTUE-Tutorial3"] = typeof(FTUETutorial),
+        ["FTUE-Tutorial4"] = typeof(FTUETutorial), ["FTUE-Tutorial5"] = typeof(FTUETutorial),
+        ["FTUE-Tutorial6"] = typeof(FTUETutorial), ["FTUE-Tutorial7"] = typeof(FTUETutorial),
+        ["SplashScreen"] = typeof(SplashScreenController),
+    };
+
+    /// <summary>Prefab fields (instantiated by the scripts) and the component their prefab carries.</summary>
+    static readonly Dictionary<string, Type> Prefabs = new Dictionary<string, Type>
+    {
+        ["prefabUser"] = typeof(UserItemController), ["prefabMessage"] = typeof(MessageItemController),
+        ["prefabQuestion"] = typeof(QuestionItemController), ["commentPrefab"] = typeof(CommentController),
+        ["catgeoryItemPrefab"] = typeof(CategoryItemController), ["statControllerPrefab"] = typeof(StatController),
+        ["choicePrefab"] = typeof(AnswerController),
+    };
+
+    /// <summary>Scene values the scripts need beyond plain objects.</summary>
+    static readonly Dictionary<string, Func<object>> Values = new Dictionary<string, Func<object>>
+    {
+        ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
+        ["Game.targetFPS"] = () => 30,
+        ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
+        ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
+    };
+
+    static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
+    static GameObject current;
+    static Sprite blank;
+
+    public static GameObject Root { get; private set; }
+
+    /// <summary>Builds the scene; every Awake runs before the first frame, as Unity loads a scene.</summary>
+    public static void Load()
+    {
+        shared.Clear();
+        blank = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f), 100f);
+
+        var game = new GameObject("GameManager");
+        game.SetActive(false);
+        shared[typeof(Game)] = game.AddComponent<Game>();
+        game.AddComponent<RequestRefreshTokenController>();
+        var iap = new GameObject("IAPManager");
+        iap.SetActive(false);
+        shared[typeof(IAP)] = iap.AddComponent<IAP>();
+        ((IAP)shared[typeof(IAP)]).debug = false;
+
+        Root = new GameObject("UI");
+        Root.SetActive(false);
+        shared[typeof(UIController)] = Root.AddComponent<UIController>();
+        var anim = Root.AddComponent<Animator>();
+        anim.clipEvents.Add("UpdateStateCallback");
+        shared[typeof(Animator)] = anim;
+        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController) })
+            shared[type] = Child(Root, type.Name, type);
+        foreach (var panel in Panels)
+        {
+            var c = Child(Root, panel.Key, panel.Value);
+            Serialized.Set(c, "key", panel.Key);
+            if (!shared.ContainsKey(panel.Value)) shared[panel.Value] = c;
+        }
+        Serialized.Set(shared[typeof(SteveAvatarController)], "key", "Avatar");
+        foreach (var c in shared.Values.Distinct().ToList()) Fill(c, 0);
+        foreach (var c in Root.GetComponentsInChildren<TweenableGroup>(true).Where(g => !shared.ContainsValue(g))) Fill(c, 0);
+        foreach (var c in Root.GetComponentsInChildren<SelectableGroup>(true)) c.gameObject.SetActive(false);
+        shared[typeof(SplashScreenController)].gameObject.SetActive(true);
+
+        game.SetActive(true);
+        iap.SetActive(true);
+        Root.SetActive(true);
+    }
+
+    static IAPItems Item(int id, string androidId, int value, float price)
+    {
+        var item = new IAPItems();
+        Serialized.Set(item, "id", id);
+        Serialized.Set(item, "androidId", androidId);
+        Serialized.Set(item, "name", value + " CA$H");
+        Serialized.Set(item, "value", value);
+        Serialized.Set(item, "price", price);
+        return item;
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component => (T)Child(parent, name, typeof(T));
+
+    static Component Child(GameObject parent, string name, Type type)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        if (type == typeof(BaseTweenable)) type = typeof(TweenCanvasGroupAlpha);
+        for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Tweenable<,>))
+            {
+                var needs = t.GetGenericArguments()[1];
+                if (!needs.IsAssignableFrom(typeof(RectTransform))) go.AddComponent(needs);
+                if (t.GetGenericArguments()[0] == typeof(float)) { var c = go.AddComponent(type); Serialized.Set(c, "to", 1f); Serialized.Set(c, "time", 0.1f); return c; }
+            }
+        var component = go.AddComponent(type);
+        if (component is BaseTweenable) Serialized.Set(component, "time", 0.1f);
+        return component;
+    }
+
+    /// <summary>Fills the serialized fields left empty with plain objects of their declared type.</summary>
+    static void Fill(object target, int depth)
+    {
+        for (var t = target.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                object value = f.GetValue(target);
+                if (value is Array a ? a.Length > 0 : value != null && !(value is string)) continue;
+                current = (target as Component)?.gameObject;
+                object made = Values.TryGetValue(t.Name + "." + f.Name, out var v) ? v() : Make(f.FieldType, f.Name, target as Component, depth);
+                if (made != null) f.SetValue(target, made);
+            }
+    }
+
+    static object Make(Type type, string name, Component owner, int depth)
+    {
+        if (type == typeof(string)) return "";
+        if (type == typeof(Sprite)) return blank;
+        if (type == typeof(Texture2D) || type == typeof(Texture)) return blank.texture;
+        if (owner == null || depth > 2) return null;
+        if (type == typeof(GameObject))
+        {
+            if (Prefabs.TryGetValue(name, out var prefabType)) return Prefab(name, prefabType);
+            var go = new GameObject(name);
+            go.transform.SetParent(owner.transform);
+            return go;
+        }
+        if (typeof(Component).IsAssignableFrom(type))
+        {
+            if (shared.TryGetValue(type, out var found)) return found;
+            if (type.IsAbstract && type != typeof(BaseTweenable) && type != typeof(Graphic)) return null;
+            var c = Child(owner.gameObject, name, type == typeof(Graphic) ? typeof(Image) : type);
+            Fill(c, depth + 1);
+            return c;
+        }
+        if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && name != "tweenable")
+        {
+            var array = Array.CreateInstance(type.GetElementType(), 4);
+            for (int i = 0; i < array.Length; i++) array.SetValue(Make(type.GetElementType(), name + i, owner, depth), i);
+            return array;
+        }
+        if (name == "tweenable" && owner is TweenableGroup)
+            return Enumerable.Range(0, 3).Select(i => (BaseTweenable)Make(typeof(BaseTweenable), "tween" + i, owner, depth)).ToArray();
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+        if (type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && type.Assembly == typeof(Game).Assembly)
+        {
+            object o = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : RuntimeHelpers.GetUninitializedObject(type);
+            return o;
+        }
+        return null;
+    }
+
+    static GameObject Prefab(string name, Type type)
+    {
+        var go = new GameObject(name);
+        Resources.Register("Prefabs/" + name, go);
+        Fill(go.AddComponent(type), 1);
+        return go;
+    }
+}
