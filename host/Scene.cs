@@ -128,6 +128,7 @@ public static class Scene
             }
         var component = go.AddComponent(type);
         if (component is BaseTweenable) Serialized.Set(component, "time", 0.1f);
+        if (component is ScrollRect scroll) scroll.horizontalScrollbar = Child<Scrollbar>(go, "scrollbar");
         return component;
     }
 
@@ -137,9 +138,9 @@ public static class Scene
         for (var t = target.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                 object value = f.GetValue(target);
-                if (value is Array a ? a.Length > 0 : value != null && !(value is string)) continue;
+                if (value is Array a ? a.Length > 0 : value != null) continue;
                 current = (target as Component)?.gameObject;
                 object made = Values.TryGetValue(t.Name + "." + f.Name, out var v) ? v() : Make(f.FieldType, f.Name, target as Component, depth);
                 if (made != null) f.SetValue(target, made);
@@ -175,6 +176,7 @@ public static class Scene
         }
         if (name == "tweenable" && owner is TweenableGroup)
             return Enumerable.Range(0, 3).Select(i => (BaseTweenable)Make(typeof(BaseTweenable), "tween" + i, owner, depth)).ToArray();
+        if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
         if (type.IsClass && type.IsDefined(typeof(SerializableAttribute)) && type.Assembly == typeof(Game).Assembly)
         {

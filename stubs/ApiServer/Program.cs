@@ -159,6 +159,8 @@ namespace ApiServer
                 await http.Response.Body.WriteAsync(m.Bytes);
                 return;
             }
+            // The root answers the app's internet reachability check (outside hosts are pointed here).
+            if (method == "GET" && segs.Length == 0) { await http.Response.WriteAsJsonAsync(new { message = "OK" }); return; }
             int status = 200;
             JsonNode body;
             try

@@ -96,6 +96,15 @@ namespace UnityEngine
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
         public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
 
+        // No network here but this machine: a URL of an outside host is sent to ASKSTEVE_INTERNET_URL (a server on this machine).
+        static string Route(string url)
+        {
+            var uri = new Uri(url);
+            if (uri.IsLoopback) return url;
+            var local = new Uri(Environment.GetEnvironmentVariable("ASKSTEVE_INTERNET_URL") ?? Environment.GetEnvironmentVariable("ASKSTEVE_API_URL") ?? "http://localhost:5080/");
+            return new Uri(local, uri.PathAndQuery).ToString();
+        }
+
         async Task Fetch(byte[] postData, Dictionary<string, string> sendHeaders)
         {
             try
@@ -107,7 +116,7 @@ namespace UnityEngine
                     else failure = "Couldn't open file " + path;
                     return;
                 }
-                using (var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url))
+                using (var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, Route(url)))
                 {
                     if (postData != null)
                     {
