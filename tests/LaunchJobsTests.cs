@@ -1,0 +1,32 @@
+using AskSteve;
+using Xunit;
+
+/// <summary>J1-J13: launch, sign-up, log-in, first run, log-out, exit.</summary>
+public class LaunchJobsTests
+{
+    /// <summary>Signs up and logs in by e-mail the way the user does (J4, J5).</summary>
+    public static string SignUpAndLogIn(string username)
+    {
+        string email = App.NewEmail();
+        App.Press("UIController.OnSignUp",
+            "SignUpFormController.UpdateUserName " + username, "SignUpFormController.UpdatePassword secret",
+            "SignUpFormController.UpdateEmail " + email, "SignUpFormController.UpdateDisplayName " + username,
+            "SignUpFormController.UpdateMonth 01", "SignUpFormController.UpdateDay 02", "SignUpFormController.UpdateYear 1990",
+            "SignUpFormController.ChooseMale True", "SignUpFormController.Submit", "AlertController.Close",
+            "LoginFormController.UpdateEmail " + email, "LoginFormController.UpdatePassword secret", "LoginFormController.Submit");
+        return email;
+    }
+
+    [Fact]
+    public void J1_LaunchLoggedOutShowsIntroAndASavedLogInRestoresTheProfile()
+    {
+        App.Launch();
+        Assert.Equal(UIState.Intro, App.State);
+
+        string email = SignUpAndLogIn("restorer");
+        App.Restart();
+        Assert.Equal(UIState.LetsGetStarted, App.State);
+        Assert.Equal(email, User.current.email);
+        Assert.Equal(App.ServerUser(email).Id.ToString(), User.current.id);
+    }
+}
