@@ -52,6 +52,7 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
+        ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -75,6 +76,7 @@ public static class Scene
         iap.SetActive(false);
         shared[typeof(IAP)] = iap.AddComponent<IAP>();
         ((IAP)shared[typeof(IAP)]).debug = false;
+        new GameObject("DeltaDnaHandler").AddComponent<DeltaDnaHandler>();
 
         Root = new GameObject("UI");
         Root.SetActive(false);
