@@ -52,6 +52,11 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
+        ["UIController.backButton"] = () => { var b = Child<TweenCanvasGroupAlpha>(current, "backButton"); b.gameObject.AddComponent<Button>(); Fill(b, 1); return b; },
+        ["LetsGetStartedController.buttons"] = () => Children(4, "button"),
+        ["MenuOptionsController.buttons"] = () => Children(4, "button"),
+        ["YourDilemmaController.buttons"] = () => Children(4, "button"),
+        ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
         ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
@@ -113,6 +118,14 @@ public static class Scene
         Serialized.Set(item, "price", price);
         return item;
     }
+
+    /// <summary>Buttons a tutorial dim lifts one of (siblings of the panel's dim object).</summary>
+    static GameObject[] Children(int count, string name) => Enumerable.Range(0, count).Select(i =>
+    {
+        var go = new GameObject(name + i);
+        go.transform.SetParent(current.transform);
+        return go;
+    }).ToArray();
 
     static T Child<T>(GameObject parent, string name) where T : Component => (T)Child(parent, name, typeof(T));
 

@@ -20,6 +20,28 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
+            // as ShopToCategories brings the categories in
+            backButton.PlayReverse(() =>
+            {
+                this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+                this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
+                this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
+                {
+                    this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
+                    {
+                        backButton.Play(() =>
+                        {
+                            this.Group<CategoryMenuController>("Categories").EnableObjects();
+                            this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
+                            UpdateStateCallback();
+                            if (User.current.is_tutorial_done)
+                            {
+                                onBack = OnMenuOptions;
+                            }
+                        });
+                    });
+                }, "onstart");
+            });
         };
 
         this.Group<LetsGetStartedController>("LetsGetStarted").gameObject.SetActive(false);
@@ -215,6 +237,32 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
+            // SteveCategoriesToYourDilemma the other way round
+            backButton.PlayReverse(() =>
+            {
+                this.Group<YourDilemmaController>("YourDilemma").PlaySequenceReverse(() =>
+                {
+                    this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(false);
+                });
+                this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+                this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
+                this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
+                {
+                    this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
+                    {
+                        backButton.Play(() =>
+                        {
+                            this.Group<CategoryMenuController>("Categories").EnableObjects();
+                            this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
+                            UpdateStateCallback();
+                            if (User.current.is_tutorial_done)
+                            {
+                                onBack = OnYourDilemma;
+                            }
+                        });
+                    });
+                }, "onstart");
+            });
         };
 
         if (!User.current.is_tutorial_done)
@@ -623,6 +671,19 @@ public partial class UIController : MonoBehaviour
                 this.Group<MenuOptionsController>("MenuOptions").DisableObjects();
                 System.Action animateToYourDilemma = () =>
                 {
+                    // as SteveCategoriesToYourDilemma brings the chooser in; UpdateState shows FTUE-Tutorial6 in the tutorial
+                    backButton.PlayReverse(() =>
+                    {
+                        this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(true);
+                        this.Group<YourDilemmaController>("YourDilemma").DisableObjects();
+                        this.Group<YourDilemmaController>("YourDilemma").PlaySequence(() =>
+                        {
+                            backButton.Play(() =>
+                            {
+                                UpdateState("YourDilemma", null);
+                            });
+                        });
+                    });
                 };
 
                 if (!User.current.is_tutorial_done)

@@ -760,11 +760,12 @@ namespace AskSteve
 				}
 			successResponse.SetResponse (tokenModel);
 
-			if (success != null) {
+			if (errorResponse.Response () != null) {
+				if(error != null){
+					error(errorResponse);
+				}
+			} else if (success != null) {
 				success (successResponse);
-			}
-			if(error != null){
-				error(errorResponse);
 			}
 			CoroutineSurrogate.StopCoroutine (_LoginWithTwitter(dictionaryObjects));
 		}
