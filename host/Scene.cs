@@ -56,7 +56,6 @@ public static class Scene
         ["LetsGetStartedController.buttons"] = () => Children(4, "button"),
         ["MenuOptionsController.buttons"] = () => Children(4, "button"),
         ["YourDilemmaController.buttons"] = () => Children(4, "button"),
-        ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
         ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
