@@ -56,6 +56,7 @@ public static class Scene
         ["LetsGetStartedController.buttons"] = () => Children(4, "button"),
         ["MenuOptionsController.buttons"] = () => Children(4, "button"),
         ["YourDilemmaController.buttons"] = () => Children(4, "button"),
+        ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },
         ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
@@ -88,7 +89,7 @@ public static class Scene
         var anim = Root.AddComponent<Animator>();
         anim.clipEvents.Add("UpdateStateCallback");
         shared[typeof(Animator)] = anim;
-        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController) })
+        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController), typeof(CalendarController) })
             shared[type] = Child(Root, type.Name, type);
         foreach (var panel in Panels)
         {

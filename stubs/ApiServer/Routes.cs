@@ -107,7 +107,7 @@ namespace ApiServer
             if (c.S.Users.Any(u => string.Equals(u.Username, username, StringComparison.OrdinalIgnoreCase))) throw Fail("The username has already been taken.");
             string birthday = Store.NormBirthday(c.P("birthday"));
             if (birthday == null) throw Fail("The birthday must be a date (MM/DD/YYYY).");
-            var u2 = c.S.NewUser(email, username, c.P("gender"), birthday, username);
+            var u2 = c.S.NewUser(email, username, c.P("gender"), birthday, c.P("display_name") ?? username);
             c.S.SetPassword(u2, password);
             var o = Tokens(c.S.IssueToken(u2));
             o["message"] = "Registration successful! You can now log in.";

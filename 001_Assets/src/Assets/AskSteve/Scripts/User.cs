@@ -195,7 +195,7 @@ namespace AskSteve
 		}
 
 
-		public static void SignUpViaEmail(string email, string username, string password, string gender, string birthdate, System.Action<IApiSuccess> successCallback, System.Action<IApiError> errorCallback){
+		public static void SignUpViaEmail(string email, string username, string password, string gender, string birthdate, string displayName, System.Action<IApiSuccess> successCallback, System.Action<IApiError> errorCallback){
 			Init ();	
 			Dictionary<string, string> param = new Dictionary<string, string>();
 			param.Add("email", email);
@@ -203,6 +203,7 @@ namespace AskSteve
 			param.Add("password", password);
 			param.Add("gender", gender);
 			param.Add("birthday", birthdate);
+			param.Add("display_name", displayName);
 
 			Dictionary<string, object> dictionaryObjects = new Dictionary<string, object> ();
 			dictionaryObjects.Add ("endpoint", Endpoints.Instance.register);

@@ -310,7 +310,10 @@ public class SignUpFormController : SelectableGroup, ITweenableGroup {
       Manager.UpdateLoginStatus(false);
     }
     else {
-      birthdate = month + "/" + day + "/" + year;
+      //a date picked in the calendar stands unless the fields were filled
+      if (!string.IsNullOrEmpty(month + day + year)) {
+        birthdate = month + "/" + day + "/" + year;
+      }
 
       User.SignUpViaEmail(
         email,
@@ -318,6 +321,7 @@ public class SignUpFormController : SelectableGroup, ITweenableGroup {
         password,
         gender,
         birthdate,
+        displayName,
         Success,
         Error
       );
