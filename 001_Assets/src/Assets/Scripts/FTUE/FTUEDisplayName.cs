@@ -51,6 +51,9 @@ public class FTUEDisplayName : SelectableGroup, ITweenableGroup {
 
 					WWWExt wwwExt = new WWWExt(URL, postData, (WWW w) => {
 						if(string.IsNullOrEmpty(w.error)){
+							//the profile cache shows the chosen name too
+							AskSteve.User.current.displayName = displayName;
+							AskSteve.User.SaveProfile();
 							UIController.Instance.OffLoading();
 							PlaySequenceReverse(()=>{
 

@@ -1,0 +1,269 @@
+using System;
+using System.Reflection;
+using AskSteve;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>J2-J13: forced update, token refresh, sign-up, log-in (e-mail, Facebook, Twitter), first run, log-out, exit.</summary>
+public class AccountJobsTests
+{
+    static object Field(object owner, string name) =>
+        owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+
+    /// <summary>The text of an alert label ("alertMessageLabel" is the plain alert's message).</summary>
+    static string AlertText(string label = "alertMessageLabel") => ((Text)Field(AlertController.Instance, label)).text;
+
+    static bool PopUpShown(AlertType type) =>
+        AlertController.Instance.gameObject.activeSelf && ((TweenableObjectsController[])Field(AlertController.Instance, "alertPopUp"))[(int)type].gameObject.activeSelf;
+
+    static bool Shown(string key) => UIController.Instance.Group<MonoBehaviour>(key).gameObject.activeSelf;
+
+    static ApiServer.User ServerUser(Predicate<ApiServer.User> match)
+    {
+        lock (App.Server.Store.Sync) return App.Server.Store.Users.Find(match);
+    }
+
+    /// <summary>An account made on the server (as a sign-up leaves it), not yet logged in on the phone.</summary>
+    static string Account(string displayName = null)
+    {
+        string email = App.NewEmail();
+        lock (App.Server.Store.Sync)
+        {
+            var user = App.Server.Store.NewUser(email, email.Split('@')[0], "", "", displayName);
+            App.Server.Store.SetPassword(user, "secret");
+            if (displayName == "") user.DisplayName = "";
+        }
+        return email;
+    }
+
+    /// <summary>From Intro through "Log in" and "E-mail" to the e-mail log-in form, then logs in (J5's route).</summary>
+    static void LogIn(string email, string password = "secret") =>
+        App.Press("UIController.OnLogin", "UIController.OnEmail", "SignUpLoginController.OnLogin",
+            "LoginFormController.UpdateEmail " + email, "LoginFormController.UpdatePassword " + password, "LoginFormController.Submit");
+
+    [Fact]
+    public void J2_AnAppOlderThanTheServerAcceptsAsksForTheUpdateAndOpensTheStorePage()
+    {
+        App.Server.MinAppVersion = "99.0";
+        try
+        {
+            App.Launch();
+            Assert.Equal("Please update your app!", AlertText());
+            Assert.NotEqual(UIState.Intro, App.State);
+
+            App.Press("AlertController.Close");
+            Assert.Equal("market://details?id=" + Application.identifier, Application.LastOpenedURL);
+        }
+        finally { App.Server.MinAppVersion = ""; }
+    }
+
+    [Fact]
+    public void J3_AnExpiredAccessTokenIsRefreshedSilentlyAtLaunch()
+    {
+        App.Launch();
+        string email = LaunchJobsTests.SignUpAndLogIn("expiring");
+        string expired = SecurePlayerPrefs.GetString("access_token");
+        lock (App.Server.Store.Sync) App.Server.Store.Tokens.Find(t => t.Access == expired).AccessExpires = DateTime.UtcNow.AddMinutes(-1);
+
+        App.Restart();
+        Assert.Equal(UIState.LetsGetStarted, App.State);
+        string renewed = SecurePlayerPrefs.GetString("access_token");
+        Assert.NotEqual(expired, renewed);
+        lock (App.Server.Store.Sync) Assert.Same(App.ServerUser(email), App.Server.Store.UserByAccessToken(renewed));
+    }
+
+    [Fact]
+    public void J4_SignUpByEmailShowsTheServerMessageThenTheLogInForm()
+    {
+        App.Launch();
+        string email = App.NewEmail();
+        App.Press("UIController.OnSignUp", "SignUpFormController.UpdateUserName " + email.Split('@')[0], "SignUpFormController.Submit");
+        Assert.Equal("Fill the password field", AlertText());
+
+        App.Press("AlertController.Close", "SignUpFormController.UpdatePassword secret", "SignUpFormController.UpdateEmail " + email,
+            "SignUpFormController.UpdateDisplayName Signy", "SignUpFormController.OpenCalendar", "CalendarController.Select 3/15/1990",
+            "SignUpFormController.Submit");
+        Assert.Equal("Registration successful! You can now log in.", AlertText());
+
+        App.Press("AlertController.Close");
+        Assert.Equal(UIState.Login, App.State);
+        Assert.True(Shown("LoginForm"));
+        var user = App.ServerUser(email);
+        Assert.Equal("Signy", user.DisplayName);
+        Assert.Equal("03/15/1990", user.Birthday);
+    }
+
+    [Fact]
+    public void J5_LogInByEmailShowsTheServerErrorForAWrongPasswordThenGoesHome()
+    {
+        string email = Account();
+        App.Launch();
+        LogIn(email, "wrong");
+        Assert.Equal("Invalid email or password.", AlertText());
+        Assert.Equal(UIState.Login, App.State);
+
+        App.Press("AlertController.Close", "LoginFormController.UpdatePassword secret", "LoginFormController.Submit");
+        Assert.Equal(UIState.LetsGetStarted, App.State);
+        Assert.Equal(App.ServerUser(email).Id.ToString(), User.current.id);
+        lock (App.Server.Store.Sync) Assert.Same(App.ServerUser(email), App.Server.Store.UserByAccessToken(SecurePlayerPrefs.GetString("access_token")));
+    }
+
+    [Fact]
+    public void J6_ForgotPasswordShowsTheServerMessageAndReturnsToTheLogInForm()
+    {
+        App.Launch();
+        App.Press("UIController.OnLogin", "UIController.OnEmail", "SignUpLoginController.OnLogin", "LoginFormController.OnForgotPassword");
+        Assert.True(Shown("ForgotPassword"));
+
+        App.Press("ForgotPassword.UpdateUserEmail " + Account(), "ForgotPassword.Submit");
+        Assert.Equal("Great! We've sent the instructions to your email. Go check it!", AlertText());
+
+        App.Press("AlertController.Close");
+        Assert.False(Shown("ForgotPassword"));
+        Assert.True(Shown("LoginForm"));
+    }
+
+    [Fact]
+    public void J7_LogInWithFacebookCreatesTheAccountAndUploadsThePicture()
+    {
+        string email = App.NewEmail(), facebookId = "1000" + DateTime.UtcNow.Ticks;
+        Environment.SetEnvironmentVariable("ASKSTEVE_FACEBOOK_USER", facebookId + "|Fay Book|" + email);
+        try
+        {
+            App.Launch();
+            App.Press("UIController.OnLogin", "UIController.OnFacebook");
+            Assert.Equal(UIState.LetsGetStarted, App.State);
+            var user = App.ServerUser(email);
+            Assert.Equal(facebookId, user.SocialId("facebook"));
+            Assert.Equal("Fay Book", user.DisplayName);
+            Assert.Equal(user.Id.ToString(), User.current.id);
+            Assert.False(string.IsNullOrEmpty(user.Picture));
+        }
+        finally { Environment.SetEnvironmentVariable("ASKSTEVE_FACEBOOK_USER", null); }
+    }
+
+    [Fact]
+    public void J8_LogInWithTwitterGoesHomeAndAServerErrorEndsAsAnError()
+    {
+        string twitterId = "2000" + DateTime.UtcNow.Ticks;
+        try
+        {
+            // the server refuses a log-in without a Twitter id: the error, back to the log-in options, no profile asked for
+            Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", "|nobody|No Body");
+            App.Launch();
+            App.Press("UIController.OnLogin");
+            lock (App.Log) App.Log.Clear();
+            App.Press("UIController.OnTwitter");
+            Assert.Equal("twitter id is required.", AlertText());
+            App.Press("AlertController.Close");
+            Assert.Equal(UIState.Login, App.State);
+            Assert.True(Shown("LoginOptions"));
+            Assert.False(App.Logged("401 Unauthorized"));
+
+            Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", twitterId + "|tweety" + twitterId + "|Tweety Bird");
+            App.Press("UIController.OnTwitter");
+            Assert.Equal(UIState.LetsGetStarted, App.State);
+            var user = ServerUser(u => u.SocialId("twitter") == twitterId);
+            Assert.Equal(user.Id.ToString(), User.current.id);
+            Assert.Equal("tweety" + twitterId, User.current.username);
+        }
+        finally { Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", null); }
+    }
+
+    [Fact]
+    public void J9_AFirstLogInWithoutADisplayNameAsksForOneAndShowsItAfterwards()
+    {
+        string email = Account("");
+        App.Launch();
+        LogIn(email);
+        Assert.True(Shown("FTUE-ChooseDisplayName"));
+
+        App.Press("FTUEDisplayName.Submit");
+        Assert.Equal("Display name is empty! Choose your display name to continue.", AlertText());
+
+        App.Press("AlertController.Close", "FTUEDisplayName.UpdateDisplayName Chosen", "FTUEDisplayName.Submit");
+        Assert.Equal(UIState.LetsGetStarted, App.State);
+        Assert.Equal("Chosen", App.ServerUser(email).DisplayName);
+        Assert.Equal("Chosen", User.current.displayName);
+    }
+
+    [Fact]
+    public void J10_TheTutorialOverlayAndVideoThenClosingItFinishesTheTutorialOnTheServer()
+    {
+        App.Launch();
+        string email = LaunchJobsTests.SignUpAndLogIn("learner");
+        App.Press("AlertController.Close");
+        Assert.True(Shown("FTUE-StartTutorial"));
+        Assert.Null(UIController.Instance.GetOnBackButtonCallback());
+
+        App.Press("UIController.PlayTutorial", "FTUETutorial.Close");
+        Assert.Equal(UIState.LetsGetStarted, App.State);
+        Assert.False(Shown("FTUE-StartTutorial"));
+        Assert.True(App.ServerUser(email).TutorialDone);
+        Assert.True(User.current.is_tutorial_done);
+        Assert.NotNull(UIController.Instance.GetOnBackButtonCallback());
+    }
+
+    [Fact]
+    public void J10_TheGuidedTutorialLeadsFromHomeThroughTheMenuToTheCategoriesWithTheBackKeyOff()
+    {
+        App.Launch();
+        string email = LaunchJobsTests.SignUpAndLogIn("guided");
+        App.Press("AlertController.Close", "UIController.OnMenuOptions");
+        Assert.Equal(UIState.MenuOptions, App.State);
+        Assert.True(Shown("FTUE-Tutorial1"));
+
+        App.Press("Escape", "UIController.OnStevesCategories", "Escape");
+        Assert.Equal(UIState.OnStevesCategories, App.State);
+        Assert.False(Shown("FTUE-Tutorial1"));
+        Assert.False(App.ServerUser(email).TutorialDone);
+    }
+
+    [Fact]
+    public void J11_TheWelcomeClaimAndTheDailyGiftAgreeWithTheServer()
+    {
+        App.Launch();
+        string email = LaunchJobsTests.SignUpAndLogIn("claimer");
+        Assert.True(PopUpShown(AlertType.InitialMoCash));
+        Assert.Equal("100", AlertText("alertInititalCashAmount"));
+        Assert.Equal(100, App.ServerUser(email).Mocash);
+        Assert.Equal(100, Game.Manager.MoCash);
+
+        App.Press("AlertController.Close", "FTUETutorial.Close");
+        App.Restart();
+        Assert.True(PopUpShown(AlertType.Reward));
+        Assert.Equal("50 CA$H", AlertText("alertRewardAmount"));
+        Assert.Equal(150, App.ServerUser(email).Mocash);
+        Assert.Equal(150, Game.Manager.MoCash);
+        Assert.Equal("150", UIController.Instance.Group<CategoryMenuController>("Categories").moCash.text);
+    }
+
+    [Fact]
+    public void J12_LogOutForgetsTheTokensAndTheProfileAndShowsIntro()
+    {
+        App.Launch();
+        LaunchJobsTests.SignUpAndLogIn("leaver");
+        App.Press("AlertController.Close", "FTUETutorial.Close", "Escape");
+        Assert.True(PopUpShown(AlertType.Logout));
+
+        App.Press("AlertController.OnYes");
+        Assert.Equal(UIState.Intro, App.State);
+        Assert.False(SecurePlayerPrefs.HasKey("access_token"));
+        Assert.False(SecurePlayerPrefs.HasKey("refresh_token"));
+        Assert.False(SecurePlayerPrefs.HasKey("current.id"));
+    }
+
+    [Fact]
+    public void J13_TheBackKeyOnIntroAsksThenQuits()
+    {
+        App.Launch();
+        App.Press("Escape");
+        Assert.True(PopUpShown(AlertType.ExitApp));
+        App.Press("AlertController.CloseExitPopup");
+        Assert.False(Engine.QuitRequested);
+
+        App.Press("Escape", "AlertController.Exit");
+        Assert.True(Engine.QuitRequested);
+    }
+}
