@@ -74,6 +74,23 @@ public class AccountJobsTests
     }
 
     [Fact]
+    public void J3_ATokenThatCannotBeRefreshedEndsAtIntroWithTheTokenGone()
+    {
+        App.Launch();
+        LaunchJobsTests.SignUpAndLogIn("lapsed");
+        string expired = SecurePlayerPrefs.GetString("access_token");
+        lock (App.Server.Store.Sync)
+        {
+            var token = App.Server.Store.Tokens.Find(t => t.Access == expired);
+            token.AccessExpires = token.RefreshExpires = DateTime.UtcNow.AddMinutes(-1);
+        }
+
+        App.Restart();
+        Assert.Equal(UIState.Intro, App.State);
+        Assert.False(SecurePlayerPrefs.HasKey("access_token"));
+    }
+
+    [Fact]
     public void J4_SignUpByEmailShowsTheServerMessageThenTheLogInForm()
     {
         App.Launch();
