@@ -119,7 +119,7 @@ public static class Scene
         return item;
     }
 
-    /// <summary>Buttons a tutorial dim lifts one of (siblings of the panel's dim object).</summary>
+    /// <summary>Plain child objects of the object being filled (the buttons a tutorial dim lifts one of, a hidden panel).</summary>
     static GameObject[] Children(int count, string name) => Enumerable.Range(0, count).Select(i =>
     {
         var go = new GameObject(name + i);

@@ -75,7 +75,7 @@ namespace ApiServer
                 if (string.IsNullOrEmpty(tok) && h != null && h.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) tok = h.Substring(7).Trim();
                 me = S.UserByAccessToken(tok);
                 // an expired (but issued) token is not a 401: the app answers other errors by refreshing it (J3)
-                if (me == null && S.Tokens.Exists(t => t.Access == tok)) throw new ApiException("The access token has expired.", 419, 419);
+                if (me == null && S.Tokens.Exists(t => t.Access == tok && t.AccessExpires < DateTime.UtcNow)) throw new ApiException("The access token has expired.", 419, 419);
                 if (me == null) throw new ApiException("access_denied", 401, 401);
                 return me;
             }
