@@ -225,6 +225,7 @@ public class AccountJobsTests
     [Fact]
     public void J10_TheGuidedTutorialLeadsFromHomeThroughTheMenuToTheCategoriesWithTheBackKeyOff()
     {
+        FTUETutorial.ftue_tutorialIndex = 1;   // as a fresh app process starts (the static outlives App.Launch)
         App.Launch();
         string email = LaunchJobsTests.SignUpAndLogIn("guided");
         App.Press("AlertController.Close", "UIController.OnMenuOptions");
