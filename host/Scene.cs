@@ -52,6 +52,12 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
+        ["UIController.backButton"] = () => { var b = Child<TweenCanvasGroupAlpha>(current, "backButton"); b.gameObject.AddComponent<Button>(); Fill(b, 1); return b; },
+        ["LetsGetStartedController.buttons"] = () => Children(4, "button"),
+        ["MenuOptionsController.buttons"] = () => Children(4, "button"),
+        ["YourDilemmaController.buttons"] = () => Children(4, "button"),
+        ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },
+        ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -75,6 +81,7 @@ public static class Scene
         iap.SetActive(false);
         shared[typeof(IAP)] = iap.AddComponent<IAP>();
         ((IAP)shared[typeof(IAP)]).debug = false;
+        new GameObject("DeltaDnaHandler").AddComponent<DeltaDnaHandler>();
 
         Root = new GameObject("UI");
         Root.SetActive(false);
@@ -82,7 +89,7 @@ public static class Scene
         var anim = Root.AddComponent<Animator>();
         anim.clipEvents.Add("UpdateStateCallback");
         shared[typeof(Animator)] = anim;
-        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController) })
+        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController), typeof(CalendarController) })
             shared[type] = Child(Root, type.Name, type);
         foreach (var panel in Panels)
         {
@@ -111,6 +118,14 @@ public static class Scene
         Serialized.Set(item, "price", price);
         return item;
     }
+
+    /// <summary>Plain child objects of the object being filled (the buttons a tutorial dim lifts one of, a hidden panel).</summary>
+    static GameObject[] Children(int count, string name) => Enumerable.Range(0, count).Select(i =>
+    {
+        var go = new GameObject(name + i);
+        go.transform.SetParent(current.transform);
+        return go;
+    }).ToArray();
 
     static T Child<T>(GameObject parent, string name) where T : Component => (T)Child(parent, name, typeof(T));
 
