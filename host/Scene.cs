@@ -58,6 +58,8 @@ public static class Scene
         ["YourDilemmaController.buttons"] = () => Children(4, "button"),
         ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },
         ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
+        ["AskStevePromotionController.promos"] = () => new List<AskStevePromoObject> { Promo(current) },
+        ["AlertController.earnMoCashMessage"] = () => "You earned [value] CA$H!",
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -127,6 +129,15 @@ public static class Scene
         return go;
     }).ToArray();
 
+    /// <summary>The promotion overlay, hidden until the promotion controller shows it.</summary>
+    static AskStevePromoObject Promo(GameObject parent)
+    {
+        var promo = Child<AskStevePromoObject>(parent, "promo");
+        Fill(promo, 1);
+        promo.gameObject.SetActive(false);
+        return promo;
+    }
+
     static T Child<T>(GameObject parent, string name) where T : Component => (T)Child(parent, name, typeof(T));
 
     static Component Child(GameObject parent, string name, Type type)
@@ -155,7 +166,7 @@ public static class Scene
             {
                 if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                 object value = f.GetValue(target);
-                if (value is Array a ? a.Length > 0 : value != null) continue;
+                if (value is ICollection a ? a.Count > 0 : value != null) continue;
                 current = (target as Component)?.gameObject;
                 object made = Values.TryGetValue(t.Name + "." + f.Name, out var v) ? v() : Make(f.FieldType, f.Name, target as Component, depth);
                 if (made != null) f.SetValue(target, made);

@@ -233,7 +233,9 @@ public partial class UIController : MonoBehaviour {
 	{
 		switch(state)
 		{
-			case UIState.OnProfile:
+			case UIState.OnProfile: case UIState.MenuOptions: case UIState.LetsGetStarted: case UIState.OnFeed:
+			case UIState.OnCreatedQuestions: case UIState.OnAnsweredQuestion: case UIState.OnUserSearch:
+			case UIState.OnFollowings: case UIState.OnFollowers: case UIState.OnFriendsList:
 				this.Group<ShopController>("Shop").Open();
 				break;
 			case UIState.OnStevesCategories: case UIState.OnAskQuestion: case UIState.OnAnswerQuestion: case UIState.OnSavedQuestions:

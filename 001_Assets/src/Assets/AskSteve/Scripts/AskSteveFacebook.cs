@@ -117,11 +117,13 @@ namespace AskSteve
 		}
 
 		/// <summary>
-		/// No app link opened the app here.
+		/// The app link that opened the app: none unless the setting ASKSTEVE_FACEBOOK_DEEPLINK or a test names one.
 		/// </summary>
+		public static string Deeplink = Environment.GetEnvironmentVariable("ASKSTEVE_FACEBOOK_DEEPLINK");
+
 		public static void GetDeeplink(Action<bool, string> callback){
 			if(callback != null){
-				callback(true, string.Empty);
+				callback(true, Deeplink ?? string.Empty);
 			}
 		}
 

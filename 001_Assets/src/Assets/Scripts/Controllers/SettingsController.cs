@@ -27,8 +27,9 @@ public class SettingsController : SelectableGroup {
 		sound.isOn = !Audio.Manager.muteBgm;
 		noti.isOn = Game.Manager.notificationsEnabled;
 
-		disabledSound.SetActive(Audio.Manager.muteBgm);
-		disabledNotification.SetActive(!Game.Manager.notificationsEnabled);
+		//the labels follow the toggles, as the toggles' value-changed events do
+		OnEnableSound(sound.isOn);
+		OnEnableNotification(noti.isOn);
 	}
 
 	public void OnEnableSound(bool on) {

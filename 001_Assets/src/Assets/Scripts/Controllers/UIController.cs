@@ -331,8 +331,8 @@ public partial class UIController : MonoBehaviour
 							newData.answers.Add(_answerModel);
 						}
 					}
-					OnLetsGetStartedToQuestion(newData);
 				}
+				OnLetsGetStartedToQuestion(newData);
 			}else{
 				NorviviaDebugger.DebugLog(w.error, this, "OnDeeplinkedQuestion");
 			}
@@ -352,6 +352,8 @@ public partial class UIController : MonoBehaviour
 		avatarController.PlayReverse(0, ()=>{
 				this.Group("LetsGetStarted").PlayAtOnce(()=>{
 					UpdateStateCallback();
+					onBack = OnStevesCategories;
+					this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
 
 					((QuestionController)this.Group("Question")).SetQuestion(questionModel);
 					((TweenableGroup)this.Group("LetsGetStarted")).gameObject.SetActive(false);

@@ -117,7 +117,7 @@ public partial class UIController : MonoBehaviour
         Game.Manager.OnLoggingIn += OnLoggingIn;
         AskSteveAds.Manager.OnConfirmed += OnVideoRewardConfirmed;
 
-        this.deepLink = PlayerPrefs.GetString("deep_Link", deepLink);
+        this.deepLink = PlayerPrefs.GetString("deepLink", deepLink);
 
 
     }
@@ -129,9 +129,9 @@ public partial class UIController : MonoBehaviour
         Game.Manager.OnLoggingIn -= OnLoggingIn;
         AskSteveAds.Manager.OnConfirmed -= OnVideoRewardConfirmed;
 
-        if (PlayerPrefs.HasKey("deep_Link"))
+        if (PlayerPrefs.HasKey("deepLink"))
         {
-            PlayerPrefs.DeleteKey("deep_Link");
+            PlayerPrefs.DeleteKey("deepLink");
         }
     }
 
