@@ -59,6 +59,22 @@ public class ShopJobsTests
     }
 
     [Fact]
+    public void J42_APaidPurchaseAfterTheAppReloadsIsCreditedOnce()
+    {
+        var me = Player("sj-buyer");
+        int before = MoCash(me);
+        Prime31.GoogleIAB.TestPaid = true;
+        try
+        {
+            App.Press("UIController.OnShop", "ShopController.SelectItem 1");
+            App.Restart();
+            App.Press("UIController.OnShop", "ShopController.SelectItem 1");
+        }
+        finally { Prime31.GoogleIAB.TestPaid = false; }
+        Assert.Equal(before + 2 * 1200, MoCash(me));
+    }
+
+    [Fact]
     public void J43_AWatchedVideoEarns50MoCashOnTheServerAndTheScreen()
     {
         var me = Player("sj-viewer");

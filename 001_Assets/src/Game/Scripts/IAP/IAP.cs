@@ -246,6 +246,7 @@ public class IAP : MonoBehaviour
                 if (inAppCallback != null)
                 {
                     inAppCallback(true, "Purchase succeed");
+                    inAppCallback = null;
                 }
             };
 
@@ -256,6 +257,7 @@ public class IAP : MonoBehaviour
                 if (inAppCallback != null)
                 {
                     inAppCallback(false, arg1);
+                    inAppCallback = null;
                 }
             };
 
