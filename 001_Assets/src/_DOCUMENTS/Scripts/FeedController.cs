@@ -245,7 +245,7 @@ public override void EnableObjects(){
 	{
 		loadNextPage = false;
 		nextPage = 1;
-		activities.Clear ();
+		messages.Clear ();
 		int childs = messageControllers.Count;
 		List<GameObject> controllers = new List<GameObject> ();
 		for (int i = 0; i < childs; i++) {

@@ -614,7 +614,7 @@ public abstract class TweenableGroup : MonoBehaviour, ITweenableGroup{
     {
         foreach(var tween in tweenable)
         {
-            tween.ResetTweener();
+            if (tween != null) tween.ResetTweener();   // a category menu not filled yet holds empty slots
         }
     }
     #endregion
