@@ -30,6 +30,7 @@ public static class Scene
         ["FeedPanel"] = typeof(FeedController), ["SearchPanel"] = typeof(SearchPanelController),
         ["Followers"] = typeof(FollowerPanelController), ["Followings"] = typeof(FollowingPanelController),
         ["FriendsList"] = typeof(FBFriendsList),
+        ["Calendar"] = typeof(CalendarController), ["GenderSelection"] = typeof(GenderSelection),
         ["FTUE-ChooseDisplayName"] = typeof(FTUEDisplayName), ["FTUE-StartTutorial"] = typeof(FTUETutorial),
         ["FTUE-Tutorial1"] = typeof(FTUETutorial), ["FTUE-Tutorial3"] = typeof(FTUETutorial),
         ["FTUE-Tutorial4"] = typeof(FTUETutorial), ["FTUE-Tutorial5"] = typeof(FTUETutorial),
@@ -52,6 +53,7 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
+        ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
