@@ -534,6 +534,7 @@ public class UserProfileController : SelectableGroup, ITweenableGroup {
 
 	public void CancelEdit(){
 		UIController.Instance.SetBackButtonToNull();
+		UpdateProfile();	//drops the picked values
 
 		editorButtons.PlaySequenceReverse(()=>{
 			editButton.Play(()=>{
@@ -664,6 +665,7 @@ public class UserProfileController : SelectableGroup, ITweenableGroup {
 			User.current.birthday = value;
 			currentBDAY = value;
 			UpdatePersonalDetailsUI();
+			OpenEditor();
 		});
 	}
 
@@ -672,6 +674,22 @@ public class UserProfileController : SelectableGroup, ITweenableGroup {
 			User.current.gender = value;
 			currentGender = value;
 			UpdatePersonalDetailsUI();
+			OpenEditor();
+		});
+	}
+
+	//a picked value brings in Save/Cancel (SaveInfo/CancelEdit), which hand the back button on again
+	void OpenEditor(){
+		if(editorButtons.gameObject.activeSelf){
+			return;
+		}
+		onBack = UIController.Instance.GetOnBackButtonCallback();
+		UIController.Instance.SetBackButtonToNull();
+		editButton.PlayReverse(()=>{
+			editorButtons.gameObject.SetActive(true);
+			editorButtons.PlaySequence(()=>{
+				UIController.Instance.SetBackButton(CancelEdit);
+			});
 		});
 	}
 	
