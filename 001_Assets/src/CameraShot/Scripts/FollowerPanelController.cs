@@ -72,6 +72,9 @@ public class FollowerPanelController : SelectableGroup, ITweenableGroup, IListin
 			if (string.IsNullOrEmpty (id)) {
 				id = string.Empty;
 			}
+			if (id != viewerID) {
+				ClearList ();	//the cached pages are another user's
+			}
 
 			System.Action<RandomUser> loadUsers = delegate (RandomUser randomUser){
 				if (nextPage == 1) {

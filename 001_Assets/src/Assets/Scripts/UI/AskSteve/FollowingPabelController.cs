@@ -109,6 +109,8 @@ public class FollowingPanelController : SelectableGroup, ITweenableGroup, IListi
 	{
 		if (string.IsNullOrEmpty (id)) 
 			id = string.Empty;
+		if (id != viewerID)
+			ClearList ();	//the cached pages are another user's
 		
 		field.text = string.Empty;
 		var tempId = viewerID;
