@@ -54,6 +54,8 @@ public static class Scene
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
         ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
+        ["AlertController.defaultMessagePanel"] = () => Hidden(new GameObject("defaultMessagePanel")),
+        ["FBFriendsList.pagination"] = () => new Paginate { currentPage = 1, perPage = 10 },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -112,6 +114,14 @@ public static class Scene
         Serialized.Set(item, "value", value);
         Serialized.Set(item, "price", price);
         return item;
+    }
+
+    /// <summary>A child of the object being filled that the scene keeps hidden until a script shows it.</summary>
+    static GameObject Hidden(GameObject go)
+    {
+        go.transform.SetParent(current.transform);
+        go.SetActive(false);
+        return go;
     }
 
     static T Child<T>(GameObject parent, string name) where T : Component => (T)Child(parent, name, typeof(T));

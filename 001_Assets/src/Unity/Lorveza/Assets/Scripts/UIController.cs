@@ -80,7 +80,9 @@ public partial class UIController : MonoBehaviour
 														NorviviaDebugger.DebugLog(w.text, this, "OnFBFriends");
 													}
 												});
-											}, false);
+												appRequest();
+											}, appRequest, false);
+											return;	// the list opens once the merge prompt is answered
 										}
 										else
 										{
@@ -91,6 +93,7 @@ public partial class UIController : MonoBehaviour
 									{
 										NorviviaDebugger.DebugLog("success.Response() = null", this, "OnFBFriends");
 									}
+									appRequest();
 								}, delegate(IApiError error)
 								{
 									if (error.Response() != null)
@@ -98,9 +101,9 @@ public partial class UIController : MonoBehaviour
 										OffLoading();
 										AlertController.Instance.Alert(error.Response().ToString());
 									}
+									appRequest();
 								});
 							});
-							appRequest();
 						}
 						else
 						{
