@@ -30,7 +30,7 @@ public static class Scene
         ["FeedPanel"] = typeof(FeedController), ["SearchPanel"] = typeof(SearchPanelController),
         ["Followers"] = typeof(FollowerPanelController), ["Followings"] = typeof(FollowingPanelController),
         ["FriendsList"] = typeof(FBFriendsList),
-        ["Calendar"] = typeof(CalendarController), ["GenderSelection"] = typeof(GenderSelection),
+        ["Calendar"] = typeof(CalendarController), ["GenderSelection"] = typeof(GenderSelection),   // pickers reached by Instance
         ["FTUE-ChooseDisplayName"] = typeof(FTUEDisplayName), ["FTUE-StartTutorial"] = typeof(FTUETutorial),
         ["FTUE-Tutorial1"] = typeof(FTUETutorial), ["FTUE-Tutorial3"] = typeof(FTUETutorial),
         ["FTUE-Tutorial4"] = typeof(FTUETutorial), ["FTUE-Tutorial5"] = typeof(FTUETutorial),
