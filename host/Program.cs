@@ -1,6 +1,7 @@
 // The start: does what Unity does when it opens the app: loads the scene and runs its frames. Each line on
 // standard input is a button press, "Component.Method [argument]", called on the active object holding that
-// component; "Escape" is the back key. The backend is found through ASKSTEVE_API_URL.
+// component; "Escape" is the back key; "Pick <file>" names the file the image picker hands back next.
+// The backend is found through ASKSTEVE_API_URL.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -30,6 +31,7 @@ public static class Program
     public static void Press(string line)
     {
         if (line == "Escape") { Engine.QueueKey(KeyCode.Escape); return; }
+        if (line.StartsWith("Pick ")) { ElicitIce.ImagePicker.NextPickedFile = line.Substring(5); return; }
         string[] parts = line.Split(new[] { ' ' }, 2);
         int dot = parts[0].LastIndexOf('.');
         Type type = typeof(Game).Assembly.GetTypes().FirstOrDefault(t => t.Name == parts[0].Substring(0, dot))
