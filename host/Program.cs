@@ -1,6 +1,7 @@
 // The start: does what Unity does when it opens the app: loads the scene and runs its frames. Each line on
 // standard input is a button press, "Component.Method [argument]", called on the active object holding that
-// component; "Escape" is the back key. The backend is found through ASKSTEVE_API_URL.
+// component; "Escape" is the back key; "Pick <file>" names the file the image picker hands back next.
+// The backend is found through ASKSTEVE_API_URL.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -30,16 +31,20 @@ public static class Program
     public static void Press(string line)
     {
         if (line == "Escape") { Engine.QueueKey(KeyCode.Escape); return; }
+        if (line.StartsWith("Pick ")) { ElicitIce.ImagePicker.NextPickedFile = line.Substring(5); return; }
         string[] parts = line.Split(new[] { ' ' }, 2);
         int dot = parts[0].LastIndexOf('.');
         Type type = typeof(Game).Assembly.GetTypes().FirstOrDefault(t => t.Name == parts[0].Substring(0, dot))
             ?? throw new ArgumentException("no component " + parts[0].Substring(0, dot));
         var target = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
         int count = parts.Length > 1 ? 1 : 0;
-        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-            .FirstOrDefault(m => m.Name == parts[0].Substring(dot + 1) && m.GetParameters().Count(p => !p.IsOptional) <= count && m.GetParameters().Length >= count)
+        var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+            .Where(m => m.Name == parts[0].Substring(dot + 1) && m.GetParameters().Length >= count).ToList();
+        MethodInfo method = methods.FirstOrDefault(m => m.GetParameters().Count(p => !p.IsOptional) <= count)
+            // no argument given: a lone string one is left empty, as a button's
+            ?? methods.FirstOrDefault(m => count == 0 && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string))
             ?? throw new ArgumentException("no method " + parts[0]);
-        object[] arguments = method.GetParameters().Select((p, i) => i < count ? Convert(parts[1], p.ParameterType) : p.DefaultValue).ToArray();
+        object[] arguments = method.GetParameters().Select((p, i) => i < count ? Convert(parts[1], p.ParameterType) : p.IsOptional ? p.DefaultValue : "").ToArray();
         method.Invoke(method.IsStatic ? null : target, arguments);
     }
 

@@ -30,6 +30,7 @@ public static class Scene
         ["FeedPanel"] = typeof(FeedController), ["SearchPanel"] = typeof(SearchPanelController),
         ["Followers"] = typeof(FollowerPanelController), ["Followings"] = typeof(FollowingPanelController),
         ["FriendsList"] = typeof(FBFriendsList),
+        ["Calendar"] = typeof(CalendarController), ["GenderSelection"] = typeof(GenderSelection),   // pickers reached by Instance
         ["FTUE-ChooseDisplayName"] = typeof(FTUEDisplayName), ["FTUE-StartTutorial"] = typeof(FTUETutorial),
         ["FTUE-Tutorial1"] = typeof(FTUETutorial), ["FTUE-Tutorial3"] = typeof(FTUETutorial),
         ["FTUE-Tutorial4"] = typeof(FTUETutorial), ["FTUE-Tutorial5"] = typeof(FTUETutorial),
@@ -60,6 +61,8 @@ public static class Scene
         ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AskStevePromotionController.promos"] = () => new List<AskStevePromoObject> { Promo(current) },
         ["AlertController.earnMoCashMessage"] = () => "You earned [value] CA$H!",
+        ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
+        ["FBFriendsList.pagination"] = () => new Paginate { currentPage = 1, perPage = 10 },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 

@@ -121,7 +121,7 @@ public class RequestTests
     {
         var me = LoggedIn("rqrandomlister");
         Send<RequestUserRandomListController>(r => { r.perPage = "10"; r.page = "1"; });
-        lock (S.Sync) Assert.True(App.Logged("randomUser.paginate.total:" + S.Users.Count(u => u.Id != me.Id)));
+        lock (S.Sync) Assert.True(App.Logged("randomUser.paginate.total:" + S.Users.Count(u => u.Id != me.Id && !u.Disabled)));
         Assert.False(App.Logged(me.Email));
     }
 
