@@ -52,6 +52,11 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
+        // the back arrow is a button (its interactable is switched during the tutorial)
+        ["UIController.backButton"] = () => { var b = Child(current, "backButton", typeof(TweenCanvasGroupAlpha)); b.gameObject.AddComponent<Button>(); return b; },
+        // a category tile is a button; its Animator's "Unlock" clip ends with the OnAnimatorCallback event; its lock icon starts hidden
+        ["CategoryItemController.animator"] = () => { current.AddComponent<Button>(); var a = current.AddComponent<Animator>(); a.clipEvents.Add("OnAnimatorCallback"); return a; },
+        ["CategoryItemController.lockIcon"] = () => { var go = new GameObject("lockIcon"); go.transform.SetParent(current.transform); go.SetActive(false); return go; },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -160,6 +165,13 @@ public static class Scene
             go.transform.SetParent(owner.transform);
             return go;
         }
+        if (typeof(Transform).IsAssignableFrom(type))
+        {
+            // a transform reference is the RectTransform of a child object, as in a scene file
+            var go = new GameObject(name);
+            go.transform.SetParent(owner.transform);
+            return go.transform;
+        }
         if (typeof(Component).IsAssignableFrom(type))
         {
             if (shared.TryGetValue(type, out var found)) return found;
@@ -168,7 +180,7 @@ public static class Scene
             Fill(c, depth + 1);
             return c;
         }
-        if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && name != "tweenable")
+        if (type.IsArray && (typeof(Component).IsAssignableFrom(type.GetElementType()) || type.GetElementType() == typeof(GameObject)) && name != "tweenable")
         {
             var array = Array.CreateInstance(type.GetElementType(), 4);
             for (int i = 0; i < array.Length; i++) array.SetValue(Make(type.GetElementType(), name + i, owner, depth), i);

@@ -20,6 +20,29 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
+            this.Group<MenuOptionsController>("MenuOptions").PlaySequenceReverse(() =>
+            {
+                this.Group<MenuOptionsController>("MenuOptions").gameObject.SetActive(false);
+            });
+            this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+            this.Group<CategoryMenuController>("Categories").DisableObjects();
+            this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
+            this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
+            {
+                this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
+                {
+                    backButton.Play(() =>
+                    {
+                        this.Group<CategoryMenuController>("Categories").EnableObjects();
+                        this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
+                        UpdateStateCallback();
+                        if (User.current.is_tutorial_done)
+                        {
+                            onBack = OnMenuOptions;
+                        }
+                    });
+                });
+            }, "onstart");
         };
 
         this.Group<LetsGetStartedController>("LetsGetStarted").gameObject.SetActive(false);
@@ -215,6 +238,32 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
+            backButton.PlayReverse(() =>
+            {
+                this.Group<YourDilemmaController>("YourDilemma").PlaySequenceReverse(() =>
+                {
+                    this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(false);
+                });
+                this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+                this.Group<CategoryMenuController>("Categories").DisableObjects();
+                this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
+                this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
+                {
+                    this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
+                    {
+                        backButton.Play(() =>
+                        {
+                            this.Group<CategoryMenuController>("Categories").EnableObjects();
+                            this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
+                            UpdateStateCallback();
+                            if (User.current.is_tutorial_done)
+                            {
+                                onBack = OnYourDilemma;
+                            }
+                        });
+                    });
+                }, "onstart");
+            });
         };
 
         if (!User.current.is_tutorial_done)
