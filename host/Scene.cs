@@ -43,7 +43,7 @@ public static class Scene
         ["prefabUser"] = typeof(UserItemController), ["prefabMessage"] = typeof(MessageItemController),
         ["prefabQuestion"] = typeof(QuestionItemController), ["commentPrefab"] = typeof(CommentController),
         ["catgeoryItemPrefab"] = typeof(CategoryItemController), ["statControllerPrefab"] = typeof(StatController),
-        ["choicePrefab"] = typeof(AnswerController),
+        ["choicePrefab"] = typeof(AnswerController), ["choicesGridPrefab"] = typeof(GridLayoutGroup),
     };
 
     /// <summary>Scene values the scripts need beyond plain objects.</summary>
@@ -52,11 +52,11 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
-        // the back arrow is a button (its interactable is switched during the tutorial)
-        ["UIController.backButton"] = () => { var b = Child(current, "backButton", typeof(TweenCanvasGroupAlpha)); b.gameObject.AddComponent<Button>(); return b; },
         // a category tile is a button; its Animator's "Unlock" clip ends with the OnAnimatorCallback event; its lock icon starts hidden
         ["CategoryItemController.animator"] = () => { current.AddComponent<Button>(); var a = current.AddComponent<Animator>(); a.clipEvents.Add("OnAnimatorCallback"); return a; },
         ["CategoryItemController.lockIcon"] = () => { var go = new GameObject("lockIcon"); go.transform.SetParent(current.transform); go.SetActive(false); return go; },
+        // the selected category's icon flies in from the tapped tile's position
+        ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -81,6 +81,11 @@ public static class Scene
         shared[typeof(IAP)] = iap.AddComponent<IAP>();
         ((IAP)shared[typeof(IAP)]).debug = false;
 
+        // the analytics handler is not in the scene: DeltaDnaHandler.Instance instantiates it from Resources/System
+        var ddna = new GameObject("DeltaDnaHandler");
+        Resources.Register("System/DeltaDnaHandler", ddna);
+        ddna.AddComponent<DeltaDnaHandler>();
+
         Root = new GameObject("UI");
         Root.SetActive(false);
         shared[typeof(UIController)] = Root.AddComponent<UIController>();
@@ -96,6 +101,13 @@ public static class Scene
             if (!shared.ContainsKey(panel.Value)) shared[panel.Value] = c;
         }
         Serialized.Set(shared[typeof(SteveAvatarController)], "key", "Avatar");
+        // the answers, results and comment wall are parts of the question panel, shown with it
+        foreach (var part in new[] { "QA", "QAResult", "CommentWall" })
+        {
+            var group = Root.transform.Find(part).GetComponent<SelectableGroup>();
+            group.transform.SetParent(Root.transform.Find("Question"));
+            group.dontDisableOnInit = true;
+        }
         foreach (var c in shared.Values.Distinct().ToList()) Fill(c, 0);
         foreach (var c in Root.GetComponentsInChildren<TweenableGroup>(true).Where(g => !shared.ContainsValue(g))) Fill(c, 0);
         foreach (var c in Root.GetComponentsInChildren<SelectableGroup>(true)) c.gameObject.SetActive(false);
@@ -177,6 +189,9 @@ public static class Scene
             if (shared.TryGetValue(type, out var found)) return found;
             if (type.IsAbstract && type != typeof(BaseTweenable) && type != typeof(Graphic)) return null;
             var c = Child(owner.gameObject, name, type == typeof(Graphic) ? typeof(Image) : type);
+            // a "...Button"/"...Btn" (a back arrow or repeat button tween, a save button's canvas group) carries a Button
+            if ((name.EndsWith("button", StringComparison.OrdinalIgnoreCase) || name.EndsWith("btn", StringComparison.OrdinalIgnoreCase))
+                && c.GetComponent<Button>() == null) c.gameObject.AddComponent<Button>();
             Fill(c, depth + 1);
             return c;
         }

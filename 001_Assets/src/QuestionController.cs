@@ -407,13 +407,11 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void OnShowResult(Action callback)
     {
-        ((QAController)this.Group("QA")).AnimateOut(delegate
+        // the answers were already animated out (and destroyed) by OnHideQuestionAndAnswer
+        ((QAResultController)this.Group("QAResult")).PlaySequence(delegate
         {
-            ((QAResultController)this.Group("QAResult")).PlaySequence(delegate
-            {
-                callback.Invoke();
-                back = new Action<Action>(OnBackFromQAResult);
-            });
+            callback.Invoke();
+            back = new Action<Action>(OnBackFromQAResult);
         });
     }
 
