@@ -57,6 +57,11 @@ public static class Scene
         ["CategoryItemController.lockIcon"] = () => { var go = new GameObject("lockIcon"); go.transform.SetParent(current.transform); go.SetActive(false); return go; },
         // the selected category's icon flies in from the tapped tile's position
         ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
+        // texts the scene gives the alerts and the report panel
+        ["AlertController.notEnoughMoCashToUnlock"] = () => "You need [value] CA$H to unlock [Category].",
+        ["AlertController.earnMoCashMessage"] = () => "You won [value] CA$H!",
+        ["ReportPanel.reportSuceeded"] = () => "Thank you! The question has been reported.",
+        ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily gift!" },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
