@@ -32,9 +32,12 @@ public static class Program
         if (line == "Escape") { Engine.QueueKey(KeyCode.Escape); return; }
         string[] parts = line.Split(new[] { ' ' }, 2);
         int dot = parts[0].LastIndexOf('.');
-        Type type = typeof(Game).Assembly.GetTypes().FirstOrDefault(t => t.Name == parts[0].Substring(0, dot))
-            ?? throw new ArgumentException("no component " + parts[0].Substring(0, dot));
-        var target = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
+        // "Component#n.Method" presses the n-th of several on screen (category tiles, answers, list rows)
+        string[] name = parts[0].Substring(0, dot).Split('#');
+        Type type = typeof(Game).Assembly.GetTypes().FirstOrDefault(t => t.Name == name[0])
+            ?? throw new ArgumentException("no component " + name[0]);
+        var target = (name.Length > 1 ? Scene.Root.GetComponentsInChildren<Component>().Where(type.IsInstanceOfType).ElementAtOrDefault(int.Parse(name[1]) - 1)
+            : UnityEngine.Object.FindObjectOfType(type)) ?? throw new ArgumentException("no active " + parts[0].Substring(0, dot));
         int count = parts.Length > 1 ? 1 : 0;
         MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
             .FirstOrDefault(m => m.Name == parts[0].Substring(dot + 1) && m.GetParameters().Count(p => !p.IsOptional) <= count && m.GetParameters().Length >= count)
