@@ -44,7 +44,7 @@ public static class Scene
         ["prefabUser"] = typeof(UserItemController), ["prefabMessage"] = typeof(MessageItemController),
         ["prefabQuestion"] = typeof(QuestionItemController), ["commentPrefab"] = typeof(CommentController),
         ["catgeoryItemPrefab"] = typeof(CategoryItemController), ["statControllerPrefab"] = typeof(StatController),
-        ["choicePrefab"] = typeof(AnswerController),
+        ["choicePrefab"] = typeof(AnswerController), ["choicesGridPrefab"] = typeof(GridLayoutGroup),
     };
 
     /// <summary>Scene values the scripts need beyond plain objects.</summary>
@@ -58,11 +58,18 @@ public static class Scene
         ["MenuOptionsController.buttons"] = () => Children(4, "button"),
         ["YourDilemmaController.buttons"] = () => Children(4, "button"),
         ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },
-        ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AskStevePromotionController.promos"] = () => new List<AskStevePromoObject> { Promo(current) },
-        ["AlertController.earnMoCashMessage"] = () => "You earned [value] CA$H!",
-        ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
         ["FBFriendsList.pagination"] = () => new Paginate { currentPage = 1, perPage = 10 },
+        // a category tile is a button; its Animator's "Unlock" clip ends with the OnAnimatorCallback event; its lock icon starts hidden
+        ["CategoryItemController.animator"] = () => { current.AddComponent<Button>(); var a = current.AddComponent<Animator>(); a.clipEvents.Add("OnAnimatorCallback"); return a; },
+        ["CategoryItemController.lockIcon"] = () => { var go = new GameObject("lockIcon"); go.transform.SetParent(current.transform); go.SetActive(false); return go; },
+        // the selected category's icon flies in from the tapped tile's position
+        ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
+        // texts the scene gives the alerts and the report panel
+        ["AlertController.notEnoughMoCashToUnlock"] = () => "You need [value] CA$H to unlock [Category].",
+        ["AlertController.earnMoCashMessage"] = () => "You earned [value] CA$H!",
+        ["ReportPanel.reportSuceeded"] = () => "Thank you! The question has been reported.",
+        ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily gift!" },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -88,6 +95,11 @@ public static class Scene
         ((IAP)shared[typeof(IAP)]).debug = false;
         new GameObject("DeltaDnaHandler").AddComponent<DeltaDnaHandler>();
 
+        // the analytics handler is not in the scene: DeltaDnaHandler.Instance instantiates it from Resources/System
+        var ddna = new GameObject("DeltaDnaHandler");
+        Resources.Register("System/DeltaDnaHandler", ddna);
+        ddna.AddComponent<DeltaDnaHandler>();
+
         Root = new GameObject("UI");
         Root.SetActive(false);
         shared[typeof(UIController)] = Root.AddComponent<UIController>();
@@ -103,6 +115,13 @@ public static class Scene
             if (!shared.ContainsKey(panel.Value)) shared[panel.Value] = c;
         }
         Serialized.Set(shared[typeof(SteveAvatarController)], "key", "Avatar");
+        // the answers, results and comment wall are parts of the question panel, shown with it
+        foreach (var part in new[] { "QA", "QAResult", "CommentWall" })
+        {
+            var group = Root.transform.Find(part).GetComponent<SelectableGroup>();
+            group.transform.SetParent(Root.transform.Find("Question"));
+            group.dontDisableOnInit = true;
+        }
         foreach (var c in shared.Values.Distinct().ToList()) Fill(c, 0);
         foreach (var c in Root.GetComponentsInChildren<TweenableGroup>(true).Where(g => !shared.ContainsValue(g))) Fill(c, 0);
         foreach (var c in Root.GetComponentsInChildren<SelectableGroup>(true)) c.gameObject.SetActive(false);
@@ -189,15 +208,25 @@ public static class Scene
             go.transform.SetParent(owner.transform);
             return go;
         }
+        if (typeof(Transform).IsAssignableFrom(type))
+        {
+            // a transform reference is the RectTransform of a child object, as in a scene file
+            var go = new GameObject(name);
+            go.transform.SetParent(owner.transform);
+            return go.transform;
+        }
         if (typeof(Component).IsAssignableFrom(type))
         {
             if (shared.TryGetValue(type, out var found)) return found;
             if (type.IsAbstract && type != typeof(BaseTweenable) && type != typeof(Graphic)) return null;
             var c = Child(owner.gameObject, name, type == typeof(Graphic) ? typeof(Image) : type);
+            // a "...Button"/"...Btn" (a back arrow or repeat button tween, a save button's canvas group) carries a Button
+            if ((name.EndsWith("button", StringComparison.OrdinalIgnoreCase) || name.EndsWith("btn", StringComparison.OrdinalIgnoreCase))
+                && c.GetComponent<Button>() == null) c.gameObject.AddComponent<Button>();
             Fill(c, depth + 1);
             return c;
         }
-        if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && name != "tweenable")
+        if (type.IsArray && (typeof(Component).IsAssignableFrom(type.GetElementType()) || type.GetElementType() == typeof(GameObject)) && name != "tweenable")
         {
             var array = Array.CreateInstance(type.GetElementType(), 4);
             for (int i = 0; i < array.Length; i++) array.SetValue(Make(type.GetElementType(), name + i, owner, depth), i);

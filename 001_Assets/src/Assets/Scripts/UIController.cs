@@ -20,28 +20,29 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
-            // as ShopToCategories brings the categories in
-            backButton.PlayReverse(() =>
+            this.Group<MenuOptionsController>("MenuOptions").PlaySequenceReverse(() =>
             {
-                this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
-                this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
-                this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
-                {
-                    this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
-                    {
-                        backButton.Play(() =>
-                        {
-                            this.Group<CategoryMenuController>("Categories").EnableObjects();
-                            this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
-                            UpdateStateCallback();
-                            if (User.current.is_tutorial_done)
-                            {
-                                onBack = OnMenuOptions;
-                            }
-                        });
-                    });
-                }, "onstart");
+                this.Group<MenuOptionsController>("MenuOptions").gameObject.SetActive(false);
             });
+            this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+            this.Group<CategoryMenuController>("Categories").DisableObjects();
+            this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
+            this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
+            {
+                this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
+                {
+                    backButton.Play(() =>
+                    {
+                        this.Group<CategoryMenuController>("Categories").EnableObjects();
+                        this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
+                        UpdateStateCallback();
+                        if (User.current.is_tutorial_done)
+                        {
+                            onBack = OnMenuOptions;
+                        }
+                    });
+                });
+            }, "onstart");
         };
 
         this.Group<LetsGetStartedController>("LetsGetStarted").gameObject.SetActive(false);
@@ -237,7 +238,6 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
-            // SteveCategoriesToYourDilemma the other way round
             backButton.PlayReverse(() =>
             {
                 this.Group<YourDilemmaController>("YourDilemma").PlaySequenceReverse(() =>
@@ -245,6 +245,7 @@ public partial class UIController : MonoBehaviour
                     this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(false);
                 });
                 this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+                this.Group<CategoryMenuController>("Categories").DisableObjects();
                 this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
                 this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
                 {
