@@ -54,7 +54,6 @@ public static class Scene
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
         ["UIController.backButton"] = () => { var b = Child<TweenCanvasGroupAlpha>(current, "backButton"); b.gameObject.AddComponent<Button>(); Fill(b, 1); return b; },
-        ["LetsGetStartedController.buttons"] = () => Children(4, "button"),
         ["MenuOptionsController.buttons"] = () => Children(4, "button"),
         ["YourDilemmaController.buttons"] = () => Children(4, "button"),
         ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },

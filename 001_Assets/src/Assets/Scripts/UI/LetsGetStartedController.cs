@@ -1,24 +1,6 @@
-using UnityEngine;
-
 /// <summary>
-/// The home screen (key "LetsGetStarted"). During the tutorial a dim covers it and only one button is lifted above the dim.
+/// The home screen (key "LetsGetStarted"). During the tutorial a dim covers it and only one button is lifted above the dim, as on the main menu.
 /// </summary>
-public class LetsGetStartedController : SelectableGroup, ITweenableGroup
+public class LetsGetStartedController : MenuOptionsController
 {
-	[SerializeField] GameObject[] buttons;
-	[SerializeField] GameObject dimObject;
-
-	public void EnableButton(int i)
-	{
-		dimObject.SetActive(true);
-		foreach (var button in buttons)
-			button.transform.SetAsFirstSibling();
-		//the chosen button goes above the dim
-		buttons[i].transform.SetSiblingIndex(dimObject.transform.GetSiblingIndex());
-	}
-
-	public void DisableDim()
-	{
-		dimObject.SetActive(false);
-	}
 }
