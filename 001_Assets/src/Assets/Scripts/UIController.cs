@@ -215,6 +215,27 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
+            backButton.PlayReverse(() =>
+            {
+                this.Group<YourDilemmaController>("YourDilemma").PlaySequenceReverse(() =>
+                {
+                    this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(false);
+                });
+                this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+                this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
+                {
+                    this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
+                    {
+                        backButton.Play(() =>
+                        {
+                            this.Group<CategoryMenuController>("Categories").EnableObjects();
+                            this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
+                            UpdateStateCallback();
+                            onBack = OnYourDilemma;
+                        });
+                    });
+                }, "onstart");
+            });
         };
 
         if (!User.current.is_tutorial_done)
@@ -623,6 +644,17 @@ public partial class UIController : MonoBehaviour
                 this.Group<MenuOptionsController>("MenuOptions").DisableObjects();
                 System.Action animateToYourDilemma = () =>
                 {
+                    this.Group<MenuOptionsController>("MenuOptions").PlaySequenceReverse(() =>
+                    {
+                        this.Group<MenuOptionsController>("MenuOptions").gameObject.SetActive(false);
+                    });
+                    this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(true);
+                    this.Group<YourDilemmaController>("YourDilemma").DisableObjects();
+                    this.Group<YourDilemmaController>("YourDilemma").PlaySequence(() =>
+                    {
+                        // UIC-Alt UpdateState: state OnYourDilemma, then its buttons (or FTUE-Tutorial6)
+                        backButton.Play(() => UpdateState(nextState.ToString(), null));
+                    });
                 };
 
                 if (!User.current.is_tutorial_done)
