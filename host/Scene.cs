@@ -52,6 +52,12 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
+        ["UIController.backButton"] = () => { var b = Child(current, "backButton", typeof(BaseTweenable)); b.gameObject.AddComponent<Button>(); return b; },
+        ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
+        ["QuestionCreatorController.buttonGroup"] = () => Enumerable.Range(0, 3).Select(i => Child<TweenableObjectsController>(current, "buttonGroup" + i)).ToList(),
+        ["QuestionCreatorController.fields"] = () => Enumerable.Range(0, 4).Select(i => Child<InputField>(current, "field" + i)).ToList(),
+        ["QuestionCreatorController.inputText"] = () => Enumerable.Repeat("", 4).ToList(),
+        ["QuestionCreatorController.limitLabel"] = () => Enumerable.Range(0, 4).Select(i => Child<Text>(current, "limitLabel" + i)).ToList(),
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -75,6 +81,7 @@ public static class Scene
         iap.SetActive(false);
         shared[typeof(IAP)] = iap.AddComponent<IAP>();
         ((IAP)shared[typeof(IAP)]).debug = false;
+        new GameObject("DeltaDnaHandler").AddComponent<DeltaDnaHandler>();
 
         Root = new GameObject("UI");
         Root.SetActive(false);
@@ -140,7 +147,7 @@ public static class Scene
             {
                 if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                 object value = f.GetValue(target);
-                if (value is Array a ? a.Length > 0 : value != null) continue;
+                if (value is System.Collections.IList a ? a.Count > 0 : value != null) continue;
                 current = (target as Component)?.gameObject;
                 object made = Values.TryGetValue(t.Name + "." + f.Name, out var v) ? v() : Make(f.FieldType, f.Name, target as Component, depth);
                 if (made != null) f.SetValue(target, made);
