@@ -54,6 +54,7 @@ public static class Scene
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
         ["UIController.backButton"] = () => { var b = Child(current, "backButton", typeof(BaseTweenable)); b.gameObject.AddComponent<Button>(); return b; },
         ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
+        ["IAP.question"] = () => Enumerable.Range(1, 4).Select(id => Item(id, "video_question_" + id, 0, 0.99f)).ToArray(),
         ["QuestionCreatorController.buttonGroup"] = () => Enumerable.Range(0, 3).Select(i => Child<TweenableObjectsController>(current, "buttonGroup" + i)).ToList(),
         ["QuestionCreatorController.fields"] = () => Enumerable.Range(0, 4).Select(i => Child<InputField>(current, "field" + i)).ToList(),
         ["QuestionCreatorController.inputText"] = () => Enumerable.Repeat("", 4).ToList(),

@@ -237,7 +237,6 @@ public class QuestionCreatorController : SelectableGroup, ITweenableGroup {
 						(IApiSuccess success)=> {
 							loadingController.OffLoading ();
 							UIController.Instance.SetBackButton(onBack);
-							UIController.Instance.UpdateState(UIState.OnTextQuestion);
 							SuccessLogs (success);
 							parameters.Add("questionType","PHOTO");
 							DeltaDnaHandler.Instance.RecordEvent("onCreateQuestion",parameters);
@@ -292,7 +291,6 @@ public class QuestionCreatorController : SelectableGroup, ITweenableGroup {
 						(IApiSuccess success)=> {
 							loadingController.OffLoading ();
 							UIController.Instance.SetBackButton(onBack);
-							UIController.Instance.UpdateState(UIState.OnTextQuestion);
 							SuccessLogs (success);
 							parameters.Add("questionType","VIDEO");
 							DeltaDnaHandler.Instance.RecordEvent("onCreateQuestion",parameters);
