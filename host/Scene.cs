@@ -52,8 +52,9 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
-        ["UIController.backButton"] = () => { var b = Child(current, "backButton", typeof(BaseTweenable)); b.gameObject.AddComponent<Button>(); return b; },
-        ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
+        // the back arrow is a button (its interactable is switched during the tutorial)
+        ["UIController.backButton"] = () => { var b = Child(current, "backButton", typeof(TweenCanvasGroupAlpha)); b.gameObject.AddComponent<Button>(); return b; },
+        ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
         ["IAP.question"] = () => Enumerable.Range(1, 4).Select(id => Item(id, "video_question_" + id, 0, 0.99f)).ToArray(),
         ["QuestionCreatorController.buttonGroup"] = () => Enumerable.Range(0, 3).Select(i => Child<TweenableObjectsController>(current, "buttonGroup" + i)).ToList(),
         ["QuestionCreatorController.fields"] = () => Enumerable.Range(0, 4).Select(i => Child<InputField>(current, "field" + i)).ToList(),

@@ -222,6 +222,8 @@ public partial class UIController : MonoBehaviour
                     this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(false);
                 });
                 this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+                this.Group<CategoryMenuController>("Categories").DisableObjects();
+                this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
                 this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
                 {
                     this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
@@ -231,7 +233,10 @@ public partial class UIController : MonoBehaviour
                             this.Group<CategoryMenuController>("Categories").EnableObjects();
                             this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
                             UpdateStateCallback();
-                            onBack = OnYourDilemma;
+                            if (User.current.is_tutorial_done)
+                            {
+                                onBack = OnYourDilemma;
+                            }
                         });
                     });
                 }, "onstart");
