@@ -36,10 +36,12 @@ public static class Program
             ?? throw new ArgumentException("no component " + parts[0].Substring(0, dot));
         var target = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + type.Name);
         int count = parts.Length > 1 ? 1 : 0;
-        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-            .FirstOrDefault(m => m.Name == parts[0].Substring(dot + 1) && m.GetParameters().Count(p => !p.IsOptional) <= count && m.GetParameters().Length >= count)
+        var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == parts[0].Substring(dot + 1)).ToList();
+        MethodInfo method = methods.FirstOrDefault(m => m.GetParameters().Count(p => !p.IsOptional) <= count && m.GetParameters().Length >= count)
+            // no argument for a string parameter: the button's string left empty, as Unity's inspector passes it
+            ?? methods.FirstOrDefault(m => count == 0 && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(string))
             ?? throw new ArgumentException("no method " + parts[0]);
-        object[] arguments = method.GetParameters().Select((p, i) => i < count ? Convert(parts[1], p.ParameterType) : p.DefaultValue).ToArray();
+        object[] arguments = method.GetParameters().Select((p, i) => i < count ? Convert(parts[1], p.ParameterType) : p.IsOptional ? p.DefaultValue : "").ToArray();
         method.Invoke(method.IsStatic ? null : target, arguments);
     }
 
