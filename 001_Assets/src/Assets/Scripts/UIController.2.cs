@@ -307,7 +307,7 @@ public partial class UIController : MonoBehaviour {
     System.Action animate = delegate {
       avatarController.Play((int)AvatarAnimation.Head, delegate {
         backButton.Play(delegate {
-          ((ISelectableGroup)this.Group("SavedQuestions")).EnableObjects();
+          ((ISelectableGroup)this.Group("SavedQuestion")).EnableObjects();
           ((ISelectableGroup)this.Group("MenuOptions")).EnableObjects();
 
           ((MonoBehaviour)this.Group("MenuOptions")).gameObject.SetActive(false);
@@ -336,7 +336,7 @@ public partial class UIController : MonoBehaviour {
 
           BackToMenuOptions();
         } else {
-          animate();
+          ShowSavedQuestions(); // UIC-Alt: plays the saved list in and loads it
         }
       });
     };
