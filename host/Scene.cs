@@ -56,10 +56,18 @@ public static class Scene
         ["UIController.backButton"] = () => { var b = Child(current, "backButton", typeof(TweenCanvasGroupAlpha)); b.gameObject.AddComponent<Button>(); return b; },
         ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
         ["IAP.question"] = () => Enumerable.Range(1, 4).Select(id => Item(id, "video_question_" + id, 0, 0.99f)).ToArray(),
+        // the question screen's "Save" is a button
+        ["QuestionController.saveButton"] = () => { var g = Child<CanvasGroup>(current, "saveButton"); g.gameObject.AddComponent<Button>(); return g; },
+        // each list has its own question-row prefab, of its kind
+        ["CreatedQuestionsController.prefabQuestion"] = () => QuestionRow(QuestionItemController.QuestionItemType.Created),
+        ["AnsweredQuestionsController.prefabQuestion"] = () => QuestionRow(QuestionItemController.QuestionItemType.Answered),
         ["QuestionCreatorController.buttonGroup"] = () => Enumerable.Range(0, 3).Select(i => Child<TweenableObjectsController>(current, "buttonGroup" + i)).ToList(),
         ["QuestionCreatorController.fields"] = () => Enumerable.Range(0, 4).Select(i => Child<InputField>(current, "field" + i)).ToList(),
         ["QuestionCreatorController.inputText"] = () => Enumerable.Repeat("", 4).ToList(),
         ["QuestionCreatorController.limitLabel"] = () => Enumerable.Range(0, 4).Select(i => Child<Text>(current, "limitLabel" + i)).ToList(),
+        ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
+        ["AlertController.createdQuestionPopUpMessage"] = () => "Your question is in! It cost you [Cash].",
+        ["AlertController.questionUnderReviewMessage"] = () => "Your question in [Topic] is still being reviewed.",
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -193,6 +201,13 @@ public static class Scene
             return o;
         }
         return null;
+    }
+
+    static GameObject QuestionRow(QuestionItemController.QuestionItemType type)
+    {
+        var go = Prefab("prefabQuestion", typeof(QuestionItemController));
+        go.GetComponent<QuestionItemController>().type = type;
+        return go;
     }
 
     static GameObject Prefab(string name, Type type)
