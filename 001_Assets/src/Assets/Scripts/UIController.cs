@@ -382,6 +382,7 @@ public partial class UIController : MonoBehaviour
                             cameraMan.gameObject.SetActive(true);
                             UpdateStateCallback();
                             this.Group<MediaUploadController>("MediaUploader").gameObject.SetActive(false);
+                            this.Group<QuestionCreatorController>("Question Creator").gameObject.SetActive(false); // opened over the media by MediaUploadController.Next
                             this.Group<QuestionCreatorController>("Question Creator").ResetFields();
                             this.Group<CategoryMenuController>("Categories").EnableObjects();
                             this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
