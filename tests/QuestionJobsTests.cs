@@ -84,4 +84,96 @@ public class QuestionJobsTests
             Assert.Equal(95, me.Mocash);
         }
     }
+
+    [Fact]
+    public void J25_J26_TooLittleCashForTheTopicAndAMissingAnswerAreRefusedWithoutAQuestion()
+    {
+        App.Launch();
+        Asker("broke", mocash: 3);
+        int questions;
+        lock (App.Server.Store.Sync) questions = App.Server.Store.Questions.Count;
+
+        ChooseTypeAndTopic(0, "Love & Dating");
+        Assert.Equal("You don't have enough CA$H to create text questions for this topic.", Label("alertNoMoCashLabel"));
+        App.Press("AlertController.Close");
+        Assert.Equal(UIState.OnStevesCategories, App.State);
+
+        PressTile("What's Trending");
+        App.Press("AlertController.SelectCategory");
+        Assert.Equal(UIState.OnTextQuestion, App.State);
+        Fill("Tea or coffee?", "Tea", "Coffee");
+        Assert.Equal("Fill all fields", Label("alertMessageLabel"));
+        lock (App.Server.Store.Sync) Assert.Equal(questions, App.Server.Store.Questions.Count);
+    }
+
+    [Fact]
+    public void J27_APickedPhotoIsUploadedWithItsQuestionAndTheScreenStaysThePhotoQuestions()
+    {
+        App.Launch();
+        Asker("photographer");
+        string png = Path.Combine(Path.GetTempPath(), "j27-" + System.Guid.NewGuid().ToString("N") + ".png");
+        byte[] bytes = ApiServer.Store.PlaceholderPng;
+        File.WriteAllBytes(png, bytes);
+
+        ChooseTypeAndTopic(1, "Love & Dating");
+        Assert.Equal(UIState.OnPhotoQuestion, App.State);
+        ElicitIce.ImagePicker.NextPickedFile = png;
+        App.Press("UIController.OpenCamera");
+        Assert.True(UIController.Instance.Group<QuestionCreatorController>("Question Creator").gameObject.activeSelf);
+        Fill("Sunset or sunrise?", "Sunset", "Sunrise", "Both");
+        App.Press("AlertController.CreateQuestion");
+        Assert.Equal(UIState.OnPhotoQuestion, App.State);
+        Assert.Equal("Your question is in! It cost you 10 CA$H.", Label("alertMessageLabel"));
+        App.Press("AlertController.Close");
+        Assert.Equal(UIState.OnStevesCategories, App.State);
+        Assert.False(UIController.Instance.Group<MediaUploadController>("MediaUploader").gameObject.activeSelf);
+        Assert.False(UIController.Instance.Group<QuestionCreatorController>("Question Creator").gameObject.activeSelf);
+
+        var q = ServerQuestion("Sunset or sunrise?");
+        lock (App.Server.Store.Sync)
+        {
+            var media = App.Server.Store.MediaFiles.Single(m => q.Image == m.Path);
+            Assert.Equal(bytes, media.Bytes);
+            Assert.Equal(90, App.Server.Store.Users.First(u => u.Id == q.CreatorId).Mocash);
+        }
+    }
+
+    [Fact]
+    public void J28_AVideoQuestionIsFreeOnceThenNeedsAPurchaseThatOnlyAPaidBillingCompletes()
+    {
+        App.Launch();
+        Asker("filmmaker");
+        string clip = Path.Combine(Path.GetTempPath(), "j28-" + System.Guid.NewGuid().ToString("N") + ".mp4");
+        File.WriteAllBytes(clip, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
+
+        // What's Trending gives one free video question
+        ChooseTypeAndTopic(2, "What's Trending");
+        Assert.Equal(UIState.OnVideoQuestion, App.State);
+        ElicitIce.ImagePicker.NextPickedFile = clip;
+        App.Press("UIController.OpenCamera");
+        Fill("Best dance move?", "The robot", "The worm", "The floss");
+        App.Press("AlertController.CreateQuestion");
+        Assert.Equal(UIState.OnVideoQuestion, App.State);
+        App.Press("AlertController.Close");
+        Assert.NotNull(ServerQuestion("Best dance move?").Video);
+
+        // Love & Dating has none: the billing stand-in answers unpaid and no question is made
+        PressTile("Love & Dating");
+        App.Press("AlertController.SelectCategory");
+        ElicitIce.ImagePicker.NextPickedFile = clip;
+        App.Press("UIController.OpenCamera");
+        Fill("Dance on a first date?", "Yes", "No", "Only slow");
+        App.Press("AlertController.CreateQuestion");
+        Assert.Equal(Prime31.GoogleIAB.NotPaidMessage, Label("alertMessageLabel"));
+        Assert.Null(ServerQuestion("Dance on a first date?"));
+        App.Press("AlertController.Close");
+
+        // bought: the question is made and no CA$H is taken for it
+        int cash = Game.Manager.MoCash;
+        Prime31.GoogleIAB.TestPaid = true;
+        try { App.Press("QuestionCreatorController.Submit", "AlertController.CreateQuestion"); }
+        finally { Prime31.GoogleIAB.TestPaid = false; }
+        Assert.NotNull(ServerQuestion("Dance on a first date?").Video);
+        Assert.Equal(cash, Game.Manager.MoCash);
+    }
 }
