@@ -65,6 +65,8 @@ public static class Scene
         ["QuestionCreatorController.fields"] = () => Enumerable.Range(0, 4).Select(i => Child<InputField>(current, "field" + i)).ToList(),
         ["QuestionCreatorController.inputText"] = () => Enumerable.Repeat("", 4).ToList(),
         ["QuestionCreatorController.limitLabel"] = () => Enumerable.Range(0, 4).Select(i => Child<Text>(current, "limitLabel" + i)).ToList(),
+        // the plain message panel starts hidden (Alert(message) shows nothing while it is up)
+        ["AlertController.defaultMessagePanel"] = () => { var go = new GameObject("defaultMessagePanel"); go.transform.SetParent(current.transform); go.SetActive(false); return go; },
         ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AlertController.createdQuestionPopUpMessage"] = () => "Your question is in! It cost you [Cash].",
         ["AlertController.questionUnderReviewMessage"] = () => "Your question in [Topic] is still being reviewed.",

@@ -44,6 +44,21 @@ public class QuestionJobsTests
         App.Press("QuestionCreatorController.Submit");
     }
 
+    /// <summary>The question rows a list panel shows.</summary>
+    static QuestionItemController[] Rows(string panel) =>
+        ((MonoBehaviour)UIController.Instance.Group(panel)).GetComponentsInChildren<QuestionItemController>();
+
+    static QuestionItemController Row(string panel, string question) => Rows(panel).Single(r => r.questionLabel.text == question);
+
+    static void Press(QuestionItemController row, string method)
+    {
+        typeof(QuestionItemController).GetMethod(method).Invoke(row, null);
+        Program.Settle();
+    }
+
+    static string Shown(string field) =>
+        ((Text)typeof(QuestionController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(UIController.Instance.Group<QuestionController>("Question"))).text;
+
     static string Label(string field) =>
         ((Text)typeof(AlertController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AlertController.Instance)).text;
 
@@ -175,5 +190,49 @@ public class QuestionJobsTests
         finally { Prime31.GoogleIAB.TestPaid = false; }
         Assert.NotNull(ServerQuestion("Dance on a first date?").Video);
         Assert.Equal(cash, Game.Manager.MoCash);
+    }
+
+    [Fact]
+    public void J30_MyCreatedListOpensApprovedQuestionsAlertsPendingOnesDeletesMineAndShowsAnotherUsersWithoutDelete()
+    {
+        App.Launch();
+        var me = Asker("lister");
+        ApiServer.Question approved, pending;
+        lock (App.Server.Store.Sync)
+        {
+            approved = App.Server.Store.AddQuestion(1, me.Id, "Pizza for breakfast?", null, new[] { ("Yes", 10), ("No", 10), ("Cold only", 10) }, false, null, null);
+            pending = App.Server.Store.AddQuestion(1, me.Id, "Socks with sandals?", null, new[] { ("Yes", 10), ("No", 10), ("At home", 10) }, false, null, null);
+            pending.Approved = false;
+        }
+
+        App.Press("UIController.OnMenuOptions", "UIController.OnUserProfile", "UIController.OnCreatedQuestions");
+        Assert.Equal(UIState.OnCreatedQuestions, App.State);
+        Assert.Equal("These questions are great, keep them coming!", UIController.Instance.Group<CreatedQuestionsController>("CreatedQuestions").header.text);
+        Assert.Equal(new[] { "Socks with sandals?", "Pizza for breakfast?" }, Rows("CreatedQuestions").Select(r => r.questionLabel.text));
+
+        Press(Row("CreatedQuestions", "Socks with sandals?"), "Select");
+        Assert.Equal("Your question in What's Trending is still being reviewed.", Label("alertMessageLabel"));
+        App.Press("AlertController.Close");
+        Press(Row("CreatedQuestions", "Pizza for breakfast?"), "Select");
+        Assert.Equal(UIState.OnAskQuestion, App.State);
+        Assert.Equal("Pizza for breakfast?", Shown("questionLabel"));
+        App.Press("Escape");
+        Assert.Equal(UIState.OnCreatedQuestions, App.State);
+
+        Press(Row("CreatedQuestions", "Pizza for breakfast?"), "Delete");
+        App.Press("AlertController.TriggerYes");
+        Assert.Equal(new[] { "Socks with sandals?" }, Rows("CreatedQuestions").Select(r => r.questionLabel.text));
+        lock (App.Server.Store.Sync) Assert.True(approved.Deleted);
+
+        // Steve's list, reached through the user search and his profile: his questions, none deletable by me
+        App.Press("UIController.OnUserProfile", "UIController.OnUserSearch", "SearchPanelController.OnInputTextChange steve",
+            "SearchPanelController.SearchUsers", "UserItemController.Select", "OtherUserProfile.OnCreatedQuestions");
+        Assert.Equal(UIState.OnCreatedQuestions, App.State);
+        Assert.Equal("Questions Created", UIController.Instance.Group<CreatedQuestionsController>("CreatedQuestions").header.text);
+        string[] steves;
+        lock (App.Server.Store.Sync)
+            steves = App.Server.Store.Questions.Where(q => q.CreatorId == App.Server.Store.UserByLogin("steve").Id).Select(q => q.Text).ToArray();
+        Assert.Equal(steves.OrderBy(t => t), Rows("CreatedQuestions").Select(r => r.questionLabel.text).OrderBy(t => t));
+        Assert.All(Rows("CreatedQuestions"), r => Assert.False(r.deleteButton.activeSelf));
     }
 }
