@@ -52,9 +52,11 @@ public static class Scene
         ["Game.androidAppVersion"] = () => Environment.GetEnvironmentVariable("ASKSTEVE_APP_VERSION") ?? "1.0.0",
         ["Game.targetFPS"] = () => 30,
         ["IAP.items"] = () => new[] { Item(1, "mocash_500", 500, 0.99f), Item(2, "mocash_1200", 1200, 1.99f) },
-        // the back arrow is a button (its interactable is switched during the tutorial)
-        ["UIController.backButton"] = () => { var b = Child(current, "backButton", typeof(TweenCanvasGroupAlpha)); b.gameObject.AddComponent<Button>(); return b; },
-        ["SelectedCategoryController.tweenableRect"] = () => Child<TweenTransformPosition>(current, "tweenableRect"),
+        ["UIController.backButton"] = () => { var b = Child<TweenCanvasGroupAlpha>(current, "backButton"); b.gameObject.AddComponent<Button>(); Fill(b, 1); return b; },
+        ["LetsGetStartedController.buttons"] = () => Children(4, "button"),
+        ["MenuOptionsController.buttons"] = () => Children(4, "button"),
+        ["YourDilemmaController.buttons"] = () => Children(4, "button"),
+        ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
         ["IAP.question"] = () => Enumerable.Range(1, 4).Select(id => Item(id, "video_question_" + id, 0, 0.99f)).ToArray(),
         // the question screen's "Save" is a button
         ["QuestionController.saveButton"] = () => { var g = Child<CanvasGroup>(current, "saveButton"); g.gameObject.AddComponent<Button>(); return g; },
@@ -65,8 +67,7 @@ public static class Scene
         ["QuestionCreatorController.fields"] = () => Enumerable.Range(0, 4).Select(i => Child<InputField>(current, "field" + i)).ToList(),
         ["QuestionCreatorController.inputText"] = () => Enumerable.Repeat("", 4).ToList(),
         ["QuestionCreatorController.limitLabel"] = () => Enumerable.Range(0, 4).Select(i => Child<Text>(current, "limitLabel" + i)).ToList(),
-        // the plain message panel starts hidden (Alert(message) shows nothing while it is up)
-        ["AlertController.defaultMessagePanel"] = () => { var go = new GameObject("defaultMessagePanel"); go.transform.SetParent(current.transform); go.SetActive(false); return go; },
+        ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },
         ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AlertController.createdQuestionPopUpMessage"] = () => "Your question is in! It cost you [Cash].",
         ["AlertController.questionUnderReviewMessage"] = () => "Your question in [Topic] is still being reviewed.",
@@ -101,7 +102,7 @@ public static class Scene
         var anim = Root.AddComponent<Animator>();
         anim.clipEvents.Add("UpdateStateCallback");
         shared[typeof(Animator)] = anim;
-        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController) })
+        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController), typeof(CalendarController) })
             shared[type] = Child(Root, type.Name, type);
         foreach (var panel in Panels)
         {
@@ -130,6 +131,14 @@ public static class Scene
         Serialized.Set(item, "price", price);
         return item;
     }
+
+    /// <summary>Plain child objects of the object being filled (the buttons a tutorial dim lifts one of, a hidden panel).</summary>
+    static GameObject[] Children(int count, string name) => Enumerable.Range(0, count).Select(i =>
+    {
+        var go = new GameObject(name + i);
+        go.transform.SetParent(current.transform);
+        return go;
+    }).ToArray();
 
     static T Child<T>(GameObject parent, string name) where T : Component => (T)Child(parent, name, typeof(T));
 

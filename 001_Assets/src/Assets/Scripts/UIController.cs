@@ -20,6 +20,28 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
+            // as ShopToCategories brings the categories in
+            backButton.PlayReverse(() =>
+            {
+                this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+                this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
+                this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
+                {
+                    this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
+                    {
+                        backButton.Play(() =>
+                        {
+                            this.Group<CategoryMenuController>("Categories").EnableObjects();
+                            this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
+                            UpdateStateCallback();
+                            if (User.current.is_tutorial_done)
+                            {
+                                onBack = OnMenuOptions;
+                            }
+                        });
+                    });
+                }, "onstart");
+            });
         };
 
         this.Group<LetsGetStartedController>("LetsGetStarted").gameObject.SetActive(false);
@@ -215,6 +237,7 @@ public partial class UIController : MonoBehaviour
 
         System.Action animateToCategories = () =>
         {
+            // SteveCategoriesToYourDilemma the other way round
             backButton.PlayReverse(() =>
             {
                 this.Group<YourDilemmaController>("YourDilemma").PlaySequenceReverse(() =>
