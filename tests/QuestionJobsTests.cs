@@ -235,4 +235,32 @@ public class QuestionJobsTests
         Assert.Equal(steves.OrderBy(t => t), Rows("CreatedQuestions").Select(r => r.questionLabel.text).OrderBy(t => t));
         Assert.All(Rows("CreatedQuestions"), r => Assert.False(r.deleteButton.activeSelf));
     }
+
+    [Fact]
+    public void J29_ASavedQuestionIsListedOpensAndIsDeletedFromTheServer()
+    {
+        App.Launch();
+        var me = Asker("saver");
+        lock (App.Server.Store.Sync)
+            App.Server.Store.AddQuestion(2, me.Id, "Flowers on a first date?", null, new[] { ("Yes", 10), ("No", 10), ("Chocolate", 10) }, false, null, null);
+
+        // saved from the question screen, opened from my created list
+        App.Press("UIController.OnMenuOptions", "UIController.OnUserProfile", "UIController.OnCreatedQuestions");
+        Press(Row("CreatedQuestions", "Flowers on a first date?"), "Select");
+        App.Press("QuestionController.OnFavotite", "AlertController.Close", "Escape", "Escape", "Escape");
+        Assert.Equal(UIState.MenuOptions, App.State);
+
+        App.Press("UIController.OnSavedQuestions");
+        Assert.Equal(UIState.OnSavedQuestions, App.State);
+        Press(Row("SavedQuestion", "Flowers on a first date?"), "Select");
+        Assert.Equal(UIState.OnAskQuestion, App.State);
+        Assert.Equal("Flowers on a first date?", Shown("questionLabel"));
+        App.Press("Escape");
+        Assert.Equal(UIState.OnSavedQuestions, App.State);
+
+        Press(Row("SavedQuestion", "Flowers on a first date?"), "Delete");
+        App.Press("AlertController.TriggerYes");
+        Assert.Empty(Rows("SavedQuestion"));
+        lock (App.Server.Store.Sync) Assert.DoesNotContain(App.Server.Store.Favorites, f => f.UserId == me.Id);
+    }
 }
