@@ -57,7 +57,7 @@ public class QAResultController : SelectableGroup, ITweenableGroup
 			selectedAnswerId = Convert.ToInt32(selectedAnswer);
 		}
 
-		Categories.Manager.selectedAnswer = string.Empty;
+		Categories.Manager.selectedAnswer = null; // unset, as before any answer (Convert.ToInt32 above reads null as 0, "" throws)
 
 		for(int x = 0; x < statCount; x++)
 		{
