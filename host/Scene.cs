@@ -30,6 +30,7 @@ public static class Scene
         ["FeedPanel"] = typeof(FeedController), ["SearchPanel"] = typeof(SearchPanelController),
         ["Followers"] = typeof(FollowerPanelController), ["Followings"] = typeof(FollowingPanelController),
         ["FriendsList"] = typeof(FBFriendsList),
+        ["Calendar"] = typeof(CalendarController), ["GenderSelection"] = typeof(GenderSelection),   // pickers reached by Instance
         ["FTUE-ChooseDisplayName"] = typeof(FTUEDisplayName), ["FTUE-StartTutorial"] = typeof(FTUETutorial),
         ["FTUE-Tutorial1"] = typeof(FTUETutorial), ["FTUE-Tutorial3"] = typeof(FTUETutorial),
         ["FTUE-Tutorial4"] = typeof(FTUETutorial), ["FTUE-Tutorial5"] = typeof(FTUETutorial),
@@ -43,7 +44,7 @@ public static class Scene
         ["prefabUser"] = typeof(UserItemController), ["prefabMessage"] = typeof(MessageItemController),
         ["prefabQuestion"] = typeof(QuestionItemController), ["commentPrefab"] = typeof(CommentController),
         ["catgeoryItemPrefab"] = typeof(CategoryItemController), ["statControllerPrefab"] = typeof(StatController),
-        ["choicePrefab"] = typeof(AnswerController),
+        ["choicePrefab"] = typeof(AnswerController), ["choicesGridPrefab"] = typeof(GridLayoutGroup),
     };
 
     /// <summary>Scene values the scripts need beyond plain objects.</summary>
@@ -56,10 +57,7 @@ public static class Scene
         ["LetsGetStartedController.buttons"] = () => Children(4, "button"),
         ["MenuOptionsController.buttons"] = () => Children(4, "button"),
         ["YourDilemmaController.buttons"] = () => Children(4, "button"),
-        ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
         ["IAP.question"] = () => Enumerable.Range(1, 4).Select(id => Item(id, "video_question_" + id, 0, 0.99f)).ToArray(),
-        // the question screen's "Save" is a button
-        ["QuestionController.saveButton"] = () => { var g = Child<CanvasGroup>(current, "saveButton"); g.gameObject.AddComponent<Button>(); return g; },
         // each list has its own question-row prefab, of its kind
         ["CreatedQuestionsController.prefabQuestion"] = () => QuestionRow(QuestionItemController.QuestionItemType.Created),
         ["AnsweredQuestionsController.prefabQuestion"] = () => QuestionRow(QuestionItemController.QuestionItemType.Answered),
@@ -68,11 +66,20 @@ public static class Scene
         ["QuestionCreatorController.inputText"] = () => Enumerable.Repeat("", 4).ToList(),
         ["QuestionCreatorController.limitLabel"] = () => Enumerable.Range(0, 4).Select(i => Child<Text>(current, "limitLabel" + i)).ToList(),
         ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },
-        ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily CA$H!", "Welcome back! Have some CA$H." },
         ["AlertController.createdQuestionPopUpMessage"] = () => "Your question is in! It cost you [Cash].",
         ["AlertController.questionUnderReviewMessage"] = () => "Your question in [Topic] is still being reviewed.",
         ["AskStevePromotionController.promos"] = () => new List<AskStevePromoObject> { Promo(current) },
+        ["FBFriendsList.pagination"] = () => new Paginate { currentPage = 1, perPage = 10 },
+        // a category tile is a button; its Animator's "Unlock" clip ends with the OnAnimatorCallback event; its lock icon starts hidden
+        ["CategoryItemController.animator"] = () => { current.AddComponent<Button>(); var a = current.AddComponent<Animator>(); a.clipEvents.Add("OnAnimatorCallback"); return a; },
+        ["CategoryItemController.lockIcon"] = () => { var go = new GameObject("lockIcon"); go.transform.SetParent(current.transform); go.SetActive(false); return go; },
+        // the selected category's icon flies in from the tapped tile's position
+        ["SelectedCategoryController.tweenableRect"] = () => Child(current, "tweenableRect", typeof(TweenTransformPosition)),
+        // texts the scene gives the alerts and the report panel
+        ["AlertController.notEnoughMoCashToUnlock"] = () => "You need [value] CA$H to unlock [Category].",
         ["AlertController.earnMoCashMessage"] = () => "You earned [value] CA$H!",
+        ["ReportPanel.reportSuceeded"] = () => "Thank you! The question has been reported.",
+        ["AlertController.initialMessages"] = () => new List<string> { "Here's your daily gift!" },
         ["AlertController.alertPopUp"] = () => Enum.GetValues(typeof(AlertType)).Cast<object>().Select(t => Child<TweenableObjectsController>(current, "alert" + t)).ToArray(),
     };
 
@@ -98,6 +105,11 @@ public static class Scene
         ((IAP)shared[typeof(IAP)]).debug = false;
         new GameObject("DeltaDnaHandler").AddComponent<DeltaDnaHandler>();
 
+        // the analytics handler is not in the scene: DeltaDnaHandler.Instance instantiates it from Resources/System
+        var ddna = new GameObject("DeltaDnaHandler");
+        Resources.Register("System/DeltaDnaHandler", ddna);
+        ddna.AddComponent<DeltaDnaHandler>();
+
         Root = new GameObject("UI");
         Root.SetActive(false);
         shared[typeof(UIController)] = Root.AddComponent<UIController>();
@@ -113,6 +125,13 @@ public static class Scene
             if (!shared.ContainsKey(panel.Value)) shared[panel.Value] = c;
         }
         Serialized.Set(shared[typeof(SteveAvatarController)], "key", "Avatar");
+        // the answers, results and comment wall are parts of the question panel, shown with it
+        foreach (var part in new[] { "QA", "QAResult", "CommentWall" })
+        {
+            var group = Root.transform.Find(part).GetComponent<SelectableGroup>();
+            group.transform.SetParent(Root.transform.Find("Question"));
+            group.dontDisableOnInit = true;
+        }
         foreach (var c in shared.Values.Distinct().ToList()) Fill(c, 0);
         foreach (var c in Root.GetComponentsInChildren<TweenableGroup>(true).Where(g => !shared.ContainsValue(g))) Fill(c, 0);
         foreach (var c in Root.GetComponentsInChildren<SelectableGroup>(true)) c.gameObject.SetActive(false);
@@ -199,15 +218,25 @@ public static class Scene
             go.transform.SetParent(owner.transform);
             return go;
         }
+        if (typeof(Transform).IsAssignableFrom(type))
+        {
+            // a transform reference is the RectTransform of a child object, as in a scene file
+            var go = new GameObject(name);
+            go.transform.SetParent(owner.transform);
+            return go.transform;
+        }
         if (typeof(Component).IsAssignableFrom(type))
         {
             if (shared.TryGetValue(type, out var found)) return found;
             if (type.IsAbstract && type != typeof(BaseTweenable) && type != typeof(Graphic)) return null;
             var c = Child(owner.gameObject, name, type == typeof(Graphic) ? typeof(Image) : type);
+            // a "...Button"/"...Btn" (a back arrow or repeat button tween, a save button's canvas group) carries a Button
+            if ((name.EndsWith("button", StringComparison.OrdinalIgnoreCase) || name.EndsWith("btn", StringComparison.OrdinalIgnoreCase))
+                && c.GetComponent<Button>() == null) c.gameObject.AddComponent<Button>();
             Fill(c, depth + 1);
             return c;
         }
-        if (type.IsArray && typeof(Component).IsAssignableFrom(type.GetElementType()) && name != "tweenable")
+        if (type.IsArray && (typeof(Component).IsAssignableFrom(type.GetElementType()) || type.GetElementType() == typeof(GameObject)) && name != "tweenable")
         {
             var array = Array.CreateInstance(type.GetElementType(), 4);
             for (int i = 0; i < array.Length; i++) array.SetValue(Make(type.GetElementType(), name + i, owner, depth), i);
