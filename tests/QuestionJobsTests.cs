@@ -240,7 +240,7 @@ public class QuestionJobsTests
     public void J29_ASavedQuestionIsListedOpensAndIsDeletedFromTheServer()
     {
         App.Launch();
-        var me = Asker("saver");
+        var me = Asker("bookmarker");
         lock (App.Server.Store.Sync)
             App.Server.Store.AddQuestion(2, me.Id, "Flowers on a first date?", null, new[] { ("Yes", 10), ("No", 10), ("Chocolate", 10) }, false, null, null);
 
