@@ -263,4 +263,36 @@ public class QuestionJobsTests
         Assert.Empty(Rows("SavedQuestion"));
         lock (App.Server.Store.Sync) Assert.DoesNotContain(App.Server.Store.Favorites, f => f.UserId == me.Id);
     }
+
+    /// <summary>The result bars on show: "A Yes 33%".</summary>
+    static string[] Bars() => ((MonoBehaviour)UIController.Instance.Group("QAResult")).GetComponentsInChildren<StatController>()
+        .Select(b => string.Join(" ", new[] { "letter", "answer", "percent" }.Select(f =>
+            ((Text)typeof(StatController).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(b)).text))).ToArray();
+
+    [Fact]
+    public void J31_AnAnsweredQuestionShowsItsStoredResultFromTheAnsweredList()
+    {
+        App.Launch();
+        var me = Asker("answerer");
+        // answered through the categories (J18): What's Trending's first question, answer A
+        App.Press("UIController.OnMenuOptions", "UIController.OnStevesCategories");
+        PressTile("What's Trending");
+        App.Press("AlertController.SelectCategory", "QuestionController.Answer", "AnswerController.Choose");
+        Assert.Equal(UIState.OnAnswerResults, App.State);
+        if (AlertController.Instance.gameObject.activeSelf) App.Press("AlertController.Close");
+        App.Press("Escape", "UIController.OnMenuOptions", "UIController.OnUserProfile", "UIController.OnAnsweredQuestions");
+        Assert.Equal(UIState.OnAnsweredQuestion, App.State);
+
+        // two more people answered since, B and C: a third each
+        var q = ServerQuestion("Is a hot dog a sandwich?");
+        lock (App.Server.Store.Sync)
+            foreach (var a in q.Answers.Skip(1))
+                App.Server.Store.Add(App.Server.Store.UserAnswers, new ApiServer.UserAnswer { UserId = 9000 + a.Id, QuestionId = q.Id, AnswerId = a.Id });
+
+        Press(Row("AnsweredQuestions", "Is a hot dog a sandwich?"), "Select");
+        Assert.Equal(UIState.OnAnswerResults, App.State);
+        Assert.Equal(new[] { "A Yes 33%", "B No 33%", "C It's its own thing 33%" }, Bars());
+        App.Press("Escape");
+        Assert.Equal(UIState.OnAnsweredQuestion, App.State);
+    }
 }
