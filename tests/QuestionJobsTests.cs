@@ -283,11 +283,16 @@ public class QuestionJobsTests
         App.Press("Escape", "UIController.OnMenuOptions", "UIController.OnUserProfile", "UIController.OnAnsweredQuestions");
         Assert.Equal(UIState.OnAnsweredQuestion, App.State);
 
-        // two more people answered since, B and C: a third each
+        // more people answered since: now each answer has a third (33% three times, not 100 in all)
         var q = ServerQuestion("Is a hot dog a sandwich?");
         lock (App.Server.Store.Sync)
-            foreach (var a in q.Answers.Skip(1))
-                App.Server.Store.Add(App.Server.Store.UserAnswers, new ApiServer.UserAnswer { UserId = 9000 + a.Id, QuestionId = q.Id, AnswerId = a.Id });
+        {
+            var store = App.Server.Store;
+            int most = q.Answers.Max(a => store.UserAnswers.Count(x => x.QuestionId == q.Id && x.AnswerId == a.Id));
+            foreach (var a in q.Answers)
+                while (store.UserAnswers.Count(x => x.QuestionId == q.Id && x.AnswerId == a.Id) < most)
+                    store.Add(store.UserAnswers, new ApiServer.UserAnswer { UserId = 100000 + store.UserAnswers.Count, QuestionId = q.Id, AnswerId = a.Id });
+        }
 
         Press(Row("AnsweredQuestions", "Is a hot dog a sandwich?"), "Select");
         Assert.Equal(UIState.OnAnswerResults, App.State);
