@@ -56,7 +56,17 @@ public static class Scene
         ["UIController.backButton"] = () => { var b = Child<TweenCanvasGroupAlpha>(current, "backButton"); b.gameObject.AddComponent<Button>(); Fill(b, 1); return b; },
         ["MenuOptionsController.buttons"] = () => Children(4, "button"),
         ["YourDilemmaController.buttons"] = () => Children(4, "button"),
+        ["IAP.question"] = () => Enumerable.Range(1, 4).Select(id => Item(id, "video_question_" + id, 0, 0.99f)).ToArray(),
+        // each list has its own question-row prefab, of its kind
+        ["CreatedQuestionsController.prefabQuestion"] = () => QuestionRow(QuestionItemController.QuestionItemType.Created),
+        ["AnsweredQuestionsController.prefabQuestion"] = () => QuestionRow(QuestionItemController.QuestionItemType.Answered),
+        ["QuestionCreatorController.buttonGroup"] = () => Enumerable.Range(0, 3).Select(i => Child<TweenableObjectsController>(current, "buttonGroup" + i)).ToList(),
+        ["QuestionCreatorController.fields"] = () => Enumerable.Range(0, 4).Select(i => Child<InputField>(current, "field" + i)).ToList(),
+        ["QuestionCreatorController.inputText"] = () => Enumerable.Repeat("", 4).ToList(),
+        ["QuestionCreatorController.limitLabel"] = () => Enumerable.Range(0, 4).Select(i => Child<Text>(current, "limitLabel" + i)).ToList(),
         ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },
+        ["AlertController.createdQuestionPopUpMessage"] = () => "Your question is in! It cost you [Cash].",
+        ["AlertController.questionUnderReviewMessage"] = () => "Your question in [Topic] is still being reviewed.",
         ["AskStevePromotionController.promos"] = () => new List<AskStevePromoObject> { Promo(current) },
         ["FBFriendsList.pagination"] = () => new Paginate { currentPage = 1, perPage = 10 },
         // a category tile is a button; its Animator's "Unlock" clip ends with the OnAnimatorCallback event; its lock icon starts hidden
@@ -241,6 +251,13 @@ public static class Scene
             return o;
         }
         return null;
+    }
+
+    static GameObject QuestionRow(QuestionItemController.QuestionItemType type)
+    {
+        var go = Prefab("prefabQuestion", typeof(QuestionItemController));
+        go.GetComponent<QuestionItemController>().type = type;
+        return go;
     }
 
     static GameObject Prefab(string name, Type type)

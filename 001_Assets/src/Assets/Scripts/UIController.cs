@@ -405,6 +405,7 @@ public partial class UIController : MonoBehaviour
                             cameraMan.gameObject.SetActive(true);
                             UpdateStateCallback();
                             this.Group<MediaUploadController>("MediaUploader").gameObject.SetActive(false);
+                            this.Group<QuestionCreatorController>("Question Creator").gameObject.SetActive(false); // opened over the media by MediaUploadController.Next
                             this.Group<QuestionCreatorController>("Question Creator").ResetFields();
                             this.Group<CategoryMenuController>("Categories").EnableObjects();
                             this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
@@ -672,18 +673,16 @@ public partial class UIController : MonoBehaviour
                 this.Group<MenuOptionsController>("MenuOptions").DisableObjects();
                 System.Action animateToYourDilemma = () =>
                 {
-                    // as SteveCategoriesToYourDilemma brings the chooser in; UpdateState shows FTUE-Tutorial6 in the tutorial
-                    backButton.PlayReverse(() =>
+                    this.Group<MenuOptionsController>("MenuOptions").PlaySequenceReverse(() =>
                     {
-                        this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(true);
-                        this.Group<YourDilemmaController>("YourDilemma").DisableObjects();
-                        this.Group<YourDilemmaController>("YourDilemma").PlaySequence(() =>
-                        {
-                            backButton.Play(() =>
-                            {
-                                UpdateState("YourDilemma", null);
-                            });
-                        });
+                        this.Group<MenuOptionsController>("MenuOptions").gameObject.SetActive(false);
+                    });
+                    this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(true);
+                    this.Group<YourDilemmaController>("YourDilemma").DisableObjects();
+                    this.Group<YourDilemmaController>("YourDilemma").PlaySequence(() =>
+                    {
+                        // UIC-Alt UpdateState: state OnYourDilemma, then its buttons (or FTUE-Tutorial6)
+                        backButton.Play(() => UpdateState(nextState.ToString(), null));
                     });
                 };
 
