@@ -8,10 +8,8 @@ public class Audio : MonoBehaviour
 {
     static Audio instance;
 
-    public string currentTrack { get; private set; }
-    public string lastSfx { get; private set; }
-    public float bgmVolume { get; private set; } = 1f;
-    public float sfxVolume { get; private set; } = 1f;
+    float bgmVolume = 1f;
+    float sfxVolume = 1f;
 
     public bool muteBgm
     {
@@ -56,14 +54,12 @@ public class Audio : MonoBehaviour
 
     public void PlayTrack(string track)
     {
-        currentTrack = track;
         if (!muteBgm)
             Debug.Log("Music: " + track + " (volume " + bgmVolume + ")");
     }
 
     public void PlaySfx(string sfx)
     {
-        lastSfx = sfx;
         if (!muteSfx)
             Debug.Log("Sound: " + sfx + " (volume " + sfxVolume + ")");
     }
