@@ -117,6 +117,14 @@ public class RequestTests
     }
 
     [Fact]
+    public void ListTheQuestionsOfACategory()
+    {
+        LoggedIn("rqcategoryplayer");
+        Send<RequestQuestionsPerCategoryController>(r => r.categoryId = "1");
+        lock (S.Sync) Assert.True(App.Logged(S.Questions.First(q => q.CategoryId == 1 && q.Approved && !q.Deleted && !q.CommentType).Text));
+    }
+
+    [Fact]
     public void ListRandomUsers()
     {
         var me = LoggedIn("rqrandomlister");

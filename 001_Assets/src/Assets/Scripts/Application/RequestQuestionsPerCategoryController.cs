@@ -79,6 +79,9 @@ public class RequestQuestionsPerCategoryController : MonoBehaviour, IRequest {
 		string response = Api.Instance.HandleWWWResponse (w);
 
 		JSONObject obj = new JSONObject(response);
+		if (obj.type == JSONObject.Type.OBJECT && !obj.keys.Contains ("error")) {
+			obj = new JSONObject ("[" + response + "]");	// the route answers the category's next question, as one object
+		}
 
 		//response model
 		QuestionModel questionModel = new QuestionModel();
