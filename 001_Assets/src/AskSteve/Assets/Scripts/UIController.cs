@@ -533,6 +533,7 @@ public partial class UIController : MonoBehaviour
 			return;
 		
 		nextState = UIState.OnStevesCategories;
+		inTransition = true;
 		avatarController.PlayReverse (2, () => {
 			((QuestionController)TweenableManagerExtension.Group (this, "Question")).BackToCategory (() => {
 				onCompleteTransition = () => {
