@@ -223,19 +223,44 @@ public class AccountJobsTests
     }
 
     [Fact]
-    public void J10_TheGuidedTutorialLeadsFromHomeThroughTheMenuToTheCategoriesWithTheBackKeyOff()
+    public void J10_TheGuidedTutorialLeadsThroughAnAnswerAndAQuestionToDoneOnTheServerWithTheBackKeyOff()
     {
         FTUETutorial.ftue_tutorialIndex = 1;   // as a fresh app process starts (the static outlives App.Launch)
         App.Launch();
         string email = LaunchJobsTests.SignUpAndLogIn("guided");
         App.Press("AlertController.Close", "UIController.OnMenuOptions");
-        Assert.Equal(UIState.MenuOptions, App.State);
         Assert.True(Shown("FTUE-Tutorial1"));
+        Assert.Null(UIController.Instance.GetOnBackButtonCallback());
 
-        App.Press("Escape", "UIController.OnStevesCategories", "Escape");
-        Assert.Equal(UIState.OnStevesCategories, App.State);
-        Assert.False(Shown("FTUE-Tutorial1"));
-        Assert.False(App.ServerUser(email).TutorialDone);
+        // index 1: the categories; unlocking Food & Drink (the 4th tile) shows FTUE-Tutorial3; its first answer FTUE-Tutorial4
+        App.Press("UIController.OnStevesCategories", "CategoryItemController#4.SelectCategory", "AlertController.UnlockCategory 0", "AlertController.Close");
+        Assert.True(Shown("FTUE-Tutorial3"));
+        App.Press("FTUETutorial.Close", "CategoryItemController#4.SelectCategory", "AlertController.SelectCategory", "QuestionController.Answer", "AnswerController#1.Choose");
+        if (AlertController.Instance.gameObject.activeSelf) App.Press("AlertController.Close");   // the CA$H it won, if it won
+        Assert.True(Shown("FTUE-Tutorial4"));
+        Assert.Equal(1, App.ServerUser(email).Ftue);
+
+        // index 2: back at the menu, FTUE-Tutorial5 points at Your Dilemma, FTUE-Tutorial6 at a text question
+        App.Press("FTUETutorial.Close");
+        Assert.Equal(UIState.MenuOptions, App.State);
+        Assert.True(Shown("FTUE-Tutorial5"));
+        App.Press("UIController.OnYourDilemma");
+        Assert.True(Shown("FTUE-Tutorial6"));
+        App.Press("UIController.SelectQuestionType 0", "CategoryItemController#2.SelectCategory", "AlertController.SelectCategory",
+            "QuestionCreatorController.OnSelect 0", "QuestionCreatorController.UpdateField Should I learn to cook?",
+            "QuestionCreatorController.OnSelect 1", "QuestionCreatorController.UpdateField Yes",
+            "QuestionCreatorController.OnSelect 2", "QuestionCreatorController.UpdateField No",
+            "QuestionCreatorController.OnSelect 3", "QuestionCreatorController.UpdateField Order in",
+            "QuestionCreatorController.Submit", "AlertController.CreateQuestion", "AlertController.Close");
+
+        // index 3: done on the server; back at the menu FTUE-Tutorial7 ends it on the phone and the back key works again
+        Assert.Equal(UIState.MenuOptions, App.State);
+        Assert.True(App.ServerUser(email).TutorialDone);
+        Assert.True(Shown("FTUE-Tutorial7"));
+        App.Press("FTUETutorial.Close", "Escape");
+        Assert.Equal(4, FTUETutorial.ftue_tutorialIndex);
+        Assert.True(User.current.is_tutorial_done);
+        Assert.Equal(UIState.LetsGetStarted, App.State);
     }
 
     [Fact]
