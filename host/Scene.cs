@@ -102,7 +102,6 @@ public static class Scene
         iap.SetActive(false);
         shared[typeof(IAP)] = iap.AddComponent<IAP>();
         ((IAP)shared[typeof(IAP)]).debug = false;
-        new GameObject("DeltaDnaHandler").AddComponent<DeltaDnaHandler>();
 
         // the analytics handler is not in the scene: DeltaDnaHandler.Instance instantiates it from Resources/System
         var ddna = new GameObject("DeltaDnaHandler");
@@ -115,7 +114,7 @@ public static class Scene
         var anim = Root.AddComponent<Animator>();
         anim.clipEvents.Add("UpdateStateCallback");
         shared[typeof(Animator)] = anim;
-        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController), typeof(CalendarController) })
+        foreach (var type in new[] { typeof(AlertController), typeof(LoadingController), typeof(SteveAvatarController), typeof(ReportPanel), typeof(AskStevePromotionController), typeof(AskSteveController) })
             shared[type] = Child(Root, type.Name, type);
         foreach (var panel in Panels)
         {
