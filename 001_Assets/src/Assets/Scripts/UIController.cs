@@ -24,25 +24,7 @@ public partial class UIController : MonoBehaviour
             {
                 this.Group<MenuOptionsController>("MenuOptions").gameObject.SetActive(false);
             });
-            this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
-            this.Group<CategoryMenuController>("Categories").DisableObjects();
-            this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
-            this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
-            {
-                this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
-                {
-                    backButton.Play(() =>
-                    {
-                        this.Group<CategoryMenuController>("Categories").EnableObjects();
-                        this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
-                        UpdateStateCallback();
-                        if (User.current.is_tutorial_done)
-                        {
-                            onBack = OnMenuOptions;
-                        }
-                    });
-                });
-            }, "onstart");
+            CategoriesIn(OnMenuOptions);
         };
 
         this.Group<LetsGetStartedController>("LetsGetStarted").gameObject.SetActive(false);
@@ -61,6 +43,32 @@ public partial class UIController : MonoBehaviour
             animateToCategories();
         }
 
+    }
+
+    /// <summary>
+    /// Brings the categories in, as ShopToCategories does; once the tutorial is done, back goes to the given screen.
+    /// </summary>
+    void CategoriesIn(System.Action back)
+    {
+        this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
+        this.Group<CategoryMenuController>("Categories").DisableObjects();
+        this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
+        this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
+        {
+            this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
+            {
+                backButton.Play(() =>
+                {
+                    this.Group<CategoryMenuController>("Categories").EnableObjects();
+                    this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
+                    UpdateStateCallback();
+                    if (User.current.is_tutorial_done)
+                    {
+                        onBack = back;
+                    }
+                });
+            });
+        }, "onstart");
     }
 
     #region Ask Question
@@ -244,25 +252,7 @@ public partial class UIController : MonoBehaviour
                 {
                     this.Group<YourDilemmaController>("YourDilemma").gameObject.SetActive(false);
                 });
-                this.Group<CategoryMenuController>("Categories").gameObject.SetActive(true);
-                this.Group<CategoryMenuController>("Categories").DisableObjects();
-                this.Group<CategoryMenuController>("Categories").EnableScrolling(false);
-                this.Group<CategoryMenuController>("Categories").groupCanvas.Play(() =>
-                {
-                    this.Group<CategoryMenuController>("Categories").PlaySequence(() =>
-                    {
-                        backButton.Play(() =>
-                        {
-                            this.Group<CategoryMenuController>("Categories").EnableObjects();
-                            this.Group<CategoryMenuController>("Categories").EnableScrolling(true);
-                            UpdateStateCallback();
-                            if (User.current.is_tutorial_done)
-                            {
-                                onBack = OnYourDilemma;
-                            }
-                        });
-                    });
-                }, "onstart");
+                CategoriesIn(OnYourDilemma);
             });
         };
 
