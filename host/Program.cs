@@ -1,6 +1,7 @@
 // The start: does what Unity does when it opens the app: loads the scene and runs its frames. Each line on
 // standard input is a button press, "Component.Method [argument]", called on the active object holding that
-// component; "Escape" is the back key; "Pick <file>" names the file the image picker hands back next.
+// component; "Escape" is the back key; "Pick <file>" names the file the image picker hands back next; "Screen" prints
+// the texts on screen (the renderer's stand-in).
 // The backend is found through ASKSTEVE_API_URL.
 using System;
 using System.Linq;
@@ -32,6 +33,14 @@ public static class Program
     {
         if (line == "Escape") { Engine.QueueKey(KeyCode.Escape); return; }
         if (line.StartsWith("Pick ")) { ElicitIce.ImagePicker.NextPickedFile = line.Substring(5); return; }
+        // "Screen": the renderer's plain stand-in, the texts on screen now by object path
+        if (line == "Screen")
+        {
+            foreach (var c in Scene.Root.GetComponentsInChildren<Component>())
+                if (c is UnityEngine.UI.Text t && t.isActiveAndEnabled && t.text.Length > 0 || c is UnityEngine.UI.InputField f && f.isActiveAndEnabled)
+                    Console.WriteLine(Path(c.transform) + ": " + (c is UnityEngine.UI.Text x ? x.text : ((UnityEngine.UI.InputField)c).text));
+            return;
+        }
         string[] parts = line.Split(new[] { ' ' }, 2);
         int dot = parts[0].LastIndexOf('.');
         // "Component#n.Method" presses the n-th of several on screen (category tiles, answers, list rows)
@@ -50,6 +59,8 @@ public static class Program
         object[] arguments = method.GetParameters().Select((p, i) => i < count ? Convert(parts[1], p.ParameterType) : p.IsOptional ? p.DefaultValue : "").ToArray();
         method.Invoke(method.IsStatic ? null : target, arguments);
     }
+
+    static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
 
     static object Convert(string text, Type type) =>
         type.IsEnum ? Enum.Parse(type, text) : System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);

@@ -66,6 +66,7 @@ public static class Scene
         ["QuestionCreatorController.limitLabel"] = () => Enumerable.Range(0, 4).Select(i => Child<Text>(current, "limitLabel" + i)).ToList(),
         ["AlertController.defaultMessagePanel"] = () => { var panel = Children(1, "defaultMessagePanel")[0]; panel.SetActive(false); return panel; },
         ["AlertController.createdQuestionPopUpMessage"] = () => "Your question is in! It cost you [Cash].",
+        ["AlertController.freeCreateMessage"] = () => "Your question is in! It was free.",
         ["AlertController.questionUnderReviewMessage"] = () => "Your question in [Topic] is still being reviewed.",
         ["AskStevePromotionController.promos"] = () => new List<AskStevePromoObject> { Promo(current) },
         ["FBFriendsList.pagination"] = () => new Paginate { currentPage = 1, perPage = 10 },
@@ -123,6 +124,13 @@ public static class Scene
             if (!shared.ContainsKey(panel.Value)) shared[panel.Value] = c;
         }
         Serialized.Set(shared[typeof(SteveAvatarController)], "key", "Avatar");
+        // the shop holds one row per item of IAP.items
+        for (int id = 0; id < 2; id++)
+        {
+            var row = Child(Root.transform.Find("Shop").gameObject, "item" + id, typeof(IAPItemController));
+            Serialized.Set(row, "id", id);
+            Fill(row, 1);
+        }
         // the answers, results and comment wall are parts of the question panel, shown with it
         foreach (var part in new[] { "QA", "QAResult", "CommentWall" })
         {
@@ -196,7 +204,7 @@ public static class Scene
             {
                 if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                 object value = f.GetValue(target);
-                if (value is ICollection a ? a.Count > 0 : value != null) continue;
+                if (value is ICollection a ? a.Count > 0 : value is string s ? s.Length > 0 : value != null) continue;
                 current = (target as Component)?.gameObject;
                 object made = Values.TryGetValue(t.Name + "." + f.Name, out var v) ? v() : Make(f.FieldType, f.Name, target as Component, depth);
                 if (made != null) f.SetValue(target, made);

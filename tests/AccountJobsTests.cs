@@ -45,9 +45,15 @@ public class AccountJobsTests
     [Fact]
     public void J2_AnAppOlderThanTheServerAcceptsAsksForTheUpdateAndOpensTheStorePage()
     {
-        App.Server.MinAppVersion = "99.0";
+        App.Server.MinAppVersion = "1.9";
         try
         {
+            // the version the scene gives the app is the one it sends
+            Environment.SetEnvironmentVariable("ASKSTEVE_APP_VERSION", "1.10.0");
+            App.Launch();
+            Assert.Equal(UIState.Intro, App.State);
+
+            Environment.SetEnvironmentVariable("ASKSTEVE_APP_VERSION", "1.8.5");
             App.Launch();
             Assert.Equal("Please update your app!", AlertText());
             Assert.NotEqual(UIState.Intro, App.State);
@@ -55,7 +61,7 @@ public class AccountJobsTests
             App.Press("AlertController.Close");
             Assert.Equal("market://details?id=" + Application.identifier, Application.LastOpenedURL);
         }
-        finally { App.Server.MinAppVersion = ""; }
+        finally { App.Server.MinAppVersion = ""; Environment.SetEnvironmentVariable("ASKSTEVE_APP_VERSION", null); }
     }
 
     [Fact]

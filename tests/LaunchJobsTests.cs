@@ -23,6 +23,9 @@ public class LaunchJobsTests
         App.Launch();
         Assert.Equal(UIState.Intro, App.State);
 
+        // the log-in restored is the last one, made after another player logged out
+        SignUpAndLogIn("leaver");
+        App.Press("AlertController.Close", "FTUETutorial.Close", "Escape", "AlertController.OnYes");
         string email = SignUpAndLogIn("restorer");
         App.Restart();
         Assert.Equal(UIState.LetsGetStarted, App.State);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using AskSteve;
@@ -40,7 +41,10 @@ public class ShopJobsTests
     {
         var me = Player("sj-shopper");
         int before = MoCash(me);
-        App.Press("UIController.OnShop", "ShopController.SelectItem 0");
+        App.Press("UIController.OnShop");
+        Assert.Equal(new[] { "500 CA$H", "$0.99", "1200 CA$H", "$1.99" },
+            Scene.Root.GetComponentsInChildren<IAPItemController>().SelectMany(row => new[] { Label(row, "itemName"), Label(row, "itemPrice") }));
+        App.Press("ShopController.SelectItem 0");
         Assert.Equal(Prime31.GoogleIAB.NotPaidMessage, Label(AlertController.Instance, "alertMessageLabel"));
         Assert.Equal(before, MoCash(me));
         Assert.False(IAP.Manager.debug);

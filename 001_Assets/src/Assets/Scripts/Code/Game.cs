@@ -399,6 +399,7 @@ public class Game : MonoBehaviour
     {
         isLoggedIn = false;
         SecurePlayerPrefs.DeleteAll();
+        SecurePlayerPrefs.SetInt("isReset", 0);
 
         if (AskSteveFacebook.IsLoggedIn)
             AskSteveFacebook.Logout();

@@ -524,6 +524,7 @@ public partial class UIController : MonoBehaviour
 				AlertController.Instance.Alert("You must grant the email \npermission to continue.", OnCancelFacebook);
 
 				PlayerPrefs.DeleteAll();
+				SecurePlayerPrefs.SetInt("isReset", 0);
 			}else{
 
 

@@ -122,7 +122,7 @@ public class QAController : SelectableGroup, ITweenableGroup {
 		answers = question.answers;
 		int answersCount = answers.Count;
 
-		tweenable = new BaseTweenable[3];
+		tweenable = new BaseTweenable[Mathf.Clamp(answersCount, 1, 3)];
 
 		int extra = answersCount % 3;
 		int groupCount = extra <= 0 ? (int)(answersCount / 3) : (int)(answersCount / 3) + 1;
