@@ -25,14 +25,13 @@ public class AccountJobsTests
     }
 
     /// <summary>An account made on the server (as a sign-up leaves it), not yet logged in on the phone.</summary>
-    static string Account(string displayName = null)
+    static string Account()
     {
         string email = App.NewEmail();
         lock (App.Server.Store.Sync)
         {
-            var user = App.Server.Store.NewUser(email, email.Split('@')[0], "", "", displayName);
+            var user = App.Server.Store.NewUser(email, email.Split('@')[0], "", "", "Account");
             App.Server.Store.SetPassword(user, "secret");
-            if (displayName == "") user.DisplayName = "";
         }
         return email;
     }
@@ -191,9 +190,17 @@ public class AccountJobsTests
     [Fact]
     public void J9_AFirstLogInWithoutADisplayNameAsksForOneAndShowsItAfterwards()
     {
-        string email = Account("");
-        App.Launch();
-        LogIn(email);
+        // a Twitter identity with no name signs up without a display name
+        string twitterId = "2001" + DateTime.UtcNow.Ticks;
+        Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", twitterId + "|tweety|");
+        try
+        {
+            App.Launch();
+            App.Press("UIController.OnLogin", "UIController.OnTwitter");
+        }
+        finally { Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", null); }
+        var user = ServerUser(u => u.SocialId("twitter") == twitterId);
+        Assert.Equal("", user.DisplayName);
         Assert.True(Shown("FTUE-ChooseDisplayName"));
 
         App.Press("FTUEDisplayName.Submit");
@@ -201,7 +208,7 @@ public class AccountJobsTests
 
         App.Press("AlertController.Close", "FTUEDisplayName.UpdateDisplayName Chosen", "FTUEDisplayName.Submit");
         Assert.Equal(UIState.LetsGetStarted, App.State);
-        Assert.Equal("Chosen", App.ServerUser(email).DisplayName);
+        Assert.Equal("Chosen", user.DisplayName);
         Assert.Equal("Chosen", User.current.displayName);
     }
 

@@ -157,7 +157,7 @@ public class QuestionJobsTests
     public void J28_AVideoQuestionIsFreeOnceThenNeedsAPurchaseThatOnlyAPaidBillingCompletes()
     {
         App.Launch();
-        Asker("filmmaker");
+        var me = Asker("filmmaker");
         string clip = Path.Combine(Path.GetTempPath(), "j28-" + System.Guid.NewGuid().ToString("N") + ".mp4");
         File.WriteAllBytes(clip, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
 
@@ -169,8 +169,11 @@ public class QuestionJobsTests
         Fill("Best dance move?", "The robot", "The worm", "The floss");
         App.Press("AlertController.CreateQuestion");
         Assert.Equal(UIState.OnVideoQuestion, App.State);
+        Assert.Equal(AlertController.Instance.freeCreateMessage, Label("alertMessageLabel"));
         App.Press("AlertController.Close");
         Assert.NotNull(ServerQuestion("Best dance move?").Video);
+        lock (App.Server.Store.Sync) Assert.Equal(100, me.Mocash);
+        Assert.Equal(100, Game.Manager.MoCash);
 
         // Love & Dating has none: the billing stand-in answers unpaid and no question is made
         PressTile("Love & Dating");
@@ -190,6 +193,13 @@ public class QuestionJobsTests
         finally { Prime31.GoogleIAB.TestPaid = false; }
         Assert.NotNull(ServerQuestion("Dance on a first date?").Video);
         Assert.Equal(cash, Game.Manager.MoCash);
+        lock (App.Server.Store.Sync) Assert.Equal(cash, me.Mocash);
+
+        // the free one is used up: opened again, the app shows What's Trending's video question with its price
+        App.Restart();
+        App.Press("UIController.OnMenuOptions", "UIController.OnYourDilemma", "UIController.SelectQuestionType 2");
+        PressTile("What's Trending");
+        Assert.Equal(IAP.Manager.GetItem(1, IAP.ItemType.Question).PriceTag, Label("createQuestionCost"));
     }
 
     [Fact]

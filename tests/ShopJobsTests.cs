@@ -138,6 +138,12 @@ public class ShopJobsTests
             // the link is forgotten when the app quits: opening the app from it again shows the question again
             App.Restart();
             Assert.Equal(UIState.OnAskQuestion, App.State);
+
+            // a link to a missing question leaves the app at home
+            AskSteveFacebook.Deeplink = "http://questionshare.example?data=999,12345";
+            App.Restart();
+            Assert.Equal(UIState.LetsGetStarted, App.State);
+            Assert.False(UIController.Instance.Group<QuestionController>("Question").gameObject.activeSelf);
         }
         finally { AskSteveFacebook.Deeplink = null; }
     }

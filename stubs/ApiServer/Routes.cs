@@ -470,20 +470,20 @@ namespace ApiServer
             return c.Arg(0) != null ? Page(c, items, PerPageArg(c)) : new JsonArray(items.ToArray());
         }
 
-        /// E24: transaction_type "0" = temporary unlock paid in MoCash (mocash_temp_to_unlock; code 100 when short),
-        /// is_video_ads "1" = temporary unlock after an ad (free), transaction_type "1" = store purchase (permanent, no MoCash).
+        /// E24: transaction_type "0" = temporary unlock paid in MoCash (mocash_temp_to_unlock), "1" = permanent unlock paid in MoCash
+        /// (mocash_to_unlock, the pop-up's permanent button); code 100 when short. is_video_ads "1" = temporary unlock after an ad (free).
         static JsonNode UnlockCategory(Ctx c)
         {
             var me = c.Me;
             var cat = c.S.CategoryById(c.ReqId("category_id")) ?? throw Fail("Category not found.", 200, 404);
-            bool ad = c.P("is_video_ads") == "1", purchase = c.P("transaction_type") == "1";
+            bool ad = c.P("is_video_ads") == "1", perm = c.P("transaction_type") == "1";
             var current = c.S.ActiveUnlock(me, cat);
-            if (c.S.IsLocked(cat, me) || (purchase && current?.Expires != null))
+            if (c.S.IsLocked(cat, me) || (perm && current?.Expires != null))
             {
-                DateTime? expires = purchase ? (DateTime?)null : DateTime.UtcNow.AddHours(cat.TempHours);
-                if (!purchase && !ad)
+                DateTime? expires = perm ? (DateTime?)null : DateTime.UtcNow.AddHours(cat.TempHours);
+                if (perm || !ad)
                 {
-                    int price = cat.MocashTempToUnlock;
+                    int price = perm ? cat.MocashToUnlock : cat.MocashTempToUnlock;
                     if (me.Mocash < price) throw Fail("You don't have enough CA$H to unlock " + cat.Name + ".", 200, 100);
                     if (price > 0) c.S.Credit(me, -price, "unlock category " + cat.Id);
                 }
@@ -541,11 +541,11 @@ namespace ApiServer
             return Question(c, q, me, selCategory: true);
         }
 
-        /// H19 (baseURL + "/question", deep link): one question by id ("<id>,<hash>" accepted); is_favorite as 0/1.
+        /// H19 (baseURL + "/question", deep link): one question by id ("<id>,<hash>" accepted); is_favorite as 0/1; missing → 404 (the app reads only w.error).
         static JsonNode QuestionById(Ctx c)
         {
             var me = c.Me;
-            var q = c.S.QuestionById(c.Arg(0) != null && int.TryParse(c.Arg(0), out int a) ? a : c.ReqId("id")) ?? throw Fail("Question not found.", 200, 404);
+            var q = c.S.QuestionById(c.Arg(0) != null && int.TryParse(c.Arg(0), out int a) ? a : c.ReqId("id")) ?? throw Fail("Question not found.", 404, 404);
             return Question(c, q, me, numFlags: true);
         }
 
@@ -688,7 +688,7 @@ namespace ApiServer
             return list;
         }
 
-        /// E37–E40: charges the category's cost for the kind of question (code 100 when short), stores it and tells the followers.
+        /// E37–E40: charges the category's text/photo cost (code 100 when short; a video question costs no CA$H), stores it and tells the followers.
         static JsonObject CreateQuestion(Ctx c, bool? commentType, string mediaKind)
         {
             var me = c.Me;
@@ -702,7 +702,7 @@ namespace ApiServer
             string kind = mediaKind ?? (video != null ? "video" : image != null ? "image" : "text");
             if (kind == "image" && image == null) throw Fail("The image field is required.");
             if (kind == "video" && video == null) throw Fail("The video field is required.");
-            int cost = kind == "video" ? cat.CreateVideoCost : kind == "image" ? cat.CreatePhotoCost : cat.CreateTextCost;
+            int cost = kind == "video" ? 0 : kind == "image" ? cat.CreatePhotoCost : cat.CreateTextCost;
             if (me.Mocash < cost)
                 throw new ApiException("You don't have enough CA$H to ask this question.", 200, 100, new JsonObject { ["mocash_required"] = cost, ["user_mocash"] = me.Mocash });
             var q = c.S.AddQuestion(cat.Id, me.Id, text, c.P("description") ?? text, isComment ? new List<(string, int)>() : answers, isComment, image, video);

@@ -178,7 +178,7 @@ namespace ApiServer
             var name = UniqueUsername(string.IsNullOrWhiteSpace(username) ? (email ?? "").Split('@')[0] : username.Trim());
             return Add(Users, new User
             {
-                Email = email ?? "", Username = name, DisplayName = string.IsNullOrWhiteSpace(displayName) ? name : displayName.Trim(),
+                Email = email ?? "", Username = name, DisplayName = (displayName ?? "").Trim(),
                 Gender = NormGender(gender), Birthday = NormBirthday(birthday) ?? "", WelcomeMocash = WelcomeMocash,
             });
         }
@@ -225,6 +225,8 @@ namespace ApiServer
         public Unlock ActiveUnlock(User u, Category c) => u == null ? null : Unlocks.LastOrDefault(x =>
             x.UserId == u.Id && x.CategoryId == c.Id && (x.Expires == null || x.Expires > DateTime.UtcNow));
         public bool IsLocked(Category c, User u) => c.Locked && !c.Free && ActiveUnlock(u, c) == null;
+        /// <summary>The user's free video questions left in the category: the seed's is_free (true = 1) less the video questions made there.</summary>
+        public int FreeVideos(Category c, User u) => Math.Max(0, (c.Free ? 1 : 0) - Questions.Count(q => q.CreatorId == u?.Id && q.CategoryId == c.Id && q.Video != null));
 
         // ---- questions ----
         public Question QuestionById(int id) => Questions.FirstOrDefault(q => q.Id == id && !q.Deleted);

@@ -118,7 +118,7 @@ namespace ApiServer
                 ["mocash_to_unlock"] = S(cat.MocashToUnlock), ["mocash_temp_to_unlock"] = S(cat.MocashTempToUnlock),
                 ["spend_create_a_question"] = cat.SpendCreate,
                 ["create_text_cost"] = S(cat.CreateTextCost), ["create_photo_cost"] = S(cat.CreatePhotoCost), ["create_video_cost"] = S(cat.CreateVideoCost),
-                ["is_locked"] = S01(locked), ["is_free"] = S01(cat.Free), ["is_video_ads"] = S01(cat.VideoAds),
+                ["is_locked"] = S01(locked), ["is_free"] = S(c.S.FreeVideos(cat, viewer)), ["is_video_ads"] = S01(cat.VideoAds),
                 ["temp_expiration"] = cat.TempHours + " hours", ["remaining_time"] = remaining,
                 ["expiration"] = un?.Expires != null ? D(un.Expires.Value) : null,
                 ["description"] = cat.Description, ["description_whats_trending"] = cat.TrendingDescription,
