@@ -1,7 +1,6 @@
-// Stand-in for the Unity engine: Texture, Texture2D and Sprite as holders of their bytes and sizes.
+// Stand-in for the Unity engine: Texture, Texture2D with its pixels in memory (PNG/JPEG through SkiaSharp), and Sprite.
 using System;
-using System.IO;
-using System.IO.Compression;
+using SkiaSharp;
 
 namespace UnityEngine
 {
@@ -15,95 +14,83 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        byte[] imageBytes;
+        // RGBA32 bytes, rows from the bottom up as Unity keeps them
+        byte[] pixels;
 
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { Resize(width, height); }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 
-        /// <summary>Keeps the bytes; width and height come from a PNG or JPEG header. False if neither.</summary>
+        /// <summary>Decodes a PNG or JPEG into the pixels and takes its size. False, and nothing changed, if neither.</summary>
         public bool LoadImage(byte[] data)
         {
-            if (data == null || !TryReadSize(data, out int w, out int h)) return false;
-            imageBytes = data;
-            width = w;
-            height = h;
+            if (data == null) return false;
+            using var codec = SKCodec.Create(SKData.CreateCopy(data));
+            if (codec == null || codec.EncodedFormat != SKEncodedImageFormat.Png && codec.EncodedFormat != SKEncodedImageFormat.Jpeg) return false;
+            var info = new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Rgba8888, SKAlphaType.Unpremul);
+            var decoded = new byte[info.BytesSize];
+            if (codec.GetPixels(info, decoded) != SKCodecResult.Success) return false;
+            width = info.Width;
+            height = info.Height;
+            pixels = Flip(decoded, width, height);
             return true;
         }
 
-        /// <summary>The PNG bytes that were loaded, else a blank PNG of this size.</summary>
-        public byte[] EncodeToPNG() => imageBytes != null && IsPng(imageBytes) ? imageBytes : BlankPng(width, height);
+        /// <summary>The pixels as a PNG.</summary>
+        public byte[] EncodeToPNG()
+        {
+            using var image = SKImage.FromPixelCopy(new SKImageInfo(width, height, SKColorType.Rgba8888, SKAlphaType.Unpremul), Flip(pixels, width, height));
+            using var png = image.Encode(SKEncodedImageFormat.Png, 100);
+            return png.ToArray();
+        }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) => new Color[blockWidth * blockHeight];
-        public void SetPixels(Color[] colors) => imageBytes = null;
+        /// <summary>The block's pixels row by row from its bottom row, as in Unity.</summary>
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            if (x < 0 || y < 0 || blockWidth < 0 || blockHeight < 0 || x + blockWidth > width || y + blockHeight > height)
+                throw new ArgumentException("Texture rectangle is out of bounds");
+            var colors = new Color[blockWidth * blockHeight];
+            for (int row = 0; row < blockHeight; row++)
+                for (int col = 0; col < blockWidth; col++)
+                {
+                    int at = ((y + row) * width + x + col) * 4;
+                    colors[row * blockWidth + col] = new Color(pixels[at] / 255f, pixels[at + 1] / 255f, pixels[at + 2] / 255f, pixels[at + 3] / 255f);
+                }
+            return colors;
+        }
+
+        /// <summary>Sets all the pixels, row by row from the bottom row, as in Unity.</summary>
+        public void SetPixels(Color[] colors)
+        {
+            if (colors.Length != width * height) throw new ArgumentException("SetPixels: the array has " + colors.Length + " colours for " + width * height + " pixels");
+            for (int i = 0; i < colors.Length; i++)
+            {
+                pixels[i * 4] = ToByte(colors[i].r);
+                pixels[i * 4 + 1] = ToByte(colors[i].g);
+                pixels[i * 4 + 2] = ToByte(colors[i].b);
+                pixels[i * 4 + 3] = ToByte(colors[i].a);
+            }
+        }
+
+        /// <summary>Gives the texture a new size; its pixels are then blank until set.</summary>
+        public bool Resize(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new byte[width * height * 4];
+            return true;
+        }
+
         public void Apply() { }
         public void Compress(bool highQuality) { }
 
-        static bool IsPng(byte[] d) => d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G';
+        static byte ToByte(float v) => (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f);
 
-        static bool TryReadSize(byte[] d, out int w, out int h)
+        /// <summary>The rows in the other order (top-down for the codecs, bottom-up for Unity).</summary>
+        static byte[] Flip(byte[] rows, int width, int height)
         {
-            w = h = 0;
-            if (IsPng(d))
-            {
-                w = d[16] << 24 | d[17] << 16 | d[18] << 8 | d[19];
-                h = d[20] << 24 | d[21] << 16 | d[22] << 8 | d[23];
-                return true;
-            }
-            if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) return false;
-            for (int i = 2; i + 9 < d.Length;)
-            {
-                if (d[i] != 0xFF) { i++; continue; }
-                int marker = d[i + 1], length = d[i + 2] << 8 | d[i + 3];
-                if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-                {
-                    h = d[i + 5] << 8 | d[i + 6];
-                    w = d[i + 7] << 8 | d[i + 8];
-                    return true;
-                }
-                i += 2 + length;
-            }
-            return false;
-        }
-
-        static byte[] BlankPng(int w, int h)
-        {
-            w = Math.Max(w, 1);
-            h = Math.Max(h, 1);
-            var raw = new byte[(w * 4 + 1) * h];
-            var ms = new MemoryStream();
-            ms.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 });
-            var ihdr = new byte[13];
-            WriteInt(ihdr, 0, w);
-            WriteInt(ihdr, 4, h);
-            ihdr[8] = 8;
-            ihdr[9] = 6;
-            WriteChunk(ms, "IHDR", ihdr);
-            var z = new MemoryStream();
-            using (var zs = new ZLibStream(z, CompressionLevel.Fastest, true)) zs.Write(raw);
-            WriteChunk(ms, "IDAT", z.ToArray());
-            WriteChunk(ms, "IEND", Array.Empty<byte>());
-            return ms.ToArray();
-        }
-
-        static void WriteInt(byte[] b, int at, int v)
-        {
-            b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v;
-        }
-
-        static void WriteChunk(Stream s, string type, byte[] data)
-        {
-            var chunk = new byte[data.Length + 12];
-            WriteInt(chunk, 0, data.Length);
-            for (int i = 0; i < 4; i++) chunk[4 + i] = (byte)type[i];
-            data.CopyTo(chunk, 8);
-            uint crc = 0xFFFFFFFF;
-            for (int i = 4; i < 8 + data.Length; i++)
-            {
-                crc ^= chunk[i];
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            WriteInt(chunk, 8 + data.Length, (int)~crc);
-            s.Write(chunk, 0, chunk.Length);
+            var flipped = new byte[rows.Length];
+            for (int y = 0; y < height; y++) Array.Copy(rows, y * width * 4, flipped, (height - 1 - y) * width * 4, width * 4);
+            return flipped;
         }
     }
 

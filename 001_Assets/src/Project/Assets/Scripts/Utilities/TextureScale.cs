@@ -27,8 +27,7 @@ public static class TextureScale
             }
         }
 
-        // the engine stand-in has no Texture2D.Resize: loading a blank image of the new size gives the texture that size
-        tex.LoadImage(new Texture2D(newWidth, newHeight).EncodeToPNG());
+        tex.Resize(newWidth, newHeight);
         tex.SetPixels(scaled);
         tex.Apply();
     } // end of Bilinear()
