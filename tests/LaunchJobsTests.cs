@@ -24,7 +24,7 @@ public class LaunchJobsTests
         Assert.Equal(UIState.Intro, App.State);
 
         // the log-in restored is the last one, made after another player logged out
-        SignUpAndLogIn("leaver");
+        SignUpAndLogIn("earlierplayer");
         App.Press("AlertController.Close", "FTUETutorial.Close", "Escape", "AlertController.OnYes");
         string email = SignUpAndLogIn("restorer");
         App.Restart();
