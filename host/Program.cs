@@ -37,8 +37,8 @@ public static class Program
         if (line == "Screen")
         {
             foreach (var c in Scene.Root.GetComponentsInChildren<Component>())
-                if (c is UnityEngine.UI.Text t && t.isActiveAndEnabled && t.text.Length > 0 || c is UnityEngine.UI.InputField f && f.isActiveAndEnabled)
-                    Console.WriteLine(Path(c.transform) + ": " + (c is UnityEngine.UI.Text x ? x.text : ((UnityEngine.UI.InputField)c).text));
+                if (c is UnityEngine.UI.Text t && t.isActiveAndEnabled && t.text.Length > 0) Console.WriteLine(Path(c.transform) + ": " + t.text);
+                else if (c is UnityEngine.UI.InputField f && f.isActiveAndEnabled) Console.WriteLine(Path(c.transform) + ": " + f.text);
             return;
         }
         string[] parts = line.Split(new[] { ' ' }, 2);

@@ -46,8 +46,6 @@ namespace UnityEngine
         /// <summary>The block's pixels row by row from its bottom row, as in Unity.</summary>
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
-            if (x < 0 || y < 0 || blockWidth < 0 || blockHeight < 0 || x + blockWidth > width || y + blockHeight > height)
-                throw new ArgumentException("Texture rectangle is out of bounds");
             var colors = new Color[blockWidth * blockHeight];
             for (int row = 0; row < blockHeight; row++)
                 for (int col = 0; col < blockWidth; col++)
@@ -61,7 +59,6 @@ namespace UnityEngine
         /// <summary>Sets all the pixels, row by row from the bottom row, as in Unity.</summary>
         public void SetPixels(Color[] colors)
         {
-            if (colors.Length != width * height) throw new ArgumentException("SetPixels: the array has " + colors.Length + " colours for " + width * height + " pixels");
             for (int i = 0; i < colors.Length; i++)
             {
                 pixels[i * 4] = ToByte(colors[i].r);
