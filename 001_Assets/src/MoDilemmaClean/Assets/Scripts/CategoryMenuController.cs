@@ -149,10 +149,10 @@ public class CategoryMenuController : SelectableGroup, ITweenableGroup
 	// items out in pages of ten.
 	IEnumerator LoadCategories()
 	{
-		tweenable = new BaseTweenable[Mathf.Clamp(Categories.Manager.categories.Count, 1, 10)];
-
 		while (Categories.Manager.isLoadingCategories)
 			yield return null;
+
+		tweenable = new BaseTweenable[Mathf.Clamp(Categories.Manager.categories.Count, 1, 10)];
 
 		// cache current categories
 		List<CategoryProperty> savedCategories = Categories.Manager.categories;
