@@ -109,16 +109,33 @@ public class ReportPanel : SelectableGroup, ITweenableGroup {
 					
 					} else {
 						
-						UIController.Instance.SetBackButton(onBack);
-						AlertController.Instance.Alert(res["error"],delegate {
-							onBack = null;
+						PlaySequenceReverse (()=>{
+							inTransition = false;
+							this.gameObject.SetActive(false);
+							UIController.Instance.SetBackButton(onBack);
+							AlertController.Instance.Alert(res["error"],delegate {
+								onBack = null;
+							});
 						});
 					}
+				} else {
+					PlaySequenceReverse (()=>{
+						inTransition = false;
+						this.gameObject.SetActive(false);
+						UIController.Instance.SetBackButton(onBack);
+						AlertController.Instance.Alert("Unknown Error",delegate {
+							onBack = null;
+						});
+					});
 				}
 			} else {
-				UIController.Instance.SetBackButton(onBack);
-				AlertController.Instance.Alert(w.error,delegate {
-					onBack = null;
+				PlaySequenceReverse (()=>{
+					inTransition = false;
+					this.gameObject.SetActive(false);
+					UIController.Instance.SetBackButton(onBack);
+					AlertController.Instance.Alert(w.error,delegate {
+						onBack = null;
+					});
 				});
 			}
 			
