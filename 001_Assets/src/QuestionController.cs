@@ -299,6 +299,11 @@ public class QuestionController : SelectableGroup, ITweenableGroup
             imagePreview.SetActive(true);
             imageLoaded = true;
         }
+        else
+        {
+            UIController.Instance.SetBackButton(backToQuestion);
+            imagePreview.SetActive(false);
+        }
     }
 
     public void OpenImagePreview()
@@ -777,6 +782,12 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                         isSavingQuestion = false;
                         UIController.Instance.OffLoading();
                     });
+                }
+                else
+                {
+                    UIController.Instance.SetBackButton(currentBack);
+                    isSavingQuestion = false;
+                    UIController.Instance.OffLoading();
                 }
 
             }
