@@ -311,6 +311,12 @@ public class QAResultController : SelectableGroup, ITweenableGroup
 						UIController.Instance.OffLoading();
 					});
 				}
+				else
+				{
+					UIController.Instance.SetBackButton(currentBack);
+					isSavingQuestion = false;
+					UIController.Instance.OffLoading();
+				}
 			}
 		}, (IApiError error)=>{
 			if(error.Response() != null)
@@ -391,6 +397,11 @@ public class QAResultController : SelectableGroup, ITweenableGroup
 					return;
 				}
 			}
+
+			UIController.Instance.SetBackButton(currentBack);
+			AlertController.Instance.Alert(errorMsg, () => {
+				UIController.Instance.OffLoading();
+			});
 		});
 	}
 
