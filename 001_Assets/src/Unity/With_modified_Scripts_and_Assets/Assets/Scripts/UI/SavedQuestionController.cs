@@ -26,7 +26,7 @@ public class SavedQuestionController : SelectableGroup, ITweenableGroup {
 	[ContextMenu("LoadAllSavedQuestions")]
 	public void LoadAllSavedQuestions()
 	{
-		if (!loadNextPage) {
+		if (!loadNextPage && favoriteQuestions.Count == 0) {
 			UIController.Instance.OnLoading ();
 		}
 
@@ -109,6 +109,8 @@ public class SavedQuestionController : SelectableGroup, ITweenableGroup {
 		}
 
 		questions.Clear ();
+		favoriteQuestions.Clear ();
+		nextPage = 1;
 
 		foreach (GameObject pend in pending) {
 			Destroy(pend);
