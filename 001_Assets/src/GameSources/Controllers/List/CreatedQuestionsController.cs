@@ -182,6 +182,7 @@ public class CreatedQuestionsController : SelectableGroup, ITweenableGroup, ILis
 
         questions.Clear();
         createdQuestions.Clear();
+        nextPage = 1;
         OnCreatedQuestionListUpdated();
     }
 

@@ -143,6 +143,7 @@ public class AnsweredQuestionsController : SelectableGroup, ITweenableGroup, ILi
 		}
 		this.questions.Clear();
 		this.createdQuestions.Clear();
+		this.nextPage = 1;
 		this.OnAnsweredListUpdated();
 	}
 
