@@ -195,6 +195,11 @@ public class CommentWallController :  SelectableGroup, ITweenableGroup, IListing
 
 				UIController.Instance.OffLoading();
 
+				if(callback != null)
+				{
+					callback(true, string.Empty);
+				}
+
 			} else {
 
 				UIController.Instance.OffLoading();
