@@ -47,6 +47,7 @@ public class SelectedCategoryController : TweenableGroup, IRequest {
 		}
 		base.PlayAtOnce (() =>{
 			this.tweenableFlare.Play();
+			if (!onStart) actionCallback();
 		}, false);
 	}
 
@@ -298,7 +299,8 @@ public class SelectedCategoryController : TweenableGroup, IRequest {
 							: value.str.Replace(@"\", string.Empty);
 						errorResponse.SetResponse(err);
 					}
-				} else {
+				} else if(i == responseCount - 1) {
+					// the question is complete once its last key is read
 					collectionQuestionModel.Add(questionModel);
 				}
 			}
