@@ -49,6 +49,7 @@ public class ShopController : SelectableGroup {
 	public void Open(System.Action callback) {
 		if(inTransition)
 			return;
+		inTransition = true;
 
 		onBack = UIController.Instance.GetOnBackButtonCallback();
 		UIController.Instance.SetBackButtonToNull();
@@ -72,6 +73,7 @@ public class ShopController : SelectableGroup {
 	public void Close(System.Action callback) {
 		if(inTransition)
 			return;
+		inTransition = true;
 		UIController.Instance.SetBackButtonToNull();
 
 		PlaySequenceReverse(() => {
