@@ -360,6 +360,7 @@ public partial class UIController : MonoBehaviour {
 				this.Group<QuestionCreatorController>("Question Creator").DisableObjects();
 				onCompleteTransition = () => {
 			    	this.Group<QuestionCreatorController>("Question Creator").PlaySequence(()=>{
+						this.Group<QuestionCreatorController>("Question Creator").EnableObjects();
 						this.Group<MenuOptionsController>("MenuOptions").EnableObjects();
 						UpdateStateCallback();
 						onBack = storedBack;
