@@ -30,9 +30,11 @@ public class MessageItemController : MonoBehaviour
 	{
 		WWW w = new WWW (url);
 		yield return w;
-		if (string.IsNullOrEmpty (w.error) && w.texture != null) {
-			picture.sprite = Sprite.Create (w.texture, new Rect (0, 0, w.texture.width, w.texture.height), new Vector2 (0.5f, 0.5f), 200f);
+		Texture2D texture = string.IsNullOrEmpty (w.error) ? w.texture : null;
+		if (texture != null) {
+			picture.sprite = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), new Vector2 (0.5f, 0.5f), 200f);
 		}
+		w.Dispose ();
 	}
 
 	public void Select()
@@ -65,7 +67,7 @@ public class MessageItemController : MonoBehaviour
 		if (!Categories.Manager.isLoadingCategories && Categories.Manager.categories.Count == 0) {
 			Categories.Manager.UpdateList (open);
 		} else {
-			open ();
+			Categories.Manager.CheckIfStillLoading ((error, isLoading) => { if (!isLoading) open (); });
 		}
 	}
 }

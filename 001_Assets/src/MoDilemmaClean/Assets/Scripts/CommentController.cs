@@ -38,10 +38,11 @@ public class CommentController : MonoBehaviour
         else
         {
             WWWExt wwwExt = new WWWExt(this.message.user.picture, null, delegate (WWW w) {
-                if (string.IsNullOrEmpty(w.error) && w.texture != null)
+                Texture2D texture = string.IsNullOrEmpty(w.error) ? w.texture : null;
+                if (texture != null)
                 {
-                    sp = Sprite.Create(w.texture,
-                                           new Rect(0, 0, w.texture.width, w.texture.height),
+                    sp = Sprite.Create(texture,
+                                           new Rect(0, 0, texture.width, texture.height),
                                            new Vector2(0.5f, 0.5f), 300f);
                     profilePic.sprite = sp;
                     profilePic.SetNativeSize();
@@ -50,7 +51,7 @@ public class CommentController : MonoBehaviour
                     {
                         profilePic.rectTransform.sizeDelta = new Vector2(66f, 69f);
                     }
-                    pictures[this.message.user.picture] = w.texture;
+                    pictures[this.message.user.picture] = texture;
                 }
             });
         }
