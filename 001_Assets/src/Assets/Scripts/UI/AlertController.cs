@@ -492,7 +492,7 @@ public class AlertController : SelectableGroup, ITweenableGroup {
 
 	public void AlertSelectCategory(CategoryProperty categoryProperty, bool onAnswerQuestion, QuestionType questionType, Action callback) {
 
-		StopCoroutine(OnRemainingTimeTimer());
+		StopCoroutine("OnRemainingTimeTimer");
 
 		if(onAnswerQuestion == false) {
 			switch (questionType) {
@@ -598,7 +598,7 @@ public class AlertController : SelectableGroup, ITweenableGroup {
 			if(selectedCategory != null)
 				selectedCategory.isLocked = 1;
 			Close();
-			StopCoroutine(OnRemainingTimeTimer());
+			StopCoroutine("OnRemainingTimeTimer");
 		}
 	}
 
@@ -1016,7 +1016,7 @@ public class AlertController : SelectableGroup, ITweenableGroup {
 			case AlertType.SelectCategory:
 				this.gameObject.SetActive(true);
 				this.alertSelectCategoryMessage.text = message;
-				StartCoroutine(OnRemainingTimeTimer());
+				StartCoroutine("OnRemainingTimeTimer");
 				break;
 			}
 
