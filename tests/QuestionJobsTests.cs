@@ -262,6 +262,16 @@ public class QuestionJobsTests
 
         App.Press("UIController.OnSavedQuestions");
         Assert.Equal(UIState.OnSavedQuestions, App.State);
+        // loaded again, as it is or cleared, the list shows its question and no loading overlay
+        var saved = UIController.Instance.Group<SavedQuestionController>("SavedQuestion");
+        var loading = ((Component)typeof(UIController).GetField("loadingController", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UIController.Instance)).gameObject;
+        saved.LoadAllSavedQuestions();
+        Program.Settle();
+        Assert.False(loading.activeSelf);
+        saved.ClearList();
+        saved.LoadAllSavedQuestions();
+        Program.Settle();
+        Assert.False(loading.activeSelf);
         Press(Row("SavedQuestion", "Flowers on a first date?"), "Select");
         Assert.Equal(UIState.OnAskQuestion, App.State);
         Assert.Equal("Flowers on a first date?", Shown("questionLabel"));
@@ -309,5 +319,24 @@ public class QuestionJobsTests
         Assert.Equal(new[] { "A Yes 33%", "B No 33%", "C It's its own thing 33%" }, Bars());
         App.Press("Escape");
         Assert.Equal(UIState.OnAnsweredQuestion, App.State);
+
+        // ten more answered: the second page, then the list cleared loads again from the first
+        lock (App.Server.Store.Sync)
+            for (int i = 0; i < 10; i++)
+            {
+                var extra = App.Server.Store.AddQuestion(1, me.Id, "Extra " + i + "?", null, new[] { ("Yes", 10), ("No", 10), ("Maybe", 10) }, false, null, null);
+                App.Server.Store.Add(App.Server.Store.UserAnswers, new ApiServer.UserAnswer { UserId = me.Id, QuestionId = extra.Id, AnswerId = extra.Answers[0].Id });
+            }
+        var answered = UIController.Instance.Group<AnsweredQuestionsController>("AnsweredQuestions");
+        answered.ClearList();
+        answered.LoadList();
+        Program.Settle();
+        answered.OnValueChange(new Vector2(0, -1));
+        Program.Settle();
+        Assert.Equal(11, Rows("AnsweredQuestions").Length);
+        answered.ClearList();
+        answered.LoadList();
+        Program.Settle();
+        Assert.Equal(10, Rows("AnsweredQuestions").Length);
     }
 }

@@ -60,6 +60,15 @@ public class ShopJobsTests
         App.Press("AlertController.Close", "Escape");
         Assert.Null(UnityEngine.Object.FindObjectOfType<ShopController>());
         Assert.Equal(UIState.LetsGetStarted, App.State);
+
+        // opened a second time while it slides in, the shop still gives home's back action back
+        Action back = UIController.Instance.GetOnBackButtonCallback();
+        var shop = UIController.Instance.Group<ShopController>("Shop");
+        shop.Open();
+        shop.Open();
+        Program.Settle();
+        App.Press("Escape");
+        Assert.Equal(back, UIController.Instance.GetOnBackButtonCallback());
     }
 
     [Fact]
