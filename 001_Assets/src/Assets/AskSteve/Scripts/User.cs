@@ -64,6 +64,8 @@ namespace AskSteve
 							SecurePlayerPrefs.SetString(social[ctr].key+"_InfoValue_"+inner_ctr, social[ctr].info[inner_ctr].value);
 						}
 					}
+				} else {
+					SecurePlayerPrefs.SetInt("socialObjects", 0);
 				}
 				SecurePlayerPrefs.SetBool("HasSavedProfile", true);
 			}
@@ -730,6 +732,9 @@ namespace AskSteve
 			IApiSuccess successResponse = new ApiSuccess();
 			IApiError errorResponse = new ApiError ();
 			TokenModel tokenModel = new TokenModel();
+			if (!string.IsNullOrEmpty(w.error)) {
+				errorResponse.SetResponse(w.error);
+			} else {
 			string response = Api.Instance.HandleWWWResponse(w);
 				JSONObject obj = new JSONObject (response);
 				int ctr = 0;
@@ -759,6 +764,7 @@ namespace AskSteve
 					}
 					ctr++;
 				}
+			}
 			successResponse.SetResponse (tokenModel);
 
 			if (errorResponse.Response () != null) {
@@ -820,15 +826,19 @@ namespace AskSteve
 					JSONObject value = (JSONObject)obj.list [ ctr ];
 					if (key == "access_token") {
 						tokenModel.accessToken = value.str;
+						SecurePlayerPrefs.SetString ("access_token", tokenModel.accessToken);
 					}
 					if (key == "token_type") {
 						tokenModel.tokenType = value.str;
+						SecurePlayerPrefs.SetString ("token_type", tokenModel.tokenType);
 					}
 					if (key == "expires_in") {
 						tokenModel.expiresIn = (int)value.n;
+						SecurePlayerPrefs.SetInt ("expires_in", tokenModel.expiresIn);
 					}
 					if (key == "refresh_token") {
 						tokenModel.refreshToken = value.str;
+						SecurePlayerPrefs.SetString ("refresh_token", tokenModel.refreshToken);
 					}
 					if (key == "error" && value.type == JSONObject.Type.STRING) {
 						errorResponse.SetResponse (value.str);
@@ -836,11 +846,12 @@ namespace AskSteve
 					ctr++;
 				}
 			successResponse.SetResponse (tokenModel);
-			if (success != null) {
+			if (errorResponse.Response () != null) {
+				if(error != null){
+					error(errorResponse);
+				}
+			} else if (success != null) {
 				success (successResponse);
-			}
-			if(error != null){
-				error(errorResponse);
 			}
 		}
 
