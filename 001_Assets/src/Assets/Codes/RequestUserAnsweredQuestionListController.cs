@@ -91,7 +91,7 @@ public class RequestUserAnsweredQuestionListController : MonoBehaviour, IRequest
 		CategoryModel categoryModel = new CategoryModel();
 		Paginate	paginate = new Paginate();
 		
-        if(obj.type == JSONObject.Type.OBJECT)
+        if(string.IsNullOrEmpty(w.error) && obj.type == JSONObject.Type.OBJECT)
         {
 			int responseCount = obj.list.Count;
 			int ctr = 0; 

@@ -105,7 +105,7 @@ public class RequestUserFavoriteQuestionListController : MonoBehaviour, IRequest
         Paginate paginate = new Paginate();
         List<QuestionModel> listQuestionModel  = new List<QuestionModel>();
         
-        if (obj.type ==JSONObject.Type.OBJECT) {
+        if (string.IsNullOrEmpty(w.error) && obj.type ==JSONObject.Type.OBJECT) {
             int responseCount = obj.list.Count;
       
             int ctr=0;
@@ -361,16 +361,21 @@ public class RequestUserFavoriteQuestionListController : MonoBehaviour, IRequest
                 ctr++;
             }        
         }
+        else
+        {
+            errorResponse.SetResponse(string.IsNullOrEmpty(w.error) ? "Error" : w.error);
+        }
         
         favoriteQuestionModel.listQuestionModel = listQuestionModel;
         favoriteQuestionModel.paginate = paginate;
 
         //assign whatever response from server as a response of ApiSuccess
         successResponse.SetResponse(favoriteQuestionModel);
-        if(success !=null){
-           success(successResponse);
-        }
-        if(error !=null){
+        if(errorResponse.Response() == null){
+            if(success !=null){
+               success(successResponse);
+            }
+        } else if(error !=null){
             error(errorResponse);
         }
         
