@@ -61,7 +61,7 @@ public class RequestUserUpdateQuestionController : MonoBehaviour, IRequest {
 			if((entry.Key == "video" || entry.Key == "image") && !string.IsNullOrEmpty(entry.Value)){
 				WWW videoFile = new WWW(entry.Value);
 				yield return videoFile;
-				form.AddBinaryData ("video", videoFile.bytes);
+				form.AddBinaryData (entry.Key, videoFile.bytes);
 			}
 			else{
 				form.AddField(entry.Key, entry.Value); 
@@ -178,10 +178,11 @@ public class RequestUserUpdateQuestionController : MonoBehaviour, IRequest {
         }
         successResponse.SetResponse(questionModel);
 
-        if(success != null){
-            success(successResponse);
-        }    
-        if(error != null){
+        if(errorResponse.Response() == null){
+            if(success != null){
+                success(successResponse);
+            }
+        } else if(error != null){
             error(errorResponse);
         }
     }  
