@@ -142,8 +142,11 @@ public class RequestUserCommentQuestionController : MonoBehaviour, IRequest {
 		
 		successResponse.SetResponse(commentModel);
 
-        if(success != null) success(successResponse);
-        if(error != null) error(errorResponse);
+        if(errorResponse.Response() == null) {
+            if(success != null) success(successResponse);
+        } else {
+            if(error != null) error(errorResponse);
+        }
     }
     
     public void Success(IApiSuccess success) {

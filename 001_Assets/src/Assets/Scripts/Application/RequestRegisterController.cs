@@ -99,11 +99,11 @@ public class RequestRegisterController : MonoBehaviour, IRequest {
 		}
 
 		successResponse.SetResponse (tokenModel);
-		if (success != null)
-			success (successResponse);
-		
-		if (error != null)
-			error (errorResponse);		
+		if (errorResponse.Response () == null) {
+			if (success != null)
+				success (successResponse);
+		} else if (error != null)
+			error (errorResponse);
 	}
 
 	/***

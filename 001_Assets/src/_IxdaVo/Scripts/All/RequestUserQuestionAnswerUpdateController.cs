@@ -127,10 +127,12 @@ public class RequestUserQuestionAnswerUpdateController : MonoBehaviour, IRequest
         }
 
         successResponse.SetResponse (answerModel);
-        if (success != null)
-            success (successResponse);
-
-        if (error != null)
+        if (errorResponse.Response () == null)
+        {
+            if (success != null)
+                success (successResponse);
+        }
+        else if (error != null)
             error (errorResponse);
     }
 

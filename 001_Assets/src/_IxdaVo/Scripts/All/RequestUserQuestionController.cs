@@ -255,10 +255,12 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
         }
 
         successResponse.SetResponse (collectionQuestionModel);
-        if (success != null)
-            success (successResponse);
-
-        if (error != null)
+        if (errorResponse.Response () == null)
+        {
+            if (success != null)
+                success (successResponse);
+        }
+        else if (error != null)
             error (errorResponse);
     }
 

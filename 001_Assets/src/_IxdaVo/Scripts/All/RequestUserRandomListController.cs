@@ -145,6 +145,11 @@ public class RequestUserRandomListController : MonoBehaviour, IRequest
                     paginate.to = Convert.ToInt32 (value.n);
                 }
 
+                if (key == "error")
+                {
+                    errorResponse.SetResponse (value.str);
+                }
+
                 if (key == "data")
                 {
                     foreach (JSONObject j2 in value.list)
@@ -221,10 +226,12 @@ public class RequestUserRandomListController : MonoBehaviour, IRequest
         randomUser.paginate = paginate;
 
         successResponse.SetResponse (randomUser);
-        if (success != null)
-            success (successResponse);
-
-        if (error != null)
+        if (errorResponse.Response () == null)
+        {
+            if (success != null)
+                success (successResponse);
+        }
+        else if (error != null)
             error (errorResponse);
     }
 

@@ -100,11 +100,14 @@ public class RequestUserDeleteQuestionController : MonoBehaviour, IRequest
 
         successResponse.SetResponse(isDeletedResponse);
 
-        if (success != null)
+        if (errorResponse.Response() == null)
         {
-            success(successResponse);
+            if (success != null)
+            {
+                success(successResponse);
+            }
         }
-        if (error != null)
+        else if (error != null)
         {
             error(errorResponse);
         }

@@ -120,16 +120,17 @@ public class RequestUserUpdateProfileController : MonoBehaviour, IRequest {
             errorResponse.SetResponse("Error");
         }  
 
-        userObject = new ASUserObject(_id,_email,_username,_gender,_birthday,_picture,0,0,0,0,null,null,null);
+        userObject = new ASUserObject(_id,_email,_username,_gender,_birthday,_picture,0,0,0,0,null,null,_displayName);
         userObject.birthday_visibility = birthday_visibility;
         userObject.display_name_visibility = display_name_visibility;
         userObject.gender_visibility = gender_visibility;
         successResponse.SetResponse(userObject);
 
-        if(success != null){
-            success(successResponse);
-        }    
-        if(error != null){
+        if(errorResponse.Response() == null){
+            if(success != null){
+                success(successResponse);
+            }
+        } else if(error != null){
             error(errorResponse);
         }
         StopCoroutine(Process(dictionaryObjects)); 
