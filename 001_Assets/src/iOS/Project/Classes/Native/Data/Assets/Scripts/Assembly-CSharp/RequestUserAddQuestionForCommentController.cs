@@ -202,7 +202,7 @@ public class RequestUserAddQuestionForCommentController : MonoBehaviour, IReques
 							// parse the value to our category model
 							if (key2 == "id")
 							{
-								categoryModel.id = Convert.ToInt32(value2.str);
+								categoryModel.id = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "category")
@@ -212,22 +212,22 @@ public class RequestUserAddQuestionForCommentController : MonoBehaviour, IReques
 							
 							if (key2 == "type")
 							{
-								categoryModel.typeId = Convert.ToInt32(value2.str);
+								categoryModel.typeId = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "status")
 							{
-								categoryModel.status = Convert.ToInt32(value2.str);
+								categoryModel.status = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "mocash_to_unlock")
 							{
-								categoryModel.mocashToUnlock = Convert.ToInt32(value2.str);
+								categoryModel.mocashToUnlock = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "is_locked")
 							{
-								categoryModel.isLocked = Convert.ToInt32(value2.str);
+								categoryModel.isLocked = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 
 							if (key2 == "image")
@@ -275,11 +275,11 @@ public class RequestUserAddQuestionForCommentController : MonoBehaviour, IReques
 		
 		// check the callback function if exist, it will automatically select
 		// what callback to use whether it has error or successful response.
-		if (success != null) {
-			success(successResponse);
-		}
-		
-		if (error != null) {
+		if (errorResponse.Response () == null) {
+			if (success != null) {
+				success(successResponse);
+			}
+		} else if (error != null) {
 			error(errorResponse);
 		}
 	}

@@ -183,7 +183,7 @@ public class RequestUserAddQuestionImageController : MonoBehaviour, IRequest {
 				// parse the value from json response
 				if (key == "id")
 				{
-					questionModel.id = Convert.ToInt32(value.str);
+					questionModel.id = value.type == JSONObject.Type.NUMBER ? (int)value.n : Convert.ToInt32(value.str);
 				}
 				
 				if (key == "question")
@@ -236,7 +236,7 @@ public class RequestUserAddQuestionImageController : MonoBehaviour, IRequest {
 							// parse the value to our category model
 							if (key2 == "id")
 							{
-								categoryModel.id = Convert.ToInt32(value2.str);
+								categoryModel.id = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "category")
@@ -246,22 +246,22 @@ public class RequestUserAddQuestionImageController : MonoBehaviour, IRequest {
 							
 							if (key2 == "type")
 							{
-								categoryModel.typeId = Convert.ToInt32(value2.str);
+								categoryModel.typeId = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "status")
 							{
-								categoryModel.status = Convert.ToInt32(value2.str);
+								categoryModel.status = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "mocash_to_unlock")
 							{
-								categoryModel.mocashToUnlock = Convert.ToInt32(value2.str);
+								categoryModel.mocashToUnlock = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "is_locked")
 							{
-								categoryModel.isLocked = Convert.ToInt32(value2.str);
+								categoryModel.isLocked = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 							}
 							
 							if (key2 == "image")
@@ -311,7 +311,7 @@ public class RequestUserAddQuestionImageController : MonoBehaviour, IRequest {
 								// parse the value to our answer model
 								if (key2 == "answer_id")
 								{
-									answerModel.id = Convert.ToInt32(value2.str);
+									answerModel.id = value2.type == JSONObject.Type.NUMBER ? (int)value2.n : Convert.ToInt32(value2.str);
 								}
 								
 								if (key2 == "answer")
@@ -368,11 +368,11 @@ public class RequestUserAddQuestionImageController : MonoBehaviour, IRequest {
 		
 		// check the callback function if exist, it will automatically select
 		// what callback to use whether it has error or successful response.
-		if (success != null) {
-			success(successResponse);
-		}
-		
-		if (error != null) {
+		if (errorResponse.Response () == null) {
+			if (success != null) {
+				success(successResponse);
+			}
+		} else if (error != null) {
 			error(errorResponse);
 		}
 
