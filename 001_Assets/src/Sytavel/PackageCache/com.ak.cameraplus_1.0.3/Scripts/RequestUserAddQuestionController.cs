@@ -484,7 +484,7 @@ public class RequestUserAddQuestionController : MonoBehaviour, IRequest
             {
                 if (www.uploadProgress >= 1) {
                     progress += 0.1f * Time.deltaTime;
-                    if (progress == 1)
+                    if (progress >= 1)
                     {
                         progress = 0;
                     }
@@ -495,7 +495,7 @@ public class RequestUserAddQuestionController : MonoBehaviour, IRequest
                 }
                 else {
                     progress += 0.1f * Time.deltaTime;
-                    if (progress == 1)
+                    if (progress >= 1)
                     {
                         progress = 0;
                     }
