@@ -76,6 +76,13 @@ public class AccountJobsTests
         string renewed = SecurePlayerPrefs.GetString("access_token");
         Assert.NotEqual(expired, renewed);
         lock (App.Server.Store.Sync) Assert.Same(App.ServerUser(email), App.Server.Store.UserByAccessToken(renewed));
+
+        // User.RefreshToken keeps the new pair and reports its success alone
+        string outcome = "";
+        User.RefreshToken(s => outcome += "success", e => outcome += "error");
+        Program.Settle();
+        Assert.Equal("success", outcome);
+        lock (App.Server.Store.Sync) Assert.Same(App.ServerUser(email), App.Server.Store.UserByAccessToken(SecurePlayerPrefs.GetString("access_token")));
     }
 
     [Fact]
@@ -189,6 +196,13 @@ public class AccountJobsTests
             var user = ServerUser(u => u.SocialId("twitter") == twitterId);
             Assert.Equal(user.Id.ToString(), User.current.id);
             Assert.Equal("tweety" + twitterId, User.current.username);
+
+            // a profile saved without social links after one with them loads none
+            Assert.NotEmpty(User.current.social);
+            User.current = new ASUserObject(User.current.id, User.current.email, User.current.username, null, "", "", 0, 0, 0, 0, new System.Collections.Generic.List<SocialObject>(), "", "Tweety");
+            User.SaveProfile();
+            User.LoadUserData();
+            Assert.Empty(User.current.social);
         }
         finally { Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", null); }
     }

@@ -272,6 +272,18 @@ public class QuestionJobsTests
         App.Press("AlertController.TriggerYes");
         Assert.Empty(Rows("SavedQuestion"));
         lock (App.Server.Store.Sync) Assert.DoesNotContain(App.Server.Store.Favorites, f => f.UserId == me.Id);
+
+        // an expired token lists nothing: the request reports its error, not an empty list
+        ExpireToken();
+        string outcome = "";
+        new GameObject("request").AddComponent<RequestUserFavoriteQuestionListController>().List("10", "1", s => outcome += "success", e => outcome += "error");
+        Program.Settle();
+        Assert.Equal("error", outcome);
+    }
+
+    static void ExpireToken()
+    {
+        lock (App.Server.Store.Sync) App.Server.Store.Tokens.Find(t => t.Access == SecurePlayerPrefs.GetString("access_token")).AccessExpires = System.DateTime.UtcNow.AddMinutes(-1);
     }
 
     /// <summary>The result bars on show: "A Yes 33%".</summary>
@@ -309,5 +321,12 @@ public class QuestionJobsTests
         Assert.Equal(new[] { "A Yes 33%", "B No 33%", "C It's its own thing 33%" }, Bars());
         App.Press("Escape");
         Assert.Equal(UIState.OnAnsweredQuestion, App.State);
+
+        // an expired token lists nothing: the request reports its error, not an empty list
+        ExpireToken();
+        string outcome = "";
+        new GameObject("request").AddComponent<RequestUserAnsweredQuestionListController>().List("10", "1", "", s => outcome += "success", e => outcome += "error");
+        Program.Settle();
+        Assert.Equal("error", outcome);
     }
 }

@@ -28,6 +28,26 @@ public class RequestTests
         Assert.False(App.Logged("Error:"));
     }
 
+    /// <summary>As Send, for a request the server refuses: only its error is reported.</summary>
+    static void SendRefused<T>(Action<T> set) where T : Component
+    {
+        lock (App.Log) App.Log.Clear();
+        set(new GameObject(typeof(T).Name).AddComponent<T>());
+        Program.Settle();
+        Assert.True(App.Logged("Error:"));
+        Assert.False(App.Logged("Success:"));
+    }
+
+    /// <summary>A file:// URL of a new temporary file holding the bytes.</summary>
+    static string FileUrl(byte[] bytes, string ext)
+    {
+        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ext);
+        System.IO.File.WriteAllBytes(path, bytes);
+        return new Uri(path).AbsoluteUri;
+    }
+
+    static readonly byte[] Clip = { 0, 0, 0, 24, (byte)'f', (byte)'t', (byte)'y', (byte)'p', (byte)'m', (byte)'p', (byte)'4', (byte)'2', 1, 2, 3, 4 };
+
     static ApiServer.Question QuestionBy(ApiServer.User creator)
     {
         lock (S.Sync) return S.AddQuestion(1, creator.Id, "Made-up question?", "", new[] { ("Yes", 10), ("No", 10) }, false, null, null);
@@ -67,6 +87,14 @@ public class RequestTests
         });
         Assert.True(App.Logged("question:Tea or coffee?") && App.Logged("category id:2"));
         lock (S.Sync) Assert.Equal(("Tea or coffee?", "Mornings", 2), (q.Text, q.Description, q.CategoryId));
+
+        // a picture and a video are each sent under their own name
+        Send<RequestUserUpdateQuestionController>(r =>
+        {
+            r.questionId = q.Id.ToString(); r.question = "Tea or coffee?"; r.description = ""; r.categoryId = "2";
+            r.imageURL = FileUrl(Store.PlaceholderPng, ".png"); r.videoURL = FileUrl(Clip, ".mp4");
+        });
+        lock (S.Sync) Assert.True(S.MediaFiles.Single(m => q.Image == m.Path).Bytes.SequenceEqual(Store.PlaceholderPng) && S.MediaFiles.Single(m => q.Video == m.Path).Bytes.SequenceEqual(Clip));
     }
 
     [Fact]
@@ -80,6 +108,7 @@ public class RequestTests
         });
         Assert.True(App.Logged("answer answer:Maybe") && App.Logged("answer points:20"));
         lock (S.Sync) Assert.Equal(("Maybe", 20), (answer.Text, answer.Points));
+        SendRefused<RequestUserQuestionAnswerUpdateController>(r => { r.questionId = q.Id.ToString(); r.answerId = "999999"; r.answer = "Never"; r.points = "1"; });
     }
 
     [Fact]
@@ -92,6 +121,14 @@ public class RequestTests
         });
         Assert.True(App.Logged("isCommentType:True"));
         lock (S.Sync) Assert.True(q.CommentType && q.Text == "What do you think?");
+
+        // a picture and a video are each sent under their own name
+        Send<RequestUserUpdateQuestionCommentTypeController>(r =>
+        {
+            r.questionId = q.Id.ToString(); r.question = "What do you think?"; r.description = ""; r.categoryId = "1";
+            r.imageURL = FileUrl(Store.PlaceholderPng, ".png"); r.videoURL = FileUrl(Clip, ".mp4");
+        });
+        lock (S.Sync) Assert.True(S.MediaFiles.Single(m => q.Image == m.Path).Bytes.SequenceEqual(Store.PlaceholderPng) && S.MediaFiles.Single(m => q.Video == m.Path).Bytes.SequenceEqual(Clip));
     }
 
     [Fact]
@@ -114,6 +151,8 @@ public class RequestTests
         Send<RequestUserQuestionController>(r => { });
         Assert.True(App.Logged("Only mine?"));
         Assert.False(App.Logged("Is a hot dog a sandwich?"));
+        SecurePlayerPrefs.SetString("access_token", "unknown");
+        SendRefused<RequestUserQuestionController>(r => { });
     }
 
     [Fact]
@@ -131,6 +170,8 @@ public class RequestTests
         Send<RequestUserRandomListController>(r => { r.perPage = "10"; r.page = "1"; });
         lock (S.Sync) Assert.True(App.Logged("randomUser.paginate.total:" + S.Users.Count(u => u.Id != me.Id && !u.Disabled)));
         Assert.False(App.Logged(me.Email));
+        SecurePlayerPrefs.SetString("access_token", "unknown");
+        SendRefused<RequestUserRandomListController>(r => { r.perPage = "10"; r.page = "1"; });
     }
 
     [Fact]
@@ -155,7 +196,7 @@ public class RequestTests
     {
         var me = LoggedIn("rqvideoasker");
         lock (S.Sync) S.Credit(me, 100, "made-up");
-        byte[] clip = { 0, 0, 0, 24, (byte)'f', (byte)'t', (byte)'y', (byte)'p', (byte)'m', (byte)'p', (byte)'4', (byte)'2', 1, 2, 3, 4 };
+        byte[] clip = Clip;
         QuestionModel created = null;
         new GameObject("request").AddComponent<RequestUserAddQuestionVideoController>().Submit("Nice dance?", "", "1", clip, "dance.mp4",
             success => created = (QuestionModel)success.Response(), error => Assert.Null(error.Response()));
@@ -166,6 +207,11 @@ public class RequestTests
             Assert.Equal((q.Id, "Nice dance?"), (created.id, created.question));
             Assert.Equal(clip, S.MediaFiles.Single(m => q.Video == m.Path).Bytes);
         }
+        string outcome = "";
+        new GameObject("request").AddComponent<RequestUserAddQuestionVideoController>().Submit("Nice dance?", "", "999", clip, "dance.mp4",
+            success => outcome += "success", error => outcome += "error");
+        Program.Settle();
+        Assert.Equal("error", outcome);
     }
 
     [Fact]
@@ -180,6 +226,11 @@ public class RequestTests
         Assert.True(App.Logged("tokenType:Bearer"));
         var user = App.ServerUser(email);
         lock (S.Sync) Assert.True(S.CheckPassword(user, "secret") && user.Gender == "Female");
+
+        // a refused sign-up keeps the tokens already held
+        string token = SecurePlayerPrefs.GetString("access_token");
+        SendRefused<RequestRegisterController>(r => { r.email = email; r.username = "other" + email.Substring(1, 6); r.password = "secret"; r.gender = "Female"; r.birthday = "03/04/1995"; });
+        Assert.Equal(token, SecurePlayerPrefs.GetString("access_token"));
     }
 
     [Fact]
@@ -208,6 +259,7 @@ public class RequestTests
         Send<RequestUserCommentQuestionController>(r => { r.questionId = q.Id.ToString(); r.comment = "Love it"; });
         Assert.True(App.Logged("comment comment:Love it") && App.Logged("user username:" + me.Username));
         lock (S.Sync) Assert.Single(S.Comments, c => c.QuestionId == q.Id && c.UserId == me.Id && c.Text == "Love it");
+        SendRefused<RequestUserCommentQuestionController>(r => { r.questionId = q.Id.ToString(); r.comment = " "; });
     }
 
     [Fact]
