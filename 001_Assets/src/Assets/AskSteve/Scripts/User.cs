@@ -732,11 +732,11 @@ namespace AskSteve
 			IApiSuccess successResponse = new ApiSuccess();
 			IApiError errorResponse = new ApiError ();
 			TokenModel tokenModel = new TokenModel();
-			if (!string.IsNullOrEmpty(w.error)) {
-				errorResponse.SetResponse(w.error);
-			} else {
 			string response = Api.Instance.HandleWWWResponse(w);
 				JSONObject obj = new JSONObject (response);
+			if (!string.IsNullOrEmpty(w.error) || obj.type != JSONObject.Type.OBJECT) {
+				errorResponse.SetResponse(string.IsNullOrEmpty(w.error) ? "Error" : w.error);
+			} else {
 				int ctr = 0;
 				while(ctr < obj.list.Count){
 					string key = (string) obj.keys [ ctr ];
