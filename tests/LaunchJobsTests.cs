@@ -22,6 +22,13 @@ public class LaunchJobsTests
     {
         App.Launch();
         Assert.Equal(UIState.Intro, App.State);
+        // a first launch checks the connection and the version once
+        Assert.Single(App.Log.FindAll(l => l.Contains("Validation Success!.")));
+
+        // an opening video that cannot play still leads on to the splash screen
+        UnityEngine.Handheld.moviePlays = false;
+        try { App.Launch(); } finally { UnityEngine.Handheld.moviePlays = true; }
+        Assert.Equal(UIState.Intro, App.State);
 
         // the log-in restored is the last one, made after another player logged out
         SignUpAndLogIn("earlierplayer");

@@ -73,8 +73,11 @@ namespace UnityEngine
 
     public static class Handheld
     {
+        /// <summary>Settable here (stand-in) so tests can have a movie fail to play.</summary>
+        public static bool moviePlays = true;
+
         public static bool PlayFullScreenMovie(string path, Color bgColor = default, FullScreenMovieControlMode controlMode = FullScreenMovieControlMode.Full,
-            FullScreenMovieScalingMode scalingMode = FullScreenMovieScalingMode.AspectFit) => true;
+            FullScreenMovieScalingMode scalingMode = FullScreenMovieScalingMode.AspectFit) => moviePlays;
 
         public static void StopActivityIndicator() { }
     }

@@ -62,7 +62,7 @@ public class Game : MonoBehaviour
     {
         get
         {
-            return androidAppVersion;
+            return Application.platform == RuntimePlatform.IPhonePlayer ? iosAppVersion : androidAppVersion;
         }
     }
 
@@ -146,6 +146,7 @@ public class Game : MonoBehaviour
             SecurePlayerPrefs.DeleteAll();
             SecurePlayerPrefs.SetInt("isReset", 0);
             Start();
+            return;
         }
         Application.targetFrameRate = targetFPS;
 

@@ -343,7 +343,7 @@ public partial class UIController : MonoBehaviour
             yield return new WaitForSeconds(2f);
             bool isPlayingVideo = Handheld.PlayFullScreenMovie(OPENING_VIDEO, Color.black, FullScreenMovieControlMode.CancelOnInput, FullScreenMovieScalingMode.Fill);
 
-            while (!isPlayingVideo)
+            if (!isPlayingVideo)
             {
                 yield return new WaitForEndOfFrame();
             }
@@ -369,7 +369,7 @@ public partial class UIController : MonoBehaviour
         {
             bool isPlayingVideo = Handheld.PlayFullScreenMovie(TUTORIAL_VIDEO, Color.black, FullScreenMovieControlMode.CancelOnInput, FullScreenMovieScalingMode.Fill);
 
-            while (!isPlayingVideo)
+            if (!isPlayingVideo)
             {
                 yield return new WaitForEndOfFrame();
             }
