@@ -183,6 +183,12 @@ public class AccountJobsTests
             Assert.True(Shown("LoginOptions"));
             Assert.False(App.Logged("401 Unauthorized"));
 
+            // a log-in dialog closed without a user: back to the log-in options
+            Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", twitterId + "||");
+            App.Press("UIController.OnTwitter");
+            Assert.True(Shown("LoginOptions"));
+            Assert.False(((Component)Field(UIController.Instance, "loadingController")).gameObject.activeSelf);
+
             Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", twitterId + "|tweety" + twitterId + "|Tweety Bird");
             App.Press("UIController.OnTwitter");
             Assert.Equal(UIState.LetsGetStarted, App.State);

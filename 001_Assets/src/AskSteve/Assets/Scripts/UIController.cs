@@ -37,11 +37,14 @@ public partial class UIController : MonoBehaviour
 								GetTwitterProfile ();
 							} else {
 								"OnTwitter:".DebugLog (this);
+								OnCancelTwitter ();
 							}
 						}, (error) => {
 							if (!String.IsNullOrEmpty (error)) {
 								("OnTwitter:" + error).DebugLog (this);
 								AlertController.Instance.Alert (error,OnCancelTwitter);
+							} else {
+								OnCancelTwitter ();
 							}
 						});
 					} else {
@@ -65,17 +68,23 @@ public partial class UIController : MonoBehaviour
 						} else if (tex != null) {
 							AskSteve.User.SaveProfilePic (tex, AskSteveTwitter.userProfile.ProfileId);
 							GetAskSteveTwitterProfile ();
+						} else {
+							GetAskSteveTwitterProfile ();
 						}
 					});
 				} else {
 					GetAskSteveTwitterProfile ();
 				}
+			} else {
+				OnCancelTwitter ();
 			}
 
 		}, (error) => {
 			var response = error.Response();
 			if(response!=null){
 				AlertController.Instance.Alert (response.ToString(), OnCancelTwitter);
+			} else {
+				OnCancelTwitter ();
 			}
 		});
 	}
@@ -88,11 +97,15 @@ public partial class UIController : MonoBehaviour
 				AskSteve.User.SaveProfile ();
 				OffLoading ();
 				OnTwitterLoginSucceeded ();
+			} else {
+				OnCancelTwitter ();
 			}
 		}, (error) => {
 			var response = error.Response();
 			if(response!=null){
 				AlertController.Instance.Alert (response.ToString(), OnCancelTwitter);
+			} else {
+				OnCancelTwitter ();
 			}
 		});
 	}

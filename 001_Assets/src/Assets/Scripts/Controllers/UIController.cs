@@ -532,11 +532,15 @@ public partial class UIController : MonoBehaviour
 				
 				if(success.Response() != null){
 					GetAskLorvezaFBProfile();
+				}else{
+					OnCancelFacebook();
 				}
 			}, (IApiError error)=>{
 				if(error.Response() != null){
 					NorviviaDebugger.DebugLog(error.Response().ToString(), this, "GetFacebookProfile");
 					AlertController.Instance.Alert(error.Response().ToString(), OnCancelFacebook);
+				}else{
+					OnCancelFacebook();
 				}
 			}
 			);
@@ -585,12 +589,16 @@ public partial class UIController : MonoBehaviour
 						AlertController.Instance.Alert(error, OnCancelFacebook);
 					}
 				});
+			}else{
+				OnCancelFacebook();
 			}
 		}, (IApiError error)=>{
 			if(error.Response() != null)
 			{
 				NorviviaDebugger.DebugLog(error.Response().ToString(), this, "GetAskLorvezaFBProfile");
 				AlertController.Instance.Alert(error.Response().ToString(), OnCancelFacebook);
+			}else{
+				OnCancelFacebook();
 			}
 		});
 	}
