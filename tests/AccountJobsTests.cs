@@ -138,6 +138,12 @@ public class AccountJobsTests
         App.Press("UIController.OnLogin", "UIController.OnEmail", "SignUpLoginController.OnLogin", "LoginFormController.OnForgotPassword");
         Assert.True(Shown("ForgotPassword"));
 
+        // offline: after the alert nothing is left loading
+        Application.internetReachability = NetworkReachability.NotReachable;
+        App.Press("ForgotPassword.UpdateUserEmail " + Account(), "ForgotPassword.Submit", "AlertController.Close");
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Assert.False(((Component)Field(UIController.Instance, "loadingController")).gameObject.activeSelf);
+
         App.Press("ForgotPassword.UpdateUserEmail " + Account(), "ForgotPassword.Submit");
         Assert.Equal("Great! We've sent the instructions to your email. Go check it!", AlertText());
 
@@ -214,6 +220,12 @@ public class AccountJobsTests
         var user = ServerUser(u => u.SocialId("twitter") == twitterId);
         Assert.Equal("", user.DisplayName);
         Assert.True(Shown("FTUE-ChooseDisplayName"));
+
+        // offline: after the alert nothing is left loading
+        Application.internetReachability = NetworkReachability.NotReachable;
+        App.Press("FTUEDisplayName.UpdateDisplayName Chosen", "FTUEDisplayName.Submit", "AlertController.Close", "FTUEDisplayName.UpdateDisplayName");
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Assert.False(((Component)Field(UIController.Instance, "loadingController")).gameObject.activeSelf);
 
         App.Press("FTUEDisplayName.Submit");
         Assert.Equal("Display name is empty! Choose your display name to continue.", AlertText());

@@ -33,6 +33,7 @@ public class FTUEDisplayName : SelectableGroup, ITweenableGroup {
 
 		UIController.Instance.OnLoading();
 		if(Application.internetReachability == NetworkReachability.NotReachable){
+			UIController.Instance.OffLoading();
 			AlertController.Instance.Alert("No Internet Connection", () => {
 				UIController.Instance.SetBackButton(onBack);
 				isProcessing = false;
@@ -82,6 +83,7 @@ public class FTUEDisplayName : SelectableGroup, ITweenableGroup {
 				} else {
 					UIController.Instance.OffLoading();
 					AlertController.Instance.Alert(error, () => {
+						UIController.Instance.SetBackButton(onBack);
 						isProcessing = false;
 					});
 				}

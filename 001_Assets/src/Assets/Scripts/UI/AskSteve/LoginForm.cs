@@ -35,6 +35,7 @@ public class ForgotPassword : SelectableGroup, ITweenableGroup
 		UIController.Instance.OnLoading ();
 		if(Application.internetReachability == NetworkReachability.NotReachable)
 		{
+			UIController.Instance.OffLoading ();
 			AlertController.Instance.Alert ("No Internet Connection", () => {
 				UIController.Instance.SetBackButton (onBack);
 				onBack = backToLogin;
@@ -75,6 +76,10 @@ public class ForgotPassword : SelectableGroup, ITweenableGroup
 								OnCancel ();
 								isProcessing = false;
 							});
+						} else {
+							UIController.Instance.SetBackButton (onBack);
+							onBack = backToLogin;
+							isProcessing = false;
 						}
 					});
 				}
