@@ -396,7 +396,9 @@ public class SignUpFormController : SelectableGroup, ITweenableGroup {
     UIController.Instance.SetBackButtonToNull();
     UIController.Instance.OnLoading();
 
-    birthdate = month + "/" + day + "/" + year;
+    if (!string.IsNullOrEmpty(month + day + year)) {
+      birthdate = month + "/" + day + "/" + year;
+    }
 
     int display_name_visibility = hideInfo.isOn ? 1 : 0;
     int birthday_visibility = hideBirthday.isOn ? 1 : 0;
