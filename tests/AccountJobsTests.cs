@@ -145,6 +145,12 @@ public class AccountJobsTests
         App.Press("UIController.OnLogin", "UIController.OnEmail", "SignUpLoginController.OnLogin", "LoginFormController.OnForgotPassword");
         Assert.True(Shown("ForgotPassword"));
 
+        // offline: after the alert nothing is left loading
+        Application.internetReachability = NetworkReachability.NotReachable;
+        App.Press("ForgotPassword.UpdateUserEmail " + Account(), "ForgotPassword.Submit", "AlertController.Close");
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Assert.False(((Component)Field(UIController.Instance, "loadingController")).gameObject.activeSelf);
+
         App.Press("ForgotPassword.UpdateUserEmail " + Account(), "ForgotPassword.Submit");
         Assert.Equal("Great! We've sent the instructions to your email. Go check it!", AlertText());
 
@@ -190,6 +196,12 @@ public class AccountJobsTests
             Assert.True(Shown("LoginOptions"));
             Assert.False(App.Logged("401 Unauthorized"));
 
+            // a log-in dialog closed without a user: back to the log-in options
+            Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", twitterId + "||");
+            App.Press("UIController.OnTwitter");
+            Assert.True(Shown("LoginOptions"));
+            Assert.False(((Component)Field(UIController.Instance, "loadingController")).gameObject.activeSelf);
+
             Environment.SetEnvironmentVariable("ASKSTEVE_TWITTER_USER", twitterId + "|tweety" + twitterId + "|Tweety Bird");
             App.Press("UIController.OnTwitter");
             Assert.Equal(UIState.LetsGetStarted, App.State);
@@ -222,6 +234,12 @@ public class AccountJobsTests
         var user = ServerUser(u => u.SocialId("twitter") == twitterId);
         Assert.Equal("", user.DisplayName);
         Assert.True(Shown("FTUE-ChooseDisplayName"));
+
+        // offline: after the alert nothing is left loading
+        Application.internetReachability = NetworkReachability.NotReachable;
+        App.Press("FTUEDisplayName.UpdateDisplayName Chosen", "FTUEDisplayName.Submit", "AlertController.Close", "FTUEDisplayName.UpdateDisplayName");
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Assert.False(((Component)Field(UIController.Instance, "loadingController")).gameObject.activeSelf);
 
         App.Press("FTUEDisplayName.Submit");
         Assert.Equal("Display name is empty! Choose your display name to continue.", AlertText());
