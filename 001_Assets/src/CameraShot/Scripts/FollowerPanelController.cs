@@ -157,6 +157,7 @@ public class FollowerPanelController : SelectableGroup, ITweenableGroup, IListin
 			users.Clear ();
 			followers.Clear ();
 			followerPaginatedList.Clear ();
+			nextPage = 1;
 		}
 
 		public override void DisableObjects(){

@@ -190,6 +190,7 @@ public class FollowingPanelController : SelectableGroup, ITweenableGroup, IListi
 		users.Clear ();
 		followings.Clear ();
 		followingPaginatedList.Clear ();
+		nextPage = 1;
 	}
 
 
@@ -207,6 +208,7 @@ public class FollowingPanelController : SelectableGroup, ITweenableGroup, IListi
         
 		if (string.IsNullOrEmpty (searchText)) {
 			isSearching = false;
+			currentSearch = String.Empty;
 			if (followings.Count > 0) {
 				foreach (UserItemController c in users)
 					Destroy (c.gameObject);
