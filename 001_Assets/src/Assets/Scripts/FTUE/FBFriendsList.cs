@@ -156,6 +156,7 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 			});
 		},
 			(string errorMessage) => {
+			loadNextPage = false;
 			if(callback != null){
 				callback(false, errorMessage);
 			}	
@@ -191,6 +192,7 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 
 		if(string.IsNullOrEmpty(searchText)){
 			isSearching = false;
+			currentSearch = string.Empty;
 			foreach(var key in users.Keys) {
 				users[key].gameObject.SetActive(true);
 			}
