@@ -34,6 +34,7 @@ public class WebviewController : SelectableGroup , ITweenableGroup
         if (inTransition)
             return;
         inTransition = true;
+        this.backButton = backButton;
 
         gameObject.SetActive(true);
         PlayAtOnce(() =>
