@@ -25,6 +25,10 @@ public class ProfilePicEditor : SelectableGroup, ITweenableGroup {
         return;
       }
       onSaved = callback;
+      if (texture != null) {
+        Destroy(picture.sprite);
+        Destroy(texture);
+      }
       texture = new Texture2D(2, 2);
       texture.LoadImage(File.ReadAllBytes(path));
       picture.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 200f);
