@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using JalsaLio;
 using Xunit;
@@ -70,5 +71,34 @@ public class TweenFrameworkTests
         Assert.Equal(2, paginate.currentPage);
         Assert.Equal(4, paginate.lastPage);
         Assert.Equal(11, paginate.from);
+    }
+
+    public class Box
+    {
+        [JSONableField("big")] public long big;
+        [JSONableField("list")] public List<Box> list;
+        [JSONableField("arr")] public Box[] arr;
+        [JSONableField("byName")] public Dictionary<string, Box> byName;
+        [JSONableField("tags")] public Dictionary<string, string> tags;
+    }
+
+    public class BoxPanel : MonoBehaviour
+    {
+        [JSONableField("byName")] public Dictionary<string, Box> byName;
+    }
+
+    [Fact]
+    public void JSONExtensionFillsUnsetListsAndDictionariesAndWritesLongs()
+    {
+        var box = "{\"big\":5000000000,\"list\":[{\"big\":2}],\"arr\":null,\"tags\":{\"k\":\"v\"},\"byName\":{\"a\":{\"big\":1,\"list\":null,\"arr\":null}}}".JSONToObject<Box>();
+        Assert.Equal(2, box.list[0].big);
+        Assert.Null(box.arr);
+        Assert.Equal(1, box.byName["a"].big);
+        Assert.Equal("v", box.tags["k"]);
+        Assert.Contains("\"big\":5000000000", box.ObjectToJSON());
+
+        var panel = new GameObject("BoxPanel").AddComponent<BoxPanel>();
+        "{\"byName\":{\"b\":{\"big\":3}}}".JSONToMono(panel);
+        Assert.Equal(3, panel.byName["b"].big);
     }
 }

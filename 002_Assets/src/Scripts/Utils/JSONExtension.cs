@@ -111,7 +111,7 @@ namespace JalsaLio
 				string key = customKey != null ? customKey.key : fieldInfo [x].Name;
 				
 				//Primitive Types
-				if (fieldInfo [x].FieldType == typeof(string) || fieldInfo [x].FieldType == typeof(int) || fieldInfo [x].FieldType == typeof(float) || fieldInfo [x].FieldType == typeof(bool)) {
+				if (fieldInfo [x].FieldType == typeof(string) || fieldInfo [x].FieldType == typeof(int) || fieldInfo [x].FieldType == typeof(uint) || fieldInfo [x].FieldType == typeof(long) || fieldInfo [x].FieldType == typeof(ulong) || fieldInfo [x].FieldType == typeof(float) || fieldInfo [x].FieldType == typeof(bool)) {
 					
 					dic.Add (key, fieldInfo [x].GetValue (obj));
 					
@@ -164,7 +164,7 @@ namespace JalsaLio
 						Type objType = typeof(List<>);
 						Type constructedType = objType.MakeGenericType (fieldInfo[x].FieldType);
 						IList listInterface = (IList)Activator.CreateInstance (constructedType);
-						listInterface = fieldInfo [x].GetValue (obj) as IList;
+						listInterface = fieldInfo [x].GetValue (obj) as IList ?? listInterface;
 						
 						//Fill Items
 						for (int y = 0; y < listInterface.Count; y++) {
@@ -181,7 +181,7 @@ namespace JalsaLio
 						Type objType = typeof(Dictionary<,>);
 						Type constructedType = objType.MakeGenericType (fieldInfo[x].FieldType.GetGenericArguments ());
 						IDictionary dictInterface = (IDictionary)Activator.CreateInstance (constructedType);
-						dictInterface = fieldInfo [x].GetValue (obj) as IDictionary;
+						dictInterface = fieldInfo [x].GetValue (obj) as IDictionary ?? dictInterface;
 						
 						//Fill Items
 						foreach(string key2 in dictInterface.Keys) {
@@ -256,7 +256,7 @@ namespace JalsaLio
 				string key = customKey != null ? customKey.key : fieldInfo [x].Name;
 				
 				//Primitive Types
-				if (fieldInfo [x].FieldType == typeof(string) || fieldInfo [x].FieldType == typeof(int) || fieldInfo [x].FieldType == typeof(float) || fieldInfo [x].FieldType == typeof(bool)) {
+				if (fieldInfo [x].FieldType == typeof(string) || fieldInfo [x].FieldType == typeof(int) || fieldInfo [x].FieldType == typeof(uint) || fieldInfo [x].FieldType == typeof(long) || fieldInfo [x].FieldType == typeof(ulong) || fieldInfo [x].FieldType == typeof(float) || fieldInfo [x].FieldType == typeof(bool)) {
 					
 					dic.Add (key, fieldInfo [x].GetValue (obj));
 					
@@ -309,7 +309,7 @@ namespace JalsaLio
 						Type objType = typeof(List<>);
 						Type constructedType = objType.MakeGenericType (fieldInfo[x].FieldType);
 						IList listInterface = (IList)Activator.CreateInstance (constructedType);
-						listInterface = fieldInfo [x].GetValue (obj) as IList;
+						listInterface = fieldInfo [x].GetValue (obj) as IList ?? listInterface;
 						
 						//Fill Items
 						for (int y = 0; y < listInterface.Count; y++) {
@@ -326,7 +326,7 @@ namespace JalsaLio
 						Type objType = typeof(Dictionary<,>);
 						Type constructedType = objType.MakeGenericType (fieldInfo[x].FieldType.GetGenericArguments ());
 						IDictionary dictInterface = (IDictionary)Activator.CreateInstance (constructedType);
-						dictInterface = fieldInfo [x].GetValue (obj) as IDictionary;
+						dictInterface = fieldInfo [x].GetValue (obj) as IDictionary ?? dictInterface;
 						
 						//Fill Items
 						foreach(string key2 in dictInterface.Keys) {
@@ -478,11 +478,11 @@ namespace JalsaLio
 								Type elemType = fieldInfo[x].FieldType.GetEnumeratedType();
 								
 								Type objType = typeof(List<>);
-								Type constructedType = objType.MakeGenericType (fieldInfo [x].FieldType);
+								Type constructedType = objType.MakeGenericType (elemType);
 								
 								List<object> items = outerDict [key] as List<object>;
 								IList listInterface = (IList)Activator.CreateInstance (constructedType);
-								listInterface = fieldInfo [x].GetValue (behaviour) as IList;
+								listInterface = fieldInfo [x].GetValue (behaviour) as IList ?? listInterface;
 
 								if (items != null) {
 
@@ -508,7 +508,7 @@ namespace JalsaLio
 							//Using Generic Dictionary
 							else if(fieldInfo[x].FieldType.GetGenericTypeDefinition () == typeof(Dictionary<,>)) {
 
-								Type elemType = fieldInfo[x].FieldType.GetEnumeratedType();
+								Type elemType = fieldInfo[x].FieldType.GetGenericArguments()[1];
 								
 								Type objType = typeof(Dictionary<,>);
 								Type constructedType = objType.MakeGenericType (fieldInfo [x].FieldType.GetGenericArguments ());
@@ -516,7 +516,7 @@ namespace JalsaLio
 								Dictionary<string, object> items = outerDict [key] as Dictionary<string, object>;
 								
 								IDictionary dictInterface = (IDictionary)Activator.CreateInstance (constructedType);
-								dictInterface = fieldInfo [x].GetValue (behaviour) as IDictionary;
+								dictInterface = fieldInfo [x].GetValue (behaviour) as IDictionary ?? dictInterface;
 								
 								if (items != null) {
 
@@ -652,6 +652,7 @@ namespace JalsaLio
 							//Process type here
 							Type elemType = fieldInfo[x].FieldType.GetEnumeratedType();
 							List<object> items = outerDict [key] as List<object>;
+							if (items == null) continue;
 							
 							Array arrayInterface = Array.CreateInstance(elemType, items.Count);
 							
@@ -676,11 +677,12 @@ namespace JalsaLio
 								Type elemType = fieldInfo[x].FieldType.GetEnumeratedType();
 								
 								Type objType = typeof(List<>);
-								Type constructedType = objType.MakeGenericType (fieldInfo [x].FieldType);
+								Type constructedType = objType.MakeGenericType (elemType);
 								
 								List<object> items = outerDict [key] as List<object>;
+								if (items == null) continue;
 								IList listInterface = (IList)Activator.CreateInstance (constructedType);
-								listInterface = fieldInfo [x].GetValue (obj) as IList;
+								listInterface = fieldInfo [x].GetValue (obj) as IList ?? listInterface;
 								
 								listInterface.Clear();
 
@@ -700,15 +702,16 @@ namespace JalsaLio
 							//Using Generic Dictionary
 							else if(fieldInfo[x].FieldType.GetGenericTypeDefinition () == typeof(Dictionary<,>)) {
 								
-								Type elemType = fieldInfo[x].FieldType.GetEnumeratedType();
+								Type elemType = fieldInfo[x].FieldType.GetGenericArguments()[1];
 								
 								Type objType = typeof(Dictionary<,>);
 								Type constructedType = objType.MakeGenericType (fieldInfo [x].FieldType.GetGenericArguments ());
 								
 								Dictionary<string, object> items = outerDict [key] as Dictionary<string, object>;
+								if (items == null) continue;
 								
 								IDictionary dictInterface = (IDictionary)Activator.CreateInstance (constructedType);
-								dictInterface = fieldInfo [x].GetValue (obj) as IDictionary;
+								dictInterface = fieldInfo [x].GetValue (obj) as IDictionary ?? dictInterface;
 								
 								dictInterface.Clear();
 
@@ -937,6 +940,7 @@ namespace JalsaLio
 							//Process type here
 							Type elemType = fieldInfo[x].FieldType.GetEnumeratedType();
 							List<object> items = outerDict [key] as List<object>;
+							if (items == null) continue;
 							
 							Array arrayInterface = Array.CreateInstance(elemType, items.Count);
 							
@@ -966,6 +970,7 @@ namespace JalsaLio
 								Type constructedType = objType.MakeGenericType (elemType);
 								
 								List<object> items = outerDict [key] as List<object>;
+								if (items == null) continue;
 								IList listInterface = (IList)Activator.CreateInstance (constructedType);
 								
 								listInterface.Clear();
@@ -986,12 +991,13 @@ namespace JalsaLio
 							//Using Generic Dictionary
 							else if(fieldInfo[x].FieldType.GetGenericTypeDefinition () == typeof(Dictionary<,>)) {
 								
-								Type elemType = fieldInfo[x].FieldType.GetEnumeratedType();
+								Type elemType = fieldInfo[x].FieldType.GetGenericArguments()[1];
 								
 								Type objType = typeof(Dictionary<,>);
 								Type constructedType = objType.MakeGenericType (fieldInfo [x].FieldType.GetGenericArguments ());
 								
 								Dictionary<string, object> items = outerDict [key] as Dictionary<string, object>;
+								if (items == null) continue;
 								
 								IDictionary dictInterface = (IDictionary)Activator.CreateInstance (constructedType);
 								
@@ -1029,7 +1035,7 @@ namespace JalsaLio
 			return toObject;
 		}
 
-		//For List<string> | List<int> | List<uint> | List<long> | List<ulong> | List<float> | List<bool>
+		//For List<string> | List<int> | List<uint> | List<long> | List<ulong> | List<float> | List<bool> | Dictionary<string, T>
 		public static object GetPrimitiveGenericCollection(FieldInfo field, Dictionary<string, object> data, bool JSONableOnly = true)
 		{
 			object[] jsonable = field.GetCustomAttributes (typeof(JSONableField), true);
@@ -1041,6 +1047,7 @@ namespace JalsaLio
 			}
 			
 			string key = customKey != null ? customKey.key : field.Name;
+			if (data [key] == null) return null;
 			
 			if(field.FieldType == typeof(List<string>)) {
 				
@@ -1126,7 +1133,20 @@ namespace JalsaLio
 				
 				return listOfValues;
 				
-			}//Bool
+			} else if(field.FieldType.GetGenericTypeDefinition () == typeof(Dictionary<,>)) {
+				
+				IDictionary dictOfValues = (IDictionary)Activator.CreateInstance (field.FieldType);
+				Type valueType = field.FieldType.GetGenericArguments () [1];
+				
+				Dictionary<string, object> items = data [key] as Dictionary<string, object>;
+				
+				foreach(KeyValuePair<string, object> pair in items) {
+					dictOfValues.Add (pair.Key, Convert.ChangeType (pair.Value, valueType));
+				}
+				
+				return dictOfValues;
+				
+			}//Dictionary
 			
 			return null;
 		}
@@ -1143,6 +1163,7 @@ namespace JalsaLio
 			}
 			
 			string key = customKey != null ? customKey.key : field.Name;
+			if (data [key] == null) return null;
 			
 			if(field.FieldType == typeof(string[])) {
 				
