@@ -56,6 +56,31 @@ public class TweenFrameworkTests
     }
 
     [Fact]
+    public void PlayingAtOnceDropsAnEarlierSequencesChainAndPassesOverEmptySlots()
+    {
+        var panel = new GameObject("AtOnce");
+        panel.SetActive(false);
+        var first = Tween(panel, "First");
+        var second = Tween(panel, "Second");
+        var group = panel.AddComponent<SelectableGroup>();
+        Serialized.Set(group, "key", "AtOnce");
+        Serialized.Set(group, "tweenable", new BaseTweenable[] { first, second });
+        panel.SetActive(true);
+        bool done = false;
+        group.PlaySequence(() => done = true);
+        Assert.True(Engine.RunUntil(() => done, 100));
+
+        group.PlayAtOnce();
+        Engine.Run(20);   // both end together; the first must not start the second again
+        Assert.Equal(1f, second.GetComponent<CanvasGroup>().alpha);
+
+        Serialized.Set(group, "tweenable", new BaseTweenable[] { first, null });
+        done = false;
+        group.PlayAtOnce(() => done = true);
+        Assert.True(Engine.RunUntil(() => done, 100));
+    }
+
+    [Fact]
     public void JSONExtensionFillsModelsByTheirJSONableKeys()
     {
         var category = "{\"id\":7,\"category\":\"Love\",\"mocash_to_unlock\":\"150\",\"is_locked\":1,\"image\":\"http://x/love.png\",\"unknown\":3}".JSONToObject<CategoryModel>();

@@ -482,6 +482,8 @@ public abstract class TweenableGroup : MonoBehaviour, ITweenableGroup{
 
         for (var i = 0; i < tweenable.Length; i++)
         {
+            if (tweenable[i] == null) continue;
+            tweenable[i].ResetCallbacks();
             tweenable[i].Play();
         }
     }
@@ -504,6 +506,7 @@ public abstract class TweenableGroup : MonoBehaviour, ITweenableGroup{
 
         foreach (var tween in tweenable)
         {
+            if (tween == null) continue;   // slots not filled yet, as in ResetTweeners
             tween.ResetCallbacks();
             tempTween.Add(tween);
         }
@@ -550,6 +553,8 @@ public abstract class TweenableGroup : MonoBehaviour, ITweenableGroup{
 
         for (var i = tweenable.Length-1; i > -1; i--)
         {
+            if (tweenable[i] == null) continue;
+            tweenable[i].ResetCallbacks();
             tweenable[i].PlayReverse();
         }
     }
@@ -572,6 +577,7 @@ public abstract class TweenableGroup : MonoBehaviour, ITweenableGroup{
 
         foreach (var tween in tweenable)
         {
+            if (tween == null) continue;   // slots not filled yet, as in ResetTweeners
             tween.ResetCallbacks();
             tempTween.Add(tween);
         }
