@@ -81,6 +81,15 @@ public class TweenFrameworkTests
     }
 
     [Fact]
+    public void AMediaPickerPlacedInTheSceneOpensTheGallery()
+    {
+        new GameObject("MediaPicker").AddComponent<Norvivia.Native.MediaPicker>();
+        bool answered = false;
+        Norvivia.Native.MediaPicker.Instance.OpenImageGallery((string path) => answered = true);
+        Assert.True(answered);
+    }
+
+    [Fact]
     public void JSONExtensionFillsModelsByTheirJSONableKeys()
     {
         var category = "{\"id\":7,\"category\":\"Love\",\"mocash_to_unlock\":\"150\",\"is_locked\":1,\"image\":\"http://x/love.png\",\"unknown\":3}".JSONToObject<CategoryModel>();

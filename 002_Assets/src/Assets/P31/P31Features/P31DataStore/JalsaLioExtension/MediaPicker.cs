@@ -52,6 +52,7 @@ namespace Norvivia.Native
             {
                 instance = FindObjectOfType(typeof(MediaPicker)) as MediaPicker;
             }
+            Init();
         }
 
         void Init()
