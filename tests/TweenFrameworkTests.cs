@@ -89,6 +89,18 @@ public class TweenFrameworkTests
         Assert.True(answered);
     }
 
+    public class StateMachine : UIFSM { public int Previous => previousState; }
+
+    [Fact]
+    public void AStateMachineReturningToThePreviousStateComesFromTheStateItIsIn()
+    {
+        var fsm = new GameObject("FSM").AddComponent<StateMachine>();
+        fsm.UpdateFSM(0, 1);
+        fsm.UpdateFSM(1, 2);
+        fsm.ReturnToPrevious();
+        Assert.Equal(2, fsm.Previous);
+    }
+
     [Fact]
     public void JSONExtensionFillsModelsByTheirJSONableKeys()
     {

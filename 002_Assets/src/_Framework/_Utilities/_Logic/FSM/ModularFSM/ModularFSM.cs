@@ -70,6 +70,7 @@ public class ModularFSM<T, T1, T2> : BaseModularFSM
     public virtual void UpdateFSM(T2 fromState, T2 toState)
     {
         previousState = fromState;
+        currentState = toState;
         nextState = toState;
 
     }
