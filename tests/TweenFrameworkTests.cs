@@ -142,6 +142,7 @@ public class TweenFrameworkTests
         Assert.Equal(1, box.byName["a"].big);
         Assert.Equal("v", box.tags["k"]);
         Assert.Contains("\"big\":5000000000", box.ObjectToJSON());
+        Assert.Contains("\"list\":[]", new Box().ObjectToJSON());
 
         var panel = new GameObject("BoxPanel").AddComponent<BoxPanel>();
         "{\"byName\":{\"b\":{\"big\":3}}}".JSONToMono(panel);
