@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using JalsaLio;
 using Xunit;
@@ -55,6 +56,52 @@ public class TweenFrameworkTests
     }
 
     [Fact]
+    public void PlayingAtOnceDropsAnEarlierSequencesChainAndPassesOverEmptySlots()
+    {
+        var panel = new GameObject("AtOnce");
+        panel.SetActive(false);
+        var first = Tween(panel, "First");
+        var second = Tween(panel, "Second");
+        var group = panel.AddComponent<SelectableGroup>();
+        Serialized.Set(group, "key", "AtOnce");
+        Serialized.Set(group, "tweenable", new BaseTweenable[] { first, second });
+        panel.SetActive(true);
+        bool done = false;
+        group.PlaySequence(() => done = true);
+        Assert.True(Engine.RunUntil(() => done, 100));
+
+        group.PlayAtOnce();
+        Engine.Run(20);   // both end together; the first must not start the second again
+        Assert.Equal(1f, second.GetComponent<CanvasGroup>().alpha);
+
+        Serialized.Set(group, "tweenable", new BaseTweenable[] { first, null });
+        done = false;
+        group.PlayAtOnce(() => done = true);
+        Assert.True(Engine.RunUntil(() => done, 100));
+    }
+
+    [Fact]
+    public void AMediaPickerPlacedInTheSceneOpensTheGallery()
+    {
+        new GameObject("MediaPicker").AddComponent<Norvivia.Native.MediaPicker>();
+        bool answered = false;
+        Norvivia.Native.MediaPicker.Instance.OpenImageGallery((string path) => answered = true);
+        Assert.True(answered);
+    }
+
+    public class StateMachine : UIFSM { public int Previous => previousState; }
+
+    [Fact]
+    public void AStateMachineReturningToThePreviousStateComesFromTheStateItIsIn()
+    {
+        var fsm = new GameObject("FSM").AddComponent<StateMachine>();
+        fsm.UpdateFSM(0, 1);
+        fsm.UpdateFSM(1, 2);
+        fsm.ReturnToPrevious();
+        Assert.Equal(2, fsm.Previous);
+    }
+
+    [Fact]
     public void JSONExtensionFillsModelsByTheirJSONableKeys()
     {
         var category = "{\"id\":7,\"category\":\"Love\",\"mocash_to_unlock\":\"150\",\"is_locked\":1,\"image\":\"http://x/love.png\",\"unknown\":3}".JSONToObject<CategoryModel>();
@@ -70,5 +117,35 @@ public class TweenFrameworkTests
         Assert.Equal(2, paginate.currentPage);
         Assert.Equal(4, paginate.lastPage);
         Assert.Equal(11, paginate.from);
+    }
+
+    public class Box
+    {
+        [JSONableField("big")] public long big;
+        [JSONableField("list")] public List<Box> list;
+        [JSONableField("arr")] public Box[] arr;
+        [JSONableField("byName")] public Dictionary<string, Box> byName;
+        [JSONableField("tags")] public Dictionary<string, string> tags;
+    }
+
+    public class BoxPanel : MonoBehaviour
+    {
+        [JSONableField("byName")] public Dictionary<string, Box> byName;
+    }
+
+    [Fact]
+    public void JSONExtensionFillsUnsetListsAndDictionariesAndWritesLongs()
+    {
+        var box = "{\"big\":5000000000,\"list\":[{\"big\":2}],\"arr\":null,\"tags\":{\"k\":\"v\"},\"byName\":{\"a\":{\"big\":1,\"list\":null,\"arr\":null}}}".JSONToObject<Box>();
+        Assert.Equal(2, box.list[0].big);
+        Assert.Null(box.arr);
+        Assert.Equal(1, box.byName["a"].big);
+        Assert.Equal("v", box.tags["k"]);
+        Assert.Contains("\"big\":5000000000", box.ObjectToJSON());
+        Assert.Contains("\"list\":[]", new Box().ObjectToJSON());
+
+        var panel = new GameObject("BoxPanel").AddComponent<BoxPanel>();
+        "{\"byName\":{\"b\":{\"big\":3}}}".JSONToMono(panel);
+        Assert.Equal(3, panel.byName["b"].big);
     }
 }
