@@ -35,7 +35,7 @@ public class AskSteveAds : MonoBehaviour
 
     public bool IsAdPlacementReady(string placementId, bool isRewarded = true)
     {
-        return Advertisement.IsReady();
+        return Advertisement.IsReady(placementId);
     }
 
     public void ShowAdPlacement(string placementId, bool isRewarded = true)
