@@ -219,10 +219,10 @@ public class RequestQuestionsPerCategoryController : MonoBehaviour, IRequest {
 		}
 
 		successResponse.SetResponse (collectionQuestionModel);
-		if (success != null)
-			success (successResponse);
-		
-		if (error != null)
+		if (errorResponse.Response () == null) {
+			if (success != null)
+				success (successResponse);
+		} else if (error != null)
 			error (errorResponse);		
 	}
 

@@ -310,9 +310,10 @@ public class SelectedCategoryController : TweenableGroup, IRequest {
 		}
 
 		successResponse.SetResponse(collectionQuestionModel);
-		if(success != null)
-			success(successResponse);
-		if(error != null)
+		if(errorResponse.Response() == null) {
+			if(success != null)
+				success(successResponse);
+		} else if(error != null)
 			error(errorResponse);
 	}
 

@@ -67,7 +67,7 @@ public class OtherUserProfile : SelectableGroup, ITweenableGroup {
 
 	public void Follow(){
 		Action<IApiSuccess> success = (s)=>{
-			//both callbacks always run: an answer without a user id is a failure
+			//an answer without a user id is a failure
 			var model = s.Response() as UserModel;
 			if(model == null || model.id == 0) return;
 			isFollowing = !isFollowing;

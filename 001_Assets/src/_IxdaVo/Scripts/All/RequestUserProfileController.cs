@@ -217,10 +217,12 @@ public class RequestUserProfileController : MonoBehaviour, IRequest
         }
 
         successResponse.SetResponse (userModel);
-        if (success != null)
-            success (successResponse);
-
-        if (error != null)
+        if (errorResponse.Response () == null)
+        {
+            if (success != null)
+                success (successResponse);
+        }
+        else if (error != null)
             error (errorResponse);
     }
 

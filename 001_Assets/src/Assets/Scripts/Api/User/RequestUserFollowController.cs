@@ -126,10 +126,11 @@ public class RequestUserFollowController : MonoBehaviour, IRequest
 
         //assign whatever response from server as a response of ApiSuccess
         successResponse.SetResponse(userModel);
-        if (success != null) {
-            success(successResponse);
-        }
-        if (error != null) {
+        if (errorResponse.Response() == null) {
+            if (success != null) {
+                success(successResponse);
+            }
+        } else if (error != null) {
             error(errorResponse);
         }
 

@@ -129,12 +129,11 @@ public class RequestUserReportCommentController : MonoBehaviour, IRequest {
 
         successResponse.SetResponse(reportCommentModel);
 
-		if (success != null) {
-			success (successResponse);
-
-		}
-
-		if (error != null) {
+		if (errorResponse.Response () == null) {
+			if (success != null) {
+				success (successResponse);
+			}
+		} else if (error != null) {
 			
 			error (errorResponse);
 		}

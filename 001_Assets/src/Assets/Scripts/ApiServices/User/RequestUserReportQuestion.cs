@@ -126,12 +126,11 @@ public class RequestUserReportQuestionController : MonoBehaviour, IRequest {
 
         successResponse.SetResponse(reportQuestionModel);
 
-		if (success != null) {
-			success (successResponse);
-
-		}
-
-		if (error != null) {
+		if (errorResponse.Response () == null) {
+			if (success != null) {
+				success (successResponse);
+			}
+		} else if (error != null) {
 			
 			error (errorResponse);
 		}

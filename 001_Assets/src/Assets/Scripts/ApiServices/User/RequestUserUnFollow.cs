@@ -137,11 +137,11 @@ public class RequestUserUnFollowController : MonoBehaviour, IRequest {
 			errorResponse.SetResponse ("Error");
 		}
 
-		if (success != null) {
-			success (successResponse);
-		}
-
-		if (error != null) {
+		if (errorResponse.Response () == null) {
+			if (success != null) {
+				success (successResponse);
+			}
+		} else if (error != null) {
 			error (errorResponse);
 		}
 		StopCoroutine (Process(dictionaryObjects));

@@ -153,11 +153,14 @@ public class RequestUserFacebookFriendsController : MonoBehaviour, IRequest
 
         successResponse.SetResponse(collectionUserModel);
 
-        if (success != null)
+        if (errorResponse.Response() == null)
         {
-            success(successResponse);
+            if (success != null)
+            {
+                success(successResponse);
+            }
         }
-        if (error != null)
+        else if (error != null)
         {
             error(errorResponse);
         }

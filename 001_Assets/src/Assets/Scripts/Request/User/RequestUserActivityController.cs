@@ -164,10 +164,11 @@ public class RequestUserActivityController : MonoBehaviour, IRequest {
 			successResponse.SetResponse (activity);
 		}
 
-		if (success != null) {
-			success (successResponse);
-		}
-		if (error != null) {
+		if (errorResponse.Response () == null) {
+			if (success != null) {
+				success (successResponse);
+			}
+		} else if (error != null) {
 			error (errorResponse);
 		}
 		Destroy (this);

@@ -87,10 +87,12 @@ public class RequestUserVoteCommentController : MonoBehaviour, IRequest {
             errorResponse.SetResponse("Error");
         }
 		successResponse.SetResponse(voteModel);
-        if(success != null){
-            success(successResponse);
+        if(errorResponse.Response() == null){
+            if(success != null){
+                success(successResponse);
+            }
         }    
-        if(error != null){
+        else if(error != null){
             error(errorResponse);
         }
     }  

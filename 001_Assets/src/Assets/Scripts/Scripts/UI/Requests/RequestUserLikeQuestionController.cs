@@ -134,14 +134,17 @@ public class RequestUserLikeQuestionController : MonoBehaviour, IRequest
 
         successResponse.SetResponse(likemodel);
 
-        //check if the success callback is not null
-        if (success != null)
+        if (errorResponse.Response() == null)
         {
-            //fire the action success
-            success(successResponse);
+            //check if the success callback is not null
+            if (success != null)
+            {
+                //fire the action success
+                success(successResponse);
+            }
         }
         //check if the error callback is not null
-        if (error != null)
+        else if (error != null)
         {
             error(errorResponse);
         }
