@@ -92,6 +92,10 @@ public class RequestQuestionCommentListController : MonoBehaviour, IRequest{
 				string key = obj.keys[ctr];
 				JSONObject value = obj.list[ctr];
 
+				if( key == "error" ){
+					errorResponse.SetResponse(value.str);
+				}
+
 				if( key == "comments" && value.type == JSONObject.Type.ARRAY ){
 					//assign value on model
 					foreach(JSONObject obj2 in value.list){
@@ -176,10 +180,10 @@ public class RequestQuestionCommentListController : MonoBehaviour, IRequest{
 		}
 
 		successResponse.SetResponse (collectionCommentModel);
-		if (success != null)
-			success (successResponse);
-		
-		if (error != null)
+		if (errorResponse.Response () == null) {
+			if (success != null)
+				success (successResponse);
+		} else if (error != null)
 			error (errorResponse);		
 	}
 
