@@ -278,6 +278,27 @@ public class RequestTests
         lock (S.Sync) Assert.True(q.Deleted);
     }
 
+    /// <summary>A request the server refuses reports only its error, not an empty success as well, and one it answers only its success.</summary>
+    [Fact]
+    public void RequestsReportOnlyTheirOutcome()
+    {
+        var comment = CommentOn(QuestionBy(LoggedIn("rqrefused")), "Once");
+        Send<RequestUserVoteCommentController>(r => r.commentId = comment.Id.ToString());
+        SendRefused<RequestUserVoteCommentController>(r => r.commentId = comment.Id.ToString());
+        SendRefused<RequestUserReportCommentController>(r => { r.commentId = "999999"; r.message = "Offensive"; });
+        SendRefused<RequestUserLikeQuestionController>(r => r.questionId = "999999");
+        SendRefused<RequestUserProfileController>(r => r.id = "999999");
+        SendRefused<RequestQuestionCommentListController>(r => r.questionId = "999999");
+        SendRefused<RequestQuestionsPerCategoryController>(r => r.categoryId = "3");
+        SendRefused<RequestUserFollowController>(r => r.Follow("999999"));
+        SendRefused<RequestUserUnFollowController>(r => r.UnFollow("999999"));
+        SendRefused<RequestUserReportQuestionController>(r => r.Report("999999", "Spam"));
+        Send<RequestUserActivityController>(r => r.List("10", "1", r.Success, r.Error));
+        SecurePlayerPrefs.SetString("access_token", "unknown");
+        SendRefused<RequestUserFacebookFriendsController>(r => r.collectionId = new List<string> { "555000111" });
+        SendRefused<RequestUserActivityController>(r => r.List("10", "1", r.Success, r.Error));
+    }
+
     [Fact]
     public void ListFacebookFriends()
     {
