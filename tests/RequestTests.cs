@@ -18,24 +18,15 @@ public class RequestTests
         return App.ServerUser(LaunchJobsTests.SignUpAndLogIn(username));
     }
 
-    /// <summary>Adds the request component to a GameObject as the code does; its Start sends the request with the fields set.</summary>
-    static void Send<T>(Action<T> set) where T : Component
+    /// <summary>Adds the request component to a GameObject as the code does; its Start sends the request with the fields set.
+    /// Only its success is reported, or, for a request the server refuses, only its error.</summary>
+    static void Send<T>(Action<T> set, bool refused = false) where T : Component
     {
         lock (App.Log) App.Log.Clear();
         set(new GameObject(typeof(T).Name).AddComponent<T>());
         Program.Settle();
-        Assert.True(App.Logged("Success:"));
-        Assert.False(App.Logged("Error:"));
-    }
-
-    /// <summary>As Send, for a request the server refuses: only its error is reported.</summary>
-    static void SendRefused<T>(Action<T> set) where T : Component
-    {
-        lock (App.Log) App.Log.Clear();
-        set(new GameObject(typeof(T).Name).AddComponent<T>());
-        Program.Settle();
-        Assert.True(App.Logged("Error:"));
-        Assert.False(App.Logged("Success:"));
+        Assert.Equal(!refused, App.Logged("Success:"));
+        Assert.Equal(refused, App.Logged("Error:"));
     }
 
     /// <summary>A file:// URL of a new temporary file holding the bytes.</summary>
@@ -108,7 +99,7 @@ public class RequestTests
         });
         Assert.True(App.Logged("answer answer:Maybe") && App.Logged("answer points:20"));
         lock (S.Sync) Assert.Equal(("Maybe", 20), (answer.Text, answer.Points));
-        SendRefused<RequestUserQuestionAnswerUpdateController>(r => { r.questionId = q.Id.ToString(); r.answerId = "999999"; r.answer = "Never"; r.points = "1"; });
+        Send<RequestUserQuestionAnswerUpdateController>(r => { r.questionId = q.Id.ToString(); r.answerId = "999999"; r.answer = "Never"; r.points = "1"; }, refused: true);
     }
 
     [Fact]
@@ -152,7 +143,7 @@ public class RequestTests
         Assert.True(App.Logged("Only mine?"));
         Assert.False(App.Logged("Is a hot dog a sandwich?"));
         SecurePlayerPrefs.SetString("access_token", "unknown");
-        SendRefused<RequestUserQuestionController>(r => { });
+        Send<RequestUserQuestionController>(r => { }, refused: true);
     }
 
     [Fact]
@@ -171,7 +162,7 @@ public class RequestTests
         lock (S.Sync) Assert.True(App.Logged("randomUser.paginate.total:" + S.Users.Count(u => u.Id != me.Id && !u.Disabled)));
         Assert.False(App.Logged(me.Email));
         SecurePlayerPrefs.SetString("access_token", "unknown");
-        SendRefused<RequestUserRandomListController>(r => { r.perPage = "10"; r.page = "1"; });
+        Send<RequestUserRandomListController>(r => { r.perPage = "10"; r.page = "1"; }, refused: true);
     }
 
     [Fact]
@@ -229,7 +220,7 @@ public class RequestTests
 
         // a refused sign-up keeps the tokens already held
         string token = SecurePlayerPrefs.GetString("access_token");
-        SendRefused<RequestRegisterController>(r => { r.email = email; r.username = "other" + email.Substring(1, 6); r.password = "secret"; r.gender = "Female"; r.birthday = "03/04/1995"; });
+        Send<RequestRegisterController>(r => { r.email = email; r.username = "other" + email.Substring(1, 6); r.password = "secret"; r.gender = "Female"; r.birthday = "03/04/1995"; }, refused: true);
         Assert.Equal(token, SecurePlayerPrefs.GetString("access_token"));
     }
 
@@ -259,7 +250,7 @@ public class RequestTests
         Send<RequestUserCommentQuestionController>(r => { r.questionId = q.Id.ToString(); r.comment = "Love it"; });
         Assert.True(App.Logged("comment comment:Love it") && App.Logged("user username:" + me.Username));
         lock (S.Sync) Assert.Single(S.Comments, c => c.QuestionId == q.Id && c.UserId == me.Id && c.Text == "Love it");
-        SendRefused<RequestUserCommentQuestionController>(r => { r.questionId = q.Id.ToString(); r.comment = " "; });
+        Send<RequestUserCommentQuestionController>(r => { r.questionId = q.Id.ToString(); r.comment = " "; }, refused: true);
     }
 
     [Fact]
@@ -284,19 +275,19 @@ public class RequestTests
     {
         var comment = CommentOn(QuestionBy(LoggedIn("rqrefused")), "Once");
         Send<RequestUserVoteCommentController>(r => r.commentId = comment.Id.ToString());
-        SendRefused<RequestUserVoteCommentController>(r => r.commentId = comment.Id.ToString());
-        SendRefused<RequestUserReportCommentController>(r => { r.commentId = "999999"; r.message = "Offensive"; });
-        SendRefused<RequestUserLikeQuestionController>(r => r.questionId = "999999");
-        SendRefused<RequestUserProfileController>(r => r.id = "999999");
-        SendRefused<RequestQuestionCommentListController>(r => r.questionId = "999999");
-        SendRefused<RequestQuestionsPerCategoryController>(r => r.categoryId = "3");
-        SendRefused<RequestUserFollowController>(r => r.Follow("999999"));
-        SendRefused<RequestUserUnFollowController>(r => r.UnFollow("999999"));
-        SendRefused<RequestUserReportQuestionController>(r => r.Report("999999", "Spam"));
+        Send<RequestUserVoteCommentController>(r => r.commentId = comment.Id.ToString(), refused: true);
+        Send<RequestUserReportCommentController>(r => { r.commentId = "999999"; r.message = "Offensive"; }, refused: true);
+        Send<RequestUserLikeQuestionController>(r => r.questionId = "999999", refused: true);
+        Send<RequestUserProfileController>(r => r.id = "999999", refused: true);
+        Send<RequestQuestionCommentListController>(r => r.questionId = "999999", refused: true);
+        Send<RequestQuestionsPerCategoryController>(r => r.categoryId = "3", refused: true);
+        Send<RequestUserFollowController>(r => r.Follow("999999"), refused: true);
+        Send<RequestUserUnFollowController>(r => r.UnFollow("999999"), refused: true);
+        Send<RequestUserReportQuestionController>(r => r.Report("999999", "Spam"), refused: true);
         Send<RequestUserActivityController>(r => r.List("10", "1", r.Success, r.Error));
         SecurePlayerPrefs.SetString("access_token", "unknown");
-        SendRefused<RequestUserFacebookFriendsController>(r => r.collectionId = new List<string> { "555000111" });
-        SendRefused<RequestUserActivityController>(r => r.List("10", "1", r.Success, r.Error));
+        Send<RequestUserFacebookFriendsController>(r => r.collectionId = new List<string> { "555000111" }, refused: true);
+        Send<RequestUserActivityController>(r => r.List("10", "1", r.Success, r.Error), refused: true);
     }
 
     [Fact]

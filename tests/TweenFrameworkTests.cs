@@ -23,17 +23,24 @@ public class TweenFrameworkTests
         return tween;
     }
 
+    /// <summary>A panel registered under its key, with two tweens played in this order.</summary>
+    static SelectableGroup Panel(string key, out TweenCanvasGroupAlpha first, out TweenCanvasGroupAlpha second)
+    {
+        var panel = new GameObject(key);
+        panel.SetActive(false);
+        first = Tween(panel, "First");
+        second = Tween(panel, "Second");
+        var group = panel.AddComponent<SelectableGroup>();
+        Serialized.Set(group, "key", key);
+        Serialized.Set(group, "tweenable", new BaseTweenable[] { first, second });
+        panel.SetActive(true);
+        return group;
+    }
+
     [Fact]
     public void PanelRegistersByKeyAndPlaysItsTweensInOrderThenCallsBack()
     {
-        var panel = new GameObject("Panel");
-        panel.SetActive(false);
-        var first = Tween(panel, "First");
-        var second = Tween(panel, "Second");
-        var group = panel.AddComponent<SelectableGroup>();
-        Serialized.Set(group, "key", "Panel");
-        Serialized.Set(group, "tweenable", new BaseTweenable[] { first, second });
-        panel.SetActive(true);
+        var group = Panel("Panel", out var first, out var second);
 
         Assert.Same(group, new GameObject("caller").AddComponent<SelectableGroup>().Group<SelectableGroup>("Panel"));
 
@@ -58,14 +65,7 @@ public class TweenFrameworkTests
     [Fact]
     public void PlayingAtOnceDropsAnEarlierSequencesChainAndPassesOverEmptySlots()
     {
-        var panel = new GameObject("AtOnce");
-        panel.SetActive(false);
-        var first = Tween(panel, "First");
-        var second = Tween(panel, "Second");
-        var group = panel.AddComponent<SelectableGroup>();
-        Serialized.Set(group, "key", "AtOnce");
-        Serialized.Set(group, "tweenable", new BaseTweenable[] { first, second });
-        panel.SetActive(true);
+        var group = Panel("AtOnce", out var first, out var second);
         bool done = false;
         group.PlaySequence(() => done = true);
         Assert.True(Engine.RunUntil(() => done, 100));

@@ -12,7 +12,7 @@ namespace UnityEngine.Advertisements
 
 	public static class Advertisement
 	{
-		public static bool IsReady(string placementId = null) => true;
+		public static bool IsReady(string placementId) => true;
 
 		// No ad is played here: the result callback is called at once with Finished.
 		public static void Show(string placementId, ShowOptions showOptions)
