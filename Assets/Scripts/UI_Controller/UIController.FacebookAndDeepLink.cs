@@ -531,7 +531,7 @@ public partial class UIController : MonoBehaviour
 			User.LoginWithFacebook(string.Empty, User.facebookID, username, email,firstname, lastname, birthday, gender, (IApiSuccess success)=>{
 				
 				if(success.Response() != null){
-					GetAskLorvezaFBProfile();
+					GetAskSteveFBProfile();
 				}else{
 					OnCancelFacebook();
 				}
@@ -549,7 +549,7 @@ public partial class UIController : MonoBehaviour
 
 	}
 
-	void GetAskLorvezaFBProfile()
+	void GetAskSteveFBProfile()
 	{
 		User.GetProfile(null, (IApiSuccess s)=>{
 
@@ -576,7 +576,7 @@ public partial class UIController : MonoBehaviour
 							},(IApiError upLoaderror)=> {
 								if(upLoaderror.Response() != null)
 								{
-									NorviviaDebugger.DebugLog(upLoaderror.Response().ToString(), this, "GetAskLorvezaFBProfile");
+									NorviviaDebugger.DebugLog(upLoaderror.Response().ToString(), this, "GetAskSteveFBProfile");
 								}
 							});
 						}
@@ -595,7 +595,7 @@ public partial class UIController : MonoBehaviour
 		}, (IApiError error)=>{
 			if(error.Response() != null)
 			{
-				NorviviaDebugger.DebugLog(error.Response().ToString(), this, "GetAskLorvezaFBProfile");
+				NorviviaDebugger.DebugLog(error.Response().ToString(), this, "GetAskSteveFBProfile");
 				AlertController.Instance.Alert(error.Response().ToString(), OnCancelFacebook);
 			}else{
 				OnCancelFacebook();

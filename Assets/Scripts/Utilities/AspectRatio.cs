@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public static class AspctRatio
+public static class AspectRatio
 {
     /// <summary>
     /// The size that fits the sprite inside maxWidth x maxHeight, keeping its aspect ratio.
@@ -10,4 +10,4 @@ public static class AspctRatio
         float scale = System.Math.Min(maxWidth / sprite.rect.width, maxHeight / sprite.rect.height);
         return new Vector2(sprite.rect.width * scale, sprite.rect.height * scale);
     } // end of Resize()
-} // end of class AspctRatio
+} // end of class AspectRatio

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public static class ObjectExtentions
+public static class ObjectExtensions
 {
     public static void Log(this Object context, System.Object message = null, bool onEditorOnly = true)
     {
@@ -17,4 +17,4 @@ public static class ObjectExtentions
     {
         NorviviaDebugger.DebugLog(message, context as Object, methodName);
     } // end of DebugLog()
-} // end of class ObjectExtentions
+} // end of class ObjectExtensions

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Reflection;
 
-public static class ReflectionsUtility
+public static class ReflectionUtility
 {
 	public static List<string> GetMethods(this object _class)
 	{
