@@ -336,7 +336,7 @@ public partial class UIController : MonoBehaviour {
 
           BackToMenuOptions();
         } else {
-          ShowSavedQuestions(); // UIC-Alt: plays the saved list in and loads it
+          ShowSavedQuestions(); // plays the saved list in and loads it
         }
       });
     };

@@ -671,7 +671,7 @@ public partial class UIController : MonoBehaviour
                     this.Group<YourDilemmaController>("YourDilemma").DisableObjects();
                     this.Group<YourDilemmaController>("YourDilemma").PlaySequence(() =>
                     {
-                        // UIC-Alt UpdateState: state OnYourDilemma, then its buttons (or FTUE-Tutorial6)
+                        // UpdateState: state OnYourDilemma, then its buttons (or FTUE-Tutorial6)
                         backButton.Play(() => UpdateState(nextState.ToString(), null));
                     });
                 };
