@@ -570,7 +570,7 @@ public partial class UIController : MonoBehaviour
 
 								if(uploadSuccess.Response() != null)
 								{
-									User.SaveProfilePic(tex, "user_picture_" + ((UserObject)User.current).id.ToString());
+									User.SaveProfilePic(tex, "user_picture_" + User.current.id.ToString());
 								}
 
 							},(IApiError upLoaderror)=> {
@@ -632,7 +632,7 @@ public partial class UIController : MonoBehaviour
 			fadeBlackBackground.gameObject.SetActive(false);
 			Game.Manager.OnLogin(true);
 
-			AskSteveHelp.Manager.Login(((UserObject)User.current).id, User.current.username, User.current.email);
+			AskSteveHelp.Manager.Login(User.current.id, User.current.username, User.current.email);
 		}, "oncomplete");
 	}
 }

@@ -121,7 +121,7 @@ public partial class UIController : MonoBehaviour
 			fadeBlackBackground.gameObject.SetActive (false);
 
 			Game.Manager.OnLogin (true);
-			AskSteveHelp.Manager.Login (((UserObject)AskSteve.User.current).id, AskSteve.User.current.username,AskSteve.User.current.email);
+			AskSteveHelp.Manager.Login (AskSteve.User.current.id, AskSteve.User.current.username,AskSteve.User.current.email);
 		}, "oncomplete");
 	}
 
@@ -247,7 +247,7 @@ public partial class UIController : MonoBehaviour
 				cameraMan.PlayReverse ();
 
 				Game.Manager.OnLogin (true);
-				AskSteveHelp.Manager.Login (((UserObject)AskSteve.User.current).id, AskSteve.User.current.username,AskSteve.User.current.email);
+				AskSteveHelp.Manager.Login (AskSteve.User.current.id, AskSteve.User.current.username,AskSteve.User.current.email);
 			},"oncomplete");
 		});
 	}
