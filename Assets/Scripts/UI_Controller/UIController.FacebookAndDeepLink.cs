@@ -70,7 +70,7 @@ public partial class UIController : MonoBehaviour
 			});
 		}, "onstart");
 
-		System.Action tempAction = ()=> {
+		System.Action toLetsGetStarted = ()=> {
 
 			this.onCompleteTransition = ()=>{
 
@@ -114,10 +114,10 @@ public partial class UIController : MonoBehaviour
 		NorviviaDebugger.DebugLog(User.current.displayName, this);
 		if(string.IsNullOrEmpty(User.current.displayName)){
 				this.Group("FTUE-ChooseDisplayName").PlaySequence(()=>{ 
-					((FTUEDisplayName)this.Group("FTUE-ChooseDisplayName")).callback = tempAction;
+					((FTUEDisplayName)this.Group("FTUE-ChooseDisplayName")).callback = toLetsGetStarted;
 				});
 			}else{
-				tempAction();
+				toLetsGetStarted();
 			}
 	}
 
@@ -162,7 +162,7 @@ public partial class UIController : MonoBehaviour
 		avatarController.Play(0, ()=>{
 			backBTNImage.sprite = backArrowSprite;
 			backBTNImage.SetNativeSize();
-			System.Action tempAction = ()=> {
+			System.Action toLetsGetStarted = ()=> {
 				this.Group("LetsGetStarted").PlayAtOnce(()=>{
 					UpdateStateCallback();
 
@@ -203,11 +203,11 @@ public partial class UIController : MonoBehaviour
 			if(string.IsNullOrEmpty(User.current.displayName)){
 				Debug.Log("User.current.intialCash:" + User.current.intialCash);
 				this.Group("FTUE-ChooseDisplayName").PlaySequence(()=>{ 
-					((FTUEDisplayName)this.Group("FTUE-ChooseDisplayName")).callback = tempAction;
+					((FTUEDisplayName)this.Group("FTUE-ChooseDisplayName")).callback = toLetsGetStarted;
 				});
 			}
 			else{
-				tempAction();
+				toLetsGetStarted();
 			}
 		});
 
@@ -223,11 +223,11 @@ public partial class UIController : MonoBehaviour
 		string[] questionIDARR = link.Split('=');
 		string[] questionID = questionIDARR[1].Split(',');
 		string url = Endpoints.Instance.baseURL + "/question";
-		WWWForm newLoginForm = new WWWForm();
+		WWWForm form = new WWWForm();
 		string accessToken = SecurePlayerPrefs.GetString("access_token");
-		newLoginForm.AddField("access_token", accessToken);
-		newLoginForm.AddField("id", questionID[0]);
-		this.LoadUrl(url, newLoginForm, (w)=>{
+		form.AddField("access_token", accessToken);
+		form.AddField("id", questionID[0]);
+		this.LoadUrl(url, form, (w)=>{
 			if(string.IsNullOrEmpty(w.error))
 			{
 				QuestionModel newData = new QuestionModel();

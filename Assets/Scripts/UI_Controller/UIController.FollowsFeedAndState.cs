@@ -682,7 +682,7 @@ public partial class UIController : MonoBehaviour
     {
         Action appRequest = () =>
         {
-            AskSteveFacebook.AppRequest("I invite you to ask steve", "Ask Steve", (bool ApiSuccess, string message) =>
+            AskSteveFacebook.AppRequest("I invite you to ask steve", "Ask Steve", (bool success, string message) =>
             {
                 
             });

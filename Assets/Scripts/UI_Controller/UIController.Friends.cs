@@ -18,7 +18,7 @@ public partial class UIController : MonoBehaviour
 		onBack = null;
 		((ISelectableGroup)this.Group("Followings")).DisableObjects();
 		((ISelectableGroup)this.Group("SearchPanel")).DisableObjects();
-		Action appRequest = delegate
+		Action toFriendsList = delegate
 		{
 			FollowingToFriendsList();
 			SearchTofriendsList();
@@ -50,12 +50,12 @@ public partial class UIController : MonoBehaviour
 							{
 								string firstname = data["first_name"].ToString();
 								string lastname = data["last_name"].ToString();
-								string text = (!data.ContainsKey("email")) ? string.Empty : data["email"].ToString();
+								string email = (!data.ContainsKey("email")) ? string.Empty : data["email"].ToString();
 								string gender = (!data.ContainsKey("gender")) ? string.Empty : data["gender"].ToString();
 								string dob = (!data.ContainsKey("birthday")) ? string.Empty : data["birthday"].ToString();
-								string email = text;
+								string username = email;
 								User.facebookID = ((!data.ContainsKey("id")) ? string.Empty : data["id"].ToString());
-								User.LoginWithFacebook(User.current.id.ToString(), User.facebookID, email, text, firstname, lastname, dob, gender, delegate(IApiSuccess success)
+								User.LoginWithFacebook(User.current.id.ToString(), User.facebookID, username, email, firstname, lastname, dob, gender, delegate(IApiSuccess success)
 								{
 									if (success.Response() != null)
 									{
@@ -80,8 +80,8 @@ public partial class UIController : MonoBehaviour
 														NorviviaDebugger.DebugLog(w.text, this, "OnFBFriends");
 													}
 												});
-												appRequest();
-											}, appRequest, false);
+												toFriendsList();
+											}, toFriendsList, false);
 											return;	// the list opens once the merge prompt is answered
 										}
 										else
@@ -93,7 +93,7 @@ public partial class UIController : MonoBehaviour
 									{
 										NorviviaDebugger.DebugLog("success.Response() = null", this, "OnFBFriends");
 									}
-									appRequest();
+									toFriendsList();
 								}, delegate(IApiError error)
 								{
 									if (error.Response() != null)
@@ -101,7 +101,7 @@ public partial class UIController : MonoBehaviour
 										OffLoading();
 										AlertController.Instance.Alert(error.Response().ToString());
 									}
-									appRequest();
+									toFriendsList();
 								});
 							});
 						}
@@ -120,7 +120,7 @@ public partial class UIController : MonoBehaviour
 				}
 				else
 				{
-					appRequest();
+					toFriendsList();
 				}
 			}
 			else

@@ -5,7 +5,7 @@ using JalsaLio.MiniJSON;
 
 public partial class UIController : MonoBehaviour
 {
-    private void UpdateState(string _id, System.Action transitionMethod, bool animateBack = true)
+    private void UpdateState(string stateName, System.Action transitionMethod, bool animateBack = true)
     {
         UpdateStateCallback();
         if (AskSteve.User.current.is_tutorial_done)

@@ -231,7 +231,7 @@ public partial class UIController : MonoBehaviour
             {
                 if (!inTransition && state != UIState.LetsGetStarted && isGameInitialized)
                 {
-                    Deeplink.Manager.Get((isLink, list) =>
+                    Deeplink.Manager.Get((isLink, message) =>
                     {
                         if (isLink)
                         {
