@@ -486,11 +486,9 @@ public partial class UIController : MonoBehaviour
         this.Group<CategoryMenuController>("Categories").DisableObjects();   
         this.Group<CategoryMenuController>("Categories").EnableScrolling(false); 
 
-        CategoryProperty tempCategory = category;      
-
         Action animate = () =>
         {                       
-            ShowStevesCategory(tempCategory, questionModel, questionModel);
+            ShowStevesCategory(category, questionModel, questionModel);
         };
 
         Action fetchCategories = () =>

@@ -329,7 +329,6 @@ public partial class UIController : MonoBehaviour {
 	private void ShopToQuestionCreator()
 	{
 		if (state != UIState.OnShop) return;
-		UIState lastState = UIState.OnTextQuestion;
 		onBack = null;
 		Action storedBack = null;
 		this.Group<MenuOptionsController>("MenuOptions").DisableObjects();
@@ -337,15 +336,15 @@ public partial class UIController : MonoBehaviour {
 		switch(this.Group<QuestionCreatorController>("Question Creator").questionType)
 		{
 			case QuestionType.Text: 
-				lastState = nextState = UIState.OnTextQuestion;
+				nextState = UIState.OnTextQuestion;
 				storedBack = OnStevesCategories;
 				break;
 			case QuestionType.Image: 
-				lastState = nextState = UIState.OnPhotoQuestion;
+				nextState = UIState.OnPhotoQuestion;
 				storedBack = this.Group<MediaUploadController>("MediaUploader").Cancel;
 				break;
 			case QuestionType.Video: 
-				lastState = nextState = UIState.OnVideoQuestion;
+				nextState = UIState.OnVideoQuestion;
 				storedBack = this.Group<MediaUploadController>("MediaUploader").Cancel;
 				break;
 		}

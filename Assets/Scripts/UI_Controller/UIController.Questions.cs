@@ -752,8 +752,6 @@ public partial class UIController : MonoBehaviour
         if (inTransition || state == UIState.OnPhotoQuestion || state == UIState.OnTextQuestion || state == UIState.OnVideoQuestion)
             return;
 
-        UIState nextState = UIState.OnTextQuestion;
-
         inTransition = true;
         onBack = null;
 
@@ -763,20 +761,17 @@ public partial class UIController : MonoBehaviour
         {
             case QuestionType.Text:
                 nextState = UIState.OnTextQuestion;
-                this.nextState = nextState;
 
                 OnTextQuestion();
                 break;
             case QuestionType.Image:
                 nextState = UIState.OnPhotoQuestion;
 
-                this.nextState = nextState;
                 OnMediaQuestion();
                 break;
             case QuestionType.Video:
                 nextState = UIState.OnVideoQuestion;
 
-                this.nextState = nextState;
                 OnMediaQuestion();
                 break;
         }
