@@ -62,8 +62,8 @@ public class RequestRefreshTokenController : MonoBehaviour, IRequest {
 			JSONObject obj = new JSONObject(response);
 			TokenModel tokenModel = new TokenModel();
 			for(int i = 0; i < obj.list.Count; i++){
-				string key = (string)obj.keys[i];
-				JSONObject value = (JSONObject)obj.list[i];
+				string key = obj.keys[i];
+				JSONObject value = obj.list[i];
 
 				if(key == "access_token"){
 					tokenModel.accessToken = value.str; 

@@ -36,7 +36,7 @@ public class RequestUserDefaultImageUploadController : MonoBehaviour, IRequest
         string url = Endpoints.Instance.baseURL + Endpoints.Instance.userDefaultProfileImage;
 
         WWWForm form = new WWWForm();
-        form.AddField("access_token", (string)SecurePlayerPrefs.GetString("access_token").ToString());
+        form.AddField("access_token", SecurePlayerPrefs.GetString("access_token").ToString());
         form.AddBinaryData("image", fileBytes, filename, "image/" + GetExtensionName(filename));
 
         this.LoadUrl(url, form, delegate(WWW w)

@@ -101,8 +101,8 @@ public class RequestUserProfileController : MonoBehaviour, IRequest
             int responseCount = j.list.Count;
             for (int ctr = 0; ctr < responseCount; ctr++)
             {
-                string key = (string)j.keys [ctr];
-                JSONObject value = (JSONObject)j.list [ctr];
+                string key = j.keys [ctr];
+                JSONObject value = j.list [ctr];
 
                 if (key == "id")
                 {
@@ -178,8 +178,8 @@ public class RequestUserProfileController : MonoBehaviour, IRequest
                                 int objCount = obj.list.Count;
                                 for (int ctr2 = 0; ctr2 < objCount; ctr2++)
                                 {
-                                    string key2 = (string)obj.keys [ctr2];
-                                    JSONObject value2 = (JSONObject)obj.list [ctr2];
+                                    string key2 = obj.keys [ctr2];
+                                    JSONObject value2 = obj.list [ctr2];
 
                                     if (key2 == "id")
                                     {

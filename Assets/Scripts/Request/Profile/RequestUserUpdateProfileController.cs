@@ -146,7 +146,7 @@ public class RequestUserUpdateProfileController : MonoBehaviour, IRequest {
         if(success.Response() != null){
             UnityEngine.Debug.Log("Success:" + success.Response());
             ASUserObject asUserObject = (ASUserObject)success.Response();
-            UnityEngine.Debug.Log("id:" + ((UserObject)asUserObject).id);
+            UnityEngine.Debug.Log("id:" + asUserObject.id);
             UnityEngine.Debug.Log("email:" + asUserObject.email);
         }
     }

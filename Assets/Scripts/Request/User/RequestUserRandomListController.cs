@@ -112,8 +112,8 @@ public class RequestUserRandomListController : MonoBehaviour, IRequest
 			int responseCount = j.list.Count;
 			for (int ctr = 0; ctr < responseCount; ctr++)
 			{
-				string key = (string)j.keys [ctr];
-				JSONObject value = (JSONObject)j.list [ctr];
+				string key = j.keys [ctr];
+				JSONObject value = j.list [ctr];
 
                 if (key == "total")
                 {
@@ -161,8 +161,8 @@ public class RequestUserRandomListController : MonoBehaviour, IRequest
                             int responseCount2 = j2.list.Count;
                             for (int ctr2 = 0; ctr2 < responseCount2; ctr2++)
                             {
-                                string key2 = (string)j2.keys [ctr2];
-                                JSONObject value2 = (JSONObject)j2.list [ctr2];
+                                string key2 = j2.keys [ctr2];
+                                JSONObject value2 = j2.list [ctr2];
 
                                 if (key2 == "id")
                                 {
