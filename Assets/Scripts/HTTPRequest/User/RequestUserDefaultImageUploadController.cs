@@ -188,14 +188,14 @@ public class RequestUserDefaultImageUploadController : MonoBehaviour, IRequest
 
     private string GetFullFileName(string path)
     {
-        string[] array1 = path.Split('/');
-        return array1[array1.Length - 1];
+        string[] parts = path.Split('/');
+        return parts[parts.Length - 1];
     }
 
     private string GetExtensionName(string fullFileName)
     {
-        string[] array1 = fullFileName.Split('.');
-        return array1[array1.Length - 1];
+        string[] parts = fullFileName.Split('.');
+        return parts[parts.Length - 1];
     }
 
     public void Success(IApiSuccess success)
