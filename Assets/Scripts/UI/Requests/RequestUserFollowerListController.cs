@@ -182,11 +182,10 @@ public class RequestUserFollowerListController : MonoBehaviour, IRequest {
 							}
 						}
 
-						bool _b = _isFollowing == "1" ? true : false;
-						string _display_name = display_name;
+						bool _followed = _isFollowing == "1" ? true : false;
 						userObject = new ASFriendObject(_id, _email, _username, 
 							_gender, _birthday, _picture, _questionAnswered, _questionCreated,
-							_following, _follower, _b, null, null, _display_name);
+							_following, _follower, _followed, null, null, display_name);
 
 						userObjects.Add(userObject);
 					}
