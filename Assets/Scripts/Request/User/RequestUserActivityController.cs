@@ -155,8 +155,8 @@ public class RequestUserActivityController : MonoBehaviour, IRequest {
 						model.question.imageURL = inner.ContainsKey ("image") ? inner["image"] : null;
 						model.question.videoURL = inner.ContainsKey ("video") ? inner["video"] : null;
 						model.question.isCommentType = inner["is_comment_type"] == "1";
-						int category = item.list[i].keys.IndexOf ("category");
-						if (category >= 0) model.question.category = item.list[i].list[category].ToString ().JSONToObject<CategoryModel> ();
+						int categoryIndex = item.list[i].keys.IndexOf ("category");
+						if (categoryIndex >= 0) model.question.category = item.list[i].list[categoryIndex].ToString ().JSONToObject<CategoryModel> ();
 					}
 				}
 				activity.listActivityModel.Add (model);
