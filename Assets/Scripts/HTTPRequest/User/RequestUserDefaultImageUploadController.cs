@@ -36,7 +36,7 @@ public class RequestUserDefaultImageUploadController : MonoBehaviour, IRequest
         string url = Endpoints.Instance.baseURL + Endpoints.Instance.userDefaultProfileImage;
 
         WWWForm form = new WWWForm();
-        form.AddField("access_token", (string)SecurePlayerPrefs.GetString("access_token").ToString());
+        form.AddField("access_token", SecurePlayerPrefs.GetString("access_token").ToString());
         form.AddBinaryData("image", fileBytes, filename, "image/" + GetExtensionName(filename));
 
         this.LoadUrl(url, form, delegate(WWW w)
@@ -188,14 +188,14 @@ public class RequestUserDefaultImageUploadController : MonoBehaviour, IRequest
 
     private string GetFullFileName(string path)
     {
-        string[] array1 = path.Split('/');
-        return array1[array1.Length - 1];
+        string[] parts = path.Split('/');
+        return parts[parts.Length - 1];
     }
 
     private string GetExtensionName(string fullFileName)
     {
-        string[] array1 = fullFileName.Split('.');
-        return array1[array1.Length - 1];
+        string[] parts = fullFileName.Split('.');
+        return parts[parts.Length - 1];
     }
 
     public void Success(IApiSuccess success)
