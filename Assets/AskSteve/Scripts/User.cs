@@ -248,8 +248,8 @@ namespace AskSteve
 				JSONObject jsonObj = new JSONObject (response);
 				int ctr = 0;
 				while(ctr < jsonObj.list.Count){
-					string key = (string)jsonObj.keys [ctr];
-					JSONObject value = (JSONObject)jsonObj.list [ctr];
+					string key = jsonObj.keys [ctr];
+					JSONObject value = jsonObj.list [ctr];
 					if (key == "message" && value.type == JSONObject.Type.STRING) {
 						string message = value.IsNull ? string.Empty : value.str.Replace ("\\", string.Empty);
 						successResponse.SetResponse (message);
@@ -324,8 +324,8 @@ namespace AskSteve
 			if(obj.list != null){
 				int ctr = 0;
 				while(ctr < obj.list.Count){
-					string key = (string)obj.keys [ctr];
-					JSONObject value = (JSONObject)obj.list [ctr];
+					string key = obj.keys [ctr];
+					JSONObject value = obj.list [ctr];
 					if (key == "access_token") {
 						SecurePlayerPrefs.SetString ("access_token", value.str);
 						UnityEngine.Debug.Log ("access_token received");
@@ -448,8 +448,8 @@ namespace AskSteve
 					int responseCount = obj.list.Count;
 					int ctr = 0;
 					while(ctr < responseCount){
-						string key = (string)obj.keys [ctr];
-						JSONObject value = (JSONObject)obj.list [ctr];
+						string key = obj.keys [ctr];
+						JSONObject value = obj.list [ctr];
 						if (key == "id") {
 							_id = value.str;
 						}
@@ -520,8 +520,8 @@ namespace AskSteve
 							int obj2Count = value.list.Count;
 							int ctr2 = 0;
 							while(ctr2 < obj2Count){
-								string key2 = (string)value.keys [ctr2];
-								JSONObject value2 = (JSONObject)value.list [ctr2];
+								string key2 = value.keys [ctr2];
+								JSONObject value2 = value.list [ctr2];
 								SocialObject socialObject = null;
 								List<UserInfo> social_info = new List<UserInfo> ();
 								Dictionary<string, string> _data = value2.ToDictionary ();
@@ -639,8 +639,8 @@ namespace AskSteve
 				Dictionary<string, object> merge = new Dictionary<string, object>();
 				int ctr = 0;
 				while(ctr < obj.list.Count){
-					string key = (string) obj.keys [ ctr ];
-					JSONObject value = (JSONObject)obj.list [ ctr ];
+					string key = obj.keys [ ctr ];
+					JSONObject value = obj.list [ ctr ];
 					if (key == "access_token") {
 						tokenModel.accessToken = value.str;
 						SecurePlayerPrefs.SetString ("access_token", tokenModel.accessToken);
@@ -739,8 +739,8 @@ namespace AskSteve
 			} else {
 				int ctr = 0;
 				while(ctr < obj.list.Count){
-					string key = (string) obj.keys [ ctr ];
-					JSONObject value = (JSONObject)obj.list [ ctr ];
+					string key = obj.keys [ ctr ];
+					JSONObject value = obj.list [ ctr ];
 					if (key == "access_token") {
 						tokenModel.accessToken = value.str;
 						SecurePlayerPrefs.SetString ("access_token", tokenModel.accessToken);
@@ -822,8 +822,8 @@ namespace AskSteve
 				TokenModel tokenModel = new TokenModel();
 				int ctr = 0;
 				while(ctr < obj.Count){
-					string key = (string) obj.keys [ ctr ];
-					JSONObject value = (JSONObject)obj.list [ ctr ];
+					string key = obj.keys [ ctr ];
+					JSONObject value = obj.list [ ctr ];
 					if (key == "access_token") {
 						tokenModel.accessToken = value.str;
 						SecurePlayerPrefs.SetString ("access_token", tokenModel.accessToken);

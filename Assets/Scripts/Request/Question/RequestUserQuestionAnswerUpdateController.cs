@@ -87,8 +87,8 @@ public class RequestUserQuestionAnswerUpdateController : MonoBehaviour, IRequest
             int responseCount = j.list.Count;
             for (int ctr = 0; ctr < responseCount; ctr++)
             {
-                string key = (string)j.keys [ctr];
-                JSONObject value = (JSONObject)j.list [ctr];
+                string key = j.keys [ctr];
+                JSONObject value = j.list [ctr];
 
                 if (key == "answer_id")
                 {

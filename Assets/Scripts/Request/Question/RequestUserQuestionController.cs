@@ -106,8 +106,8 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
 
                 for (int ctr = 0; ctr < responseCount; ctr++)
                 {
-                    string key = (string)obj.keys [ctr];
-                    JSONObject value = (JSONObject)obj.list [ctr];
+                    string key = obj.keys [ctr];
+                    JSONObject value = obj.list [ctr];
 
                     if (key == "id")
                     {
@@ -128,8 +128,8 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
                             int responseCount2 = value.list.Count;
                             for (int ctr2 = 0; ctr2 < responseCount2; ctr2++)
                             {
-                                string key2 = (string)value.keys [ctr2];
-                                JSONObject value2 = (JSONObject)value.list [ctr2];
+                                string key2 = value.keys [ctr2];
+                                JSONObject value2 = value.list [ctr2];
 
                                 if (key2 == "id")
                                 {
@@ -209,8 +209,8 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
 
                                 for (int ctr3 = 0; ctr3 < responseCount3; ctr3++)
                                 {
-                                    string key3 = (string)value2.keys [ctr3];
-                                    JSONObject value3 = (JSONObject)value2.list [ctr3];
+                                    string key3 = value2.keys [ctr3];
+                                    JSONObject value3 = value2.list [ctr3];
 
                                     if (key3 == "id")
                                     {
