@@ -147,11 +147,11 @@ public class RequestUserQuestionAnswerUpdateController : MonoBehaviour, IRequest
         if (success.Response () != null)
         {
             Debug.Log ("Success:" + success.Response ().ToString ());
-            AnswerModel au = (AnswerModel)success.Response ();
+            AnswerModel answerModel = (AnswerModel)success.Response ();
             Debug.Log ("+++++++++++++++++++++++++++++++++++++++");
-            Debug.Log ("answer id:" + au.id);
-            Debug.Log ("answer answer:" + au.answer);
-            Debug.Log ("answer points:" + au.points);
+            Debug.Log ("answer id:" + answerModel.id);
+            Debug.Log ("answer answer:" + answerModel.answer);
+            Debug.Log ("answer points:" + answerModel.points);
             Debug.Log ("+++++++++++++++++++++++++++++++++++++++");
         }
     }

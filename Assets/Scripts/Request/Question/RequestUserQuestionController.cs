@@ -309,33 +309,33 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
         if (success.Response () != null)
         {
             Debug.Log ("Success:" + success.Response ().ToString ());
-            List<QuestionModel> l = (List<QuestionModel>)success.Response ();
+            List<QuestionModel> collectionQuestionModel = (List<QuestionModel>)success.Response ();
 
-            foreach (QuestionModel as1 in l)
+            foreach (QuestionModel questionModel in collectionQuestionModel)
             {
-                Debug.Log (as1.id);
-                Debug.Log (as1.question);
-                Debug.Log (as1.description);
-                CategoryModel l1 = as1.category;
+                Debug.Log (questionModel.id);
+                Debug.Log (questionModel.question);
+                Debug.Log (questionModel.description);
+                CategoryModel categoryModel = questionModel.category;
                 Debug.Log ("==========================================");
-                Debug.Log ("category_id:" + l1.id);
-                Debug.Log ("category:" + l1.category);
-                Debug.Log ("typeId:" + l1.typeId);
-                Debug.Log ("status:" + l1.status);
-                Debug.Log ("imageURL:" + l1.imageURL);
-                Debug.Log ("createdAt:" + l1.createdAt);
-                Debug.Log ("updatedAt:" + l1.updatedAt);
+                Debug.Log ("category_id:" + categoryModel.id);
+                Debug.Log ("category:" + categoryModel.category);
+                Debug.Log ("typeId:" + categoryModel.typeId);
+                Debug.Log ("status:" + categoryModel.status);
+                Debug.Log ("imageURL:" + categoryModel.imageURL);
+                Debug.Log ("createdAt:" + categoryModel.createdAt);
+                Debug.Log ("updatedAt:" + categoryModel.updatedAt);
                 Debug.Log ("==========================================");
-                List<AnswerModel> le = as1.answers;
+                List<AnswerModel> collectionAnswerModel = questionModel.answers;
 
-                foreach (AnswerModel u in le)
+                foreach (AnswerModel answerModel in collectionAnswerModel)
                 {
                     Debug.Log ("+++++++++++++++++++++++++++++++++++++++++");
-                    Debug.Log (u.id);
-                    Debug.Log (u.answer);
-                    Debug.Log (u.points);
-                    Debug.Log (u.createdAt);
-                    Debug.Log (u.updatedAt);
+                    Debug.Log (answerModel.id);
+                    Debug.Log (answerModel.answer);
+                    Debug.Log (answerModel.points);
+                    Debug.Log (answerModel.createdAt);
+                    Debug.Log (answerModel.updatedAt);
                     Debug.Log ("+++++++++++++++++++++++++++++++++++++++++");
                 }
             }
