@@ -106,8 +106,8 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
 
                 for (int ctr = 0; ctr < responseCount; ctr++)
                 {
-                    string key = (string)obj.keys [ctr];
-                    JSONObject value = (JSONObject)obj.list [ctr];
+                    string key = obj.keys [ctr];
+                    JSONObject value = obj.list [ctr];
 
                     if (key == "id")
                     {
@@ -128,8 +128,8 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
                             int responseCount2 = value.list.Count;
                             for (int ctr2 = 0; ctr2 < responseCount2; ctr2++)
                             {
-                                string key2 = (string)value.keys [ctr2];
-                                JSONObject value2 = (JSONObject)value.list [ctr2];
+                                string key2 = value.keys [ctr2];
+                                JSONObject value2 = value.list [ctr2];
 
                                 if (key2 == "id")
                                 {
@@ -209,8 +209,8 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
 
                                 for (int ctr3 = 0; ctr3 < responseCount3; ctr3++)
                                 {
-                                    string key3 = (string)value2.keys [ctr3];
-                                    JSONObject value3 = (JSONObject)value2.list [ctr3];
+                                    string key3 = value2.keys [ctr3];
+                                    JSONObject value3 = value2.list [ctr3];
 
                                     if (key3 == "id")
                                     {
@@ -309,33 +309,33 @@ public class RequestUserQuestionController : MonoBehaviour, IRequest
         if (success.Response () != null)
         {
             Debug.Log ("Success:" + success.Response ().ToString ());
-            List<QuestionModel> l = (List<QuestionModel>)success.Response ();
+            List<QuestionModel> collectionQuestionModel = (List<QuestionModel>)success.Response ();
 
-            foreach (QuestionModel as1 in l)
+            foreach (QuestionModel questionModel in collectionQuestionModel)
             {
-                Debug.Log (as1.id);
-                Debug.Log (as1.question);
-                Debug.Log (as1.description);
-                CategoryModel l1 = as1.category;
+                Debug.Log (questionModel.id);
+                Debug.Log (questionModel.question);
+                Debug.Log (questionModel.description);
+                CategoryModel categoryModel = questionModel.category;
                 Debug.Log ("==========================================");
-                Debug.Log ("category_id:" + l1.id);
-                Debug.Log ("category:" + l1.category);
-                Debug.Log ("typeId:" + l1.typeId);
-                Debug.Log ("status:" + l1.status);
-                Debug.Log ("imageURL:" + l1.imageURL);
-                Debug.Log ("createdAt:" + l1.createdAt);
-                Debug.Log ("updatedAt:" + l1.updatedAt);
+                Debug.Log ("category_id:" + categoryModel.id);
+                Debug.Log ("category:" + categoryModel.category);
+                Debug.Log ("typeId:" + categoryModel.typeId);
+                Debug.Log ("status:" + categoryModel.status);
+                Debug.Log ("imageURL:" + categoryModel.imageURL);
+                Debug.Log ("createdAt:" + categoryModel.createdAt);
+                Debug.Log ("updatedAt:" + categoryModel.updatedAt);
                 Debug.Log ("==========================================");
-                List<AnswerModel> le = as1.answers;
+                List<AnswerModel> collectionAnswerModel = questionModel.answers;
 
-                foreach (AnswerModel u in le)
+                foreach (AnswerModel answerModel in collectionAnswerModel)
                 {
                     Debug.Log ("+++++++++++++++++++++++++++++++++++++++++");
-                    Debug.Log (u.id);
-                    Debug.Log (u.answer);
-                    Debug.Log (u.points);
-                    Debug.Log (u.createdAt);
-                    Debug.Log (u.updatedAt);
+                    Debug.Log (answerModel.id);
+                    Debug.Log (answerModel.answer);
+                    Debug.Log (answerModel.points);
+                    Debug.Log (answerModel.createdAt);
+                    Debug.Log (answerModel.updatedAt);
                     Debug.Log ("+++++++++++++++++++++++++++++++++++++++++");
                 }
             }
