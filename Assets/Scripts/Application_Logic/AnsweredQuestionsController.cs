@@ -80,7 +80,7 @@ public class AnsweredQuestionsController : SelectableGroup, ITweenableGroup, ILi
 
 				if(!this.createdQuestions.ContainsKey(question.id.ToString())){
 					this.createdQuestions.Add(question.id.ToString(), question);
-					GameObject go = GameObject.Instantiate(this.prefabQuestion) as GameObject;
+					GameObject go = GameObject.Instantiate(this.prefabQuestion);
 					QuestionItemController itemQuestion = go.GetComponent<QuestionItemController>();
 					this.questions.Add(itemQuestion);
 					itemQuestion.Initialize(question);

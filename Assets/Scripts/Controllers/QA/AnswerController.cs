@@ -197,7 +197,7 @@ public class AnswerController : TweenRectPosition {
 										answerStatisticsModel.total = Convert.ToInt32(value2.n);
 								}
 								if(key2 == "percent"){
-										answerStatisticsModel.percent = (float)value2.n;
+										answerStatisticsModel.percent = value2.n;
 								}
 								}
 							}
@@ -227,7 +227,7 @@ public class AnswerController : TweenRectPosition {
 									answerUserHasAnsweredModel.total = Convert.ToInt32(value2.n);
 								}
 								if(key2 == "percent"){
-									answerUserHasAnsweredModel.percent = (float)value2.n;
+									answerUserHasAnsweredModel.percent = value2.n;
 								}
 							}
 						}
@@ -304,7 +304,7 @@ public class AnswerController : TweenRectPosition {
 
 			eventParams.Add("questionType", questionType);
 			eventParams.Add("topic", this.questionModel.category.category);
-			eventParams.Add("user", ((UserObject)AskSteve.User.current).id);
+			eventParams.Add("user", AskSteve.User.current.id);
 			DeltaDnaHandler.Instance.RecordEvent("onAnswerQuestion", eventParams);
 		}
 	}

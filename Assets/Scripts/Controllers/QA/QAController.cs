@@ -125,7 +125,7 @@ public class QAController : SelectableGroup, ITweenableGroup {
 		tweenable = new BaseTweenable[Mathf.Clamp(answersCount, 1, 3)];
 
 		int extra = answersCount % 3;
-		int groupCount = extra <= 0 ? (int)(answersCount / 3) : (int)(answersCount / 3) + 1;
+		int groupCount = extra <= 0 ? answersCount / 3 : answersCount / 3 + 1;
 
 		int count = 0;
 		int index = 0;

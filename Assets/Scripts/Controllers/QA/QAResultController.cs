@@ -61,7 +61,7 @@ public class QAResultController : SelectableGroup, ITweenableGroup
 
 		for(int x = 0; x < statCount; x++)
 		{
-			GameObject statGo = Instantiate(statControllerPrefab) as GameObject;
+			GameObject statGo = Instantiate(statControllerPrefab);
 			StatController sc = statGo.GetComponent<StatController>();
 			statGo.transform.SetParent(grid.transform);
 			statGo.transform.localScale = Vector3.one;
