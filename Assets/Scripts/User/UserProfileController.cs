@@ -429,11 +429,11 @@ public class UserProfileController : SelectableGroup, ITweenableGroup {
 		calculateW = assignmaxH * (float)textureRatio;
 		Vector2 finalWH  = Vector2.zero;
 		if (calculateW <= assignmaxW){
-			finalWH = new Vector2((float)calculateW,assignmaxH);
+			finalWH = new Vector2(calculateW,assignmaxH);
 		}else{
 			//Assign max height rect
 			calculateH = assignmaxW/(float)textureRatio;
-			finalWH  = new Vector2(assignmaxW, (float)calculateH);
+			finalWH  = new Vector2(assignmaxW, calculateH);
 		}
 		TextureScale.Bilinear(picTexture, Mathf.CeilToInt(finalWH.x*2), Mathf.CeilToInt(finalWH.y*2));
 		Debug.Log(picTexture.width + " " +  picTexture.height);
@@ -476,16 +476,16 @@ public class UserProfileController : SelectableGroup, ITweenableGroup {
 		if(calculateW <= newW){
 			//Assignation Width and height
 			//Width
-			avatar.rectTransform.sizeDelta  = new Vector2((float)calculateW,newH);
+			avatar.rectTransform.sizeDelta  = new Vector2(calculateW,newH);
 		}else{
 			//height
 			calculateH = newW/(float)textureRatio;
-			avatar.rectTransform.sizeDelta  = new Vector2(newW,(float)calculateH);
+			avatar.rectTransform.sizeDelta  = new Vector2(newW,calculateH);
 		}
 		
 	}
 
-	void UploadProiflePic(Texture2D t){
+	void UploadProiflePic(Texture2D picTexture){
 		if (uploading) {
 			return;
 		}
@@ -494,7 +494,6 @@ public class UserProfileController : SelectableGroup, ITweenableGroup {
 		UIController.Instance.OnLoading();
 		UIController.Instance.SetBackButtonToNull();
 
-		Texture2D picTexture  = t;
 		RequestUserDefaultImageUploadController req = gameObject.AddComponent<RequestUserDefaultImageUploadController>();
 		req.UploadImage(
 			picTexture.EncodeToPNG(),
@@ -523,8 +522,7 @@ public class UserProfileController : SelectableGroup, ITweenableGroup {
 	public byte[] GetBytes(string filedirectory)
 	{
 		if (File.Exists(filedirectory)) {
-			byte[] imageArray = File.ReadAllBytes(filedirectory);
-			return imageArray;
+			return File.ReadAllBytes(filedirectory);
 		}
 		return null;
 	}
