@@ -73,8 +73,8 @@ public class SearchPanelController : SelectableGroup {
 		}
 		this.currentSearch = searchText;
 		if (this.searchResult.Count == 0 || loadNextPage) {
-			RequestUserFollowSearchController r = gameObject.AddComponent<RequestUserFollowSearchController>();
-			r.Search(nextPage.ToString(), pagination.perPage.ToString(), currentSearch, 
+			RequestUserFollowSearchController request = gameObject.AddComponent<RequestUserFollowSearchController>();
+			request.Search(nextPage.ToString(), pagination.perPage.ToString(), currentSearch, 
 				(IApiSuccess success) => {
 				if (success.Response() != null) {
 						if (nextPage == 1) {
@@ -105,10 +105,10 @@ public class SearchPanelController : SelectableGroup {
 							Debug.Log("=====================");
 							if (!this.searchResult.ContainsKey(uo.id.ToString()) && uo.id.ToString() != AskSteve.User.current.id.ToString()) {
 								this.searchResult.Add(uo.id.ToString(), uo);
-								UserItemController temp = Instantiate(prefabUser).GetComponent<UserItemController>();
-								users.Add(temp);
-								temp.Init(uo);
-								temp.GetComponent<RectTransform>().SetParent(grid.transform);
+								UserItemController userItem = Instantiate(prefabUser).GetComponent<UserItemController>();
+								users.Add(userItem);
+								userItem.Init(uo);
+								userItem.GetComponent<RectTransform>().SetParent(grid.transform);
 							}
 						}
 						this.nextPage = Mathf.Clamp(this.nextPage + 1, 1, this.pagination.lastPage);

@@ -437,10 +437,10 @@ public class UserProfileController : SelectableGroup, ITweenableGroup {
 		}
 		TextureScale.Bilinear(picTexture, Mathf.CeilToInt(finalWH.x*2), Mathf.CeilToInt(finalWH.y*2));
 		Debug.Log(picTexture.width + " " +  picTexture.height);
-		float positionX = Mathf.Sign(avatar.rectTransform.anchoredPosition.x);
-		float positionY = Mathf.Sign(avatar.rectTransform.anchoredPosition.y);
-		int x = Mathf.FloorToInt(avatar.rectTransform.anchoredPosition.x*positionX*2)  ; 
-		int y = Mathf.FloorToInt(avatar.rectTransform.anchoredPosition.y*positionY*2)  ;
+		float signX = Mathf.Sign(avatar.rectTransform.anchoredPosition.x);
+		float signY = Mathf.Sign(avatar.rectTransform.anchoredPosition.y);
+		int x = Mathf.FloorToInt(avatar.rectTransform.anchoredPosition.x*signX*2)  ; 
+		int y = Mathf.FloorToInt(avatar.rectTransform.anchoredPosition.y*signY*2)  ;
 		Debug.Log("x:" + x +",y:" + y);
 
 		int widthToCrop = Mathf.FloorToInt(mask.sizeDelta.x *2);

@@ -357,7 +357,7 @@ public class QAResultController : SelectableGroup, ITweenableGroup
 
 			Debug.Log(w.text);
 
-			string errorMsg = w.text;
+			string message = w.text;
 
 			Dictionary<string, object> result = new Dictionary<string, object>();
 
@@ -367,15 +367,15 @@ public class QAResultController : SelectableGroup, ITweenableGroup
 			{
 				if(result.ContainsKey("error"))
 				{
-					errorMsg = result["error"].ToString();
+					message = result["error"].ToString();
 					UIController.Instance.SetBackButton(currentBack);
-					AlertController.Instance.Alert(errorMsg, () => {
+					AlertController.Instance.Alert(message, () => {
 						UIController.Instance.OffLoading();
 					});
 					return;
 
 				} else if(result.ContainsKey("message")){
-					errorMsg = "You successfully Liked a Question! Get your Likes, Ask a Question!";
+					message = "You successfully Liked a Question! Get your Likes, Ask a Question!";
 
 					this.Group<QuestionController>("Question").question.isVoted = true;
 					this.Group<QuestionController>("Question").question.voteCount ++;
@@ -390,7 +390,7 @@ public class QAResultController : SelectableGroup, ITweenableGroup
 						Game.Manager.AddUserMocash(cash);
 					}
 
-					AlertController.Instance.Alert(errorMsg, () => {
+					AlertController.Instance.Alert(message, () => {
 						UIController.Instance.OffLoading();
 					});
 
@@ -399,7 +399,7 @@ public class QAResultController : SelectableGroup, ITweenableGroup
 			}
 
 			UIController.Instance.SetBackButton(currentBack);
-			AlertController.Instance.Alert(errorMsg, () => {
+			AlertController.Instance.Alert(message, () => {
 				UIController.Instance.OffLoading();
 			});
 		});
