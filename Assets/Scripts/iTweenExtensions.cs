@@ -12,8 +12,7 @@ public static class iTweenExtensions {
             var method = methods[i];
             if (method.ReturnType == typeof(void))
             {
-                var name = method.Name;
-                if (name == methodName)
+                if (method.Name == methodName)
                 {
                     m = methods[i];
                     break;

@@ -18,8 +18,7 @@ public static class ReflectionUtility
 
 	public static List<string> GetMethods(object _class, BindingFlags flag)
 	{
-		var instance = _class;
-		var methodInfo = instance.GetType().GetMethods(flag);
+		var methodInfo = _class.GetType().GetMethods(flag);
 		var methodNameMap = new List<string>();
 		for (var j = 0; j < methodInfo.Length; j++)
 		{
