@@ -368,7 +368,7 @@ public partial class UIController : MonoBehaviour
         
         backButton.PlayReverse(() =>
         {  
-            avatarController.PlayReverse(1, () => 
+            avatarController.PlayReverse((int)AvatarAnimation.Avatar, () => 
             {      
                 this.Group<QuestionController>("Question").PlaySequenceReverse(() =>
                 {

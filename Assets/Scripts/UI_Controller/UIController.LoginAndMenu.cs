@@ -460,7 +460,7 @@ public partial class UIController : MonoBehaviour
 		((SelectableGroup)TweenableManagerExtension.Group (this, "SavedQuestion")).DisableObjects ();
 
 		backButton.PlayReverse (()=>{
-			avatarController.PlayReverse (2, () => {
+			avatarController.PlayReverse ((int)AvatarAnimation.Head, () => {
 				TweenableManagerExtension.Group (this, "SavedQuestion").PlaySequenceReverse (()=>{
 					((SelectableGroup)TweenableManagerExtension.Group (this, "MenuOptions")).DisableObjects ();
 					TweenableManagerExtension.Group (this, "MenuOptions").PlaySequence (()=>{
@@ -547,7 +547,7 @@ public partial class UIController : MonoBehaviour
 		
 		nextState = UIState.OnStevesCategories;
 		inTransition = true;
-		avatarController.PlayReverse (2, () => {
+		avatarController.PlayReverse ((int)AvatarAnimation.Head, () => {
 			((QuestionController)TweenableManagerExtension.Group (this, "Question")).BackToCategory (() => {
 				onCompleteTransition = () => {
 					((CategoryMenuController)TweenableManagerExtension.Group (this, "Categories")).DisableObjects ();

@@ -136,7 +136,7 @@ public partial class UIController : MonoBehaviour {
 	{
 		this.Group<CreatedQuestionsController>("CreatedQuestions").DisableObjects();
 		backButton.PlayReverse(() => {
-			avatarController.PlayReverse(2, () => {
+			avatarController.PlayReverse((int)AvatarAnimation.Head, () => {
 				this.Group<CreatedQuestionsController>("CreatedQuestions").PlaySequenceReverse(() => {
 					this.Group<UserProfileController>("UserProfile").PlaySequence(() => {
 						backButton.Play(() => {
@@ -156,7 +156,7 @@ public partial class UIController : MonoBehaviour {
 	{
 		this.Group<AnsweredQuestionsController>("AnsweredQuestions").DisableObjects();
 		backButton.PlayReverse(() => {
-			avatarController.PlayReverse(2, () => {
+			avatarController.PlayReverse((int)AvatarAnimation.Head, () => {
 				this.Group<AnsweredQuestionsController>("AnsweredQuestions").PlaySequenceReverse(() => {
 					this.Group<UserProfileController>("UserProfile").PlaySequence(() => {
 						backButton.Play(() => {
@@ -412,7 +412,7 @@ public partial class UIController : MonoBehaviour {
 			backButton.PlayReverse(() => {
 				selectablePanel.PlaySequenceReverse(() => {
 					this.Group<CreatedQuestionsController>("CreatedQuestions").PlaySequence(() => {
-						avatarController.Play(2, ()=> {
+						avatarController.Play((int)AvatarAnimation.Head, ()=> {
 							backButton.Play(()=> {
 								this.Group<CreatedQuestionsController>("CreatedQuestions").EnableObjects();
 								this.Group<MenuOptionsController>("MenuOptions").EnableObjects();

@@ -84,7 +84,7 @@ public partial class UIController : MonoBehaviour
 
         this.Group<TweenableGroup>("Question").PlaySequenceReverse(() =>
         {
-            avatarController.PlayReverse(1, () =>
+            avatarController.PlayReverse((int)AvatarAnimation.Avatar, () =>
             {
                 backButton.PlayReverse(() =>
                 {
@@ -161,7 +161,7 @@ public partial class UIController : MonoBehaviour
             return;
 
         this.Group<CategoryMenuController>("Categories").DisableObjects();
-        avatarController.PlayReverse(2, () =>
+        avatarController.PlayReverse((int)AvatarAnimation.Head, () =>
         {
             this.Group<QuestionController>("Question").BackToCategory(() =>
             {
@@ -223,7 +223,7 @@ public partial class UIController : MonoBehaviour
         if (state != UIState.OnAnswerResults)
             return;
 
-        avatarController.PlayReverse(2, () =>
+        avatarController.PlayReverse((int)AvatarAnimation.Head, () =>
         {
             this.Group<QuestionController>("Question").BackToCategory(() =>
             {
@@ -470,7 +470,7 @@ public partial class UIController : MonoBehaviour
                     this.Group<CategoryMenuController>("Categories").DisableObjects();
                     onCompleteTransition = () =>
                     {
-                        avatarController.Play(1, () =>
+                        avatarController.Play((int)AvatarAnimation.Avatar, () =>
                         {
                             this.Group<QuestionController>("Question").gameObject.SetActive(true);
                             this.Group<QuestionController>("Question").InitializeQuestion();
@@ -496,7 +496,7 @@ public partial class UIController : MonoBehaviour
                 });
                 break;
             case UIState.OnAnswerResults:
-                avatarController.Play(1, () =>
+                avatarController.Play((int)AvatarAnimation.Avatar, () =>
                 {
                     this.Group<QuestionController>("Question").gameObject.SetActive(true);
                     this.Group<QuestionController>("Question").InitializeQuestion();
@@ -534,7 +534,7 @@ public partial class UIController : MonoBehaviour
 
         backButton.PlayReverse(() =>
         {
-            avatarController.PlayReverse(1, () =>
+            avatarController.PlayReverse((int)AvatarAnimation.Avatar, () =>
             {
                 this.Group<QuestionController>("Question").OnAnswer(() =>
                 {
@@ -577,7 +577,7 @@ public partial class UIController : MonoBehaviour
         {
             this.Group<QuestionController>("Question").OnHideQuestionAndAnswer(() =>
             {
-                avatarController.Play(2, () =>
+                avatarController.Play((int)AvatarAnimation.Head, () =>
                 {
                     this.Group<QuestionController>("Question").OnShowResult(() =>
                     {
@@ -617,7 +617,7 @@ public partial class UIController : MonoBehaviour
         UIState temp_previousState = UIState.OnAnsweredQuestion;
         inTransition = true;
         onBack = null;
-        avatarController.Play(2, () =>
+        avatarController.Play((int)AvatarAnimation.Head, () =>
         {
             this.Group<QuestionController>("Question").OnShowResult(() =>
             {
