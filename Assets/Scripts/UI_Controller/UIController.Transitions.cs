@@ -38,7 +38,7 @@ public partial class UIController : MonoBehaviour
     /// <param name="questionModel"></param>
     void SaveQuestion(CategoryProperty category, QuestionModel questionModel)
     {
-        avatarController.PlayReverse(2, () =>
+        avatarController.PlayReverse((int)AvatarAnimation.Head, () =>
         {
             this.Group<CreatedQuestionsController>("CreatedQuestions").PlaySequenceReverse(() =>
             {
@@ -54,7 +54,7 @@ public partial class UIController : MonoBehaviour
                         {
                             onCompleteTransition = () =>
                             {
-                                avatarController.Play(1, () =>
+                                avatarController.Play((int)AvatarAnimation.Avatar, () =>
                                 {
                                     this.Group<QuestionController>("Question").gameObject.SetActive(true);
                                     this.Group<QuestionController>("Question").InitializeQuestion();
@@ -96,7 +96,7 @@ public partial class UIController : MonoBehaviour
         {
             onCompleteTransition = () =>
             {
-                avatarController.Play(1, () =>
+                avatarController.Play((int)AvatarAnimation.Avatar, () =>
                 {
                     this.Group<QuestionController>("Question").gameObject.SetActive(true);
                     this.Group<QuestionController>("Question").InitializeQuestion();
@@ -137,7 +137,7 @@ public partial class UIController : MonoBehaviour
 
             this.Group<SavedQuestionController>("SavedQuestion").PlaySequence(() =>
             {
-                avatarController.Play(2, () =>
+                avatarController.Play((int)AvatarAnimation.Head, () =>
                 {
                     backButton.Play(() =>
                     {
@@ -170,7 +170,7 @@ public partial class UIController : MonoBehaviour
     /// <summary>
     /// checks that the categories finished loading, then shows the question selected from the feed
     /// </summary>
-    private void ShowStevesCategory(CategoryProperty latestCategory, QuestionModel latestQuestion, QuestionModel question)
+    private void ShowStevesCategory(CategoryProperty latestCategory, QuestionModel question, QuestionModel oldQuestion)
     {
         Categories.Manager.CheckIfStillLoading((categoryError, isLoading) =>
         {
@@ -184,7 +184,7 @@ public partial class UIController : MonoBehaviour
                 this.Group<FeedController>("FeedPanel").EnableObjects();
                 return;
             }
-            DisplayFeedCallback(latestCategory, question, latestQuestion);
+            DisplayFeedCallback(latestCategory, oldQuestion, question);
         });
     }
     /// <summary>
@@ -210,7 +210,7 @@ public partial class UIController : MonoBehaviour
                         {
                             onCompleteTransition = () =>
                             {
-                                avatarController.Play(1, () =>
+                                avatarController.Play((int)AvatarAnimation.Avatar, () =>
                                 {
                                     this.Group<QuestionController>("Question").gameObject.SetActive(true);
                                     this.Group<QuestionController>("Question").InitializeQuestion();
@@ -251,7 +251,7 @@ public partial class UIController : MonoBehaviour
 
             backButton.PlayReverse(() =>
             {
-                avatarController.PlayReverse(2, () =>
+                avatarController.PlayReverse((int)AvatarAnimation.Head, () =>
                 {
                     this.Group<AnsweredQuestionsController>("AnsweredQuestions").PlaySequenceReverse(() =>
                     {
@@ -354,7 +354,7 @@ public partial class UIController : MonoBehaviour
     {
         backButton.PlayReverse(() =>
         {
-            avatarController.PlayReverse(2, () =>
+            avatarController.PlayReverse((int)AvatarAnimation.Head, () =>
             {
                 this.Group<SavedQuestionController>("SavedQuestion").PlaySequenceReverse(() =>
                 {
@@ -368,7 +368,7 @@ public partial class UIController : MonoBehaviour
                             {
                                 onCompleteTransition = () =>
                                 {
-                                    avatarController.Play(1, () =>
+                                    avatarController.Play((int)AvatarAnimation.Avatar, () =>
                                     {
                                         this.Group<QuestionController>("Question").gameObject.SetActive(true);
                                         this.Group<QuestionController>("Question").InitializeQuestion();
@@ -410,7 +410,7 @@ public partial class UIController : MonoBehaviour
         {
             backButton.PlayReverse(() =>
             {
-                avatarAnim(2, () =>
+                avatarAnim((int)AvatarAnimation.Head, () =>
                 {
                     selectableList.PlaySequenceReverse(() =>
                     {
