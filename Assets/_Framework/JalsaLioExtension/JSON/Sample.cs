@@ -19,8 +19,8 @@ public class Sample : MonoBehaviour
         Debug.Log(this.ObjectToJSON(true));
     }
 
-    [ContextMenu("DesriealizeJSON")]
-    public void DesriealizeJSON()
+    [ContextMenu("DeserializeJSON")]
+    public void DeserializeJSON()
     {
         json.JSONToMono(this, false, true);
     }
