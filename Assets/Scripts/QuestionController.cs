@@ -198,18 +198,14 @@ public class QuestionController : SelectableGroup, ITweenableGroup
     public void Answer()
     {
         imageLoaded = false;
-        int height10 = AskSteveUIWebview.screenHeight / 10;
-        int width20 = AskSteveUIWebview.screenWidth / 20;
-        int height30 = AskSteveUIWebview.screenHeight / 30;
-        int width20_2 = AskSteveUIWebview.screenWidth / 20;
         if (string.IsNullOrEmpty(question.imageURL) && string.IsNullOrEmpty(question.videoURL))
         {
-            int num = 0;
+            int answerCount = 0;
             if (question.answers != null)
             {
-                num = question.answers.Count;
+                answerCount = question.answers.Count;
             }
-            if (num < 3)
+            if (answerCount < 3)
             {
                 AlertController.Instance.Alert("This question is malformed.\nPlease conctact the moderator.");
                 Debug.Log("This question is malformed.\nPlease conctact the moderator.");
@@ -222,12 +218,12 @@ public class QuestionController : SelectableGroup, ITweenableGroup
         }
         else
         {
-            int num2 = 0;
+            int answerCount = 0;
             if (question.answers != null)
             {
-                num2 = question.answers.Count;
+                answerCount = question.answers.Count;
             }
-            if (num2 == 0)
+            if (answerCount == 0)
             {
                 AlertController.Instance.Alert("This question is malformed.\nPlease conctact the moderator.");
                 Debug.Log("This question is malformed.\nPlease conctact the moderator.");
@@ -437,7 +433,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                     WWWForm form = new WWWForm();
                     form.AddField("access_token", SecurePlayerPrefs.GetString("access_token"));
                     form.AddField("ftue", 1);
-                    var request = new WWWExt(url, form, (WWW w) =>
+                    new WWWExt(url, form, (WWW w) =>
                     {
                         if (!string.IsNullOrEmpty(w.error))
                         {
@@ -606,8 +602,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
     {
         var mediaSource = string.Empty;
 
-        var pictureSource = string.Empty;
-        pictureSource = question.category.imageURL;
+        var pictureSource = question.category.imageURL;
 
 
 
@@ -640,8 +635,8 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                             ",",
                             new object().GetHashCode()
                         }));
-                        Uri pictureSource3 = new Uri(pictureSource);
-                        AskSteveFacebook.Feed(string.Empty, link, "Ask Steve", "Topic:" + this.question.category.category.ToUpper(), this.question.question, pictureSource3, mediaSource, string.Empty, string.Empty,question.category.category, FeedProperties, delegate(bool success, string message)
+                        Uri pictureUri = new Uri(pictureSource);
+                        AskSteveFacebook.Feed(string.Empty, link, "Ask Steve", "Topic:" + this.question.category.category.ToUpper(), this.question.question, pictureUri, mediaSource, string.Empty, string.Empty,question.category.category, FeedProperties, delegate(bool success, string message)
                         {
                             Debug.Log(string.Concat(new object[]
                             {
@@ -661,7 +656,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
         }
         else
         {
-            Uri link2 = new Uri(string.Concat(new object[]
+            Uri link = new Uri(string.Concat(new object[]
             {
                 this.facebookShareLink,
                 "?data=",
@@ -669,8 +664,8 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                 ",",
                 new object().GetHashCode()
             }));
-            Uri pictureSource2 = new Uri(pictureSource);
-            AskSteveFacebook.Feed(string.Empty, link2, "Ask Steve", "Topic:" + this.question.category.category.ToUpper(), this.question.question, pictureSource2, mediaSource, string.Empty, string.Empty,question.category.category, FeedProperties, delegate(bool success, string message)
+            Uri pictureUri = new Uri(pictureSource);
+            AskSteveFacebook.Feed(string.Empty, link, "Ask Steve", "Topic:" + this.question.category.category.ToUpper(), this.question.question, pictureUri, mediaSource, string.Empty, string.Empty,question.category.category, FeedProperties, delegate(bool success, string message)
             {
                 Debug.Log(string.Concat(new object[]
                 {
