@@ -111,9 +111,9 @@ public class QuestionController : SelectableGroup, ITweenableGroup
         displayName.text = (!string.IsNullOrEmpty(User.current.displayName)) ? User.current.displayName : User.current.username;
 
 
-        followers.text = UnitsUtility.ConvertNumber(User.current.follower).ToString();
+        followers.text = UnitsUtility.ConvertNumber(User.current.follower);
 
-        mocash.text = UnitsUtility.ConvertNumber(Game.Manager.MoCash).ToString();
+        mocash.text = UnitsUtility.ConvertNumber(Game.Manager.MoCash);
 
 
     }
@@ -378,7 +378,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void OnAnswer(Action callback)
     {
-        ((UnityEngine.UI.Button)((QAController)this.Group("QA")).repeatButton.GetComponent<Button>()).interactable = false;
+        ((QAController)this.Group("QA")).repeatButton.GetComponent<Button>().interactable = false;
 
         PlaySequenceReverse(delegate
         {
@@ -390,11 +390,11 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                 {
                     ((QAController)this.Group("QA")).repeatButton.Play(delegate
                     {
-                        ((UnityEngine.UI.Button)((QAController)this.Group("QA")).repeatButton.GetComponent<Button>()).interactable = true;
+                        ((QAController)this.Group("QA")).repeatButton.GetComponent<Button>().interactable = true;
                     }, "oncomplete");
                 }
             });
-            back = new Action<Action>(OnBackFromQA);
+            back = OnBackFromQA;
         });
     }
 
@@ -412,7 +412,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
         ((QAResultController)this.Group("QAResult")).PlaySequence(delegate
         {
             callback.Invoke();
-            back = new Action<Action>(OnBackFromQAResult);
+            back = OnBackFromQAResult;
         });
     }
 
@@ -491,7 +491,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void OnHideQuestionAndAnswer(Action callback)
     {
-        ((Button)((QAController)this.Group("QA")).repeatButton.GetComponent<Button>()).interactable = false;
+        ((QAController)this.Group("QA")).repeatButton.GetComponent<Button>().interactable = false;
         ((QAController)this.Group("QA")).AnimateOut(delegate
         {
             callback.Invoke();
@@ -539,7 +539,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void AssignResultsDirectly(AnswerResponseModel response)
     {
-        mocash.text = UnitsUtility.ConvertNumber(SecurePlayerPrefs.GetInt("mocash", 0)).ToString();
+        mocash.text = UnitsUtility.ConvertNumber(SecurePlayerPrefs.GetInt("mocash", 0));
         ((QAResultController)this.Group("QAResult")).SetStatistic(response);
         ((QAResultController)this.Group("QAResult")).canvasGroup.interactable = false;
         UIController.Instance.OnShowResultsDirectly();
@@ -558,7 +558,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void OnBackFromQA(Action callback)
     {
-        ((Button)((QAController)this.Group("QA")).repeatButton.GetComponent<Button>()).interactable = false;
+        ((QAController)this.Group("QA")).repeatButton.GetComponent<Button>().interactable = false;
 
         ((QAController)this.Group("QA")).AnimateOut(delegate
         {
