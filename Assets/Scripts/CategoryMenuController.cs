@@ -73,12 +73,12 @@ public class CategoryMenuController : SelectableGroup, ITweenableGroup
 	{
 		List<Selectable> selectables = new List<Selectable>();
 
-		foreach (BaseTweenable tweenable in tweenable)
+		foreach (BaseTweenable tween in tweenable)
 		{
-			if (tweenable == null)
+			if (tween == null)
 				continue;
 			
-			Selectable[] selectableObject = tweenable.GetComponentsInChildren<Selectable>();
+			Selectable[] selectableObject = tween.GetComponentsInChildren<Selectable>();
 			if (selectableObject.Length <= 0)
 				continue;
 			
@@ -167,7 +167,7 @@ public class CategoryMenuController : SelectableGroup, ITweenableGroup
 
 		for (int p = 0; p < maxPage; p++)
 		{
-			GameObject group = Instantiate(groupPanelPrefab) as GameObject;
+			GameObject group = Instantiate(groupPanelPrefab);
 			RectTransform rectGroup = group.GetComponent<RectTransform>();
 			rectGroup.SetParent(panel, true);
 			this.rectGroup.Add(rectGroup);
@@ -176,7 +176,7 @@ public class CategoryMenuController : SelectableGroup, ITweenableGroup
 		// Load category item
 		for (int i = 0; i < length; i++)
 		{
-			GameObject go = Instantiate(catgeoryItemPrefab) as GameObject;
+			GameObject go = Instantiate(catgeoryItemPrefab);
 			CategoryItemController controller = go.GetComponent<CategoryItemController>();
 
 			go.transform.SetParent(rectGroup[currentPage].transform, true);
@@ -281,18 +281,16 @@ public class CategoryMenuController : SelectableGroup, ITweenableGroup
 	public void OnSelectedSavedQuestion(CategoryProperty category, QuestionModel selectedQuestion, System.Action callback)
 	{
 		System.Action waitForQuestionsCallback = () => {
-			CategoryProperty tempCategory = category;
-
-			Debug.Log(tempCategory.category);
-			CategoryItemController item = categoryItems.Find(obj => obj.categoryProperties.category == tempCategory.category);
+			Debug.Log(category.category);
+			CategoryItemController item = categoryItems.Find(obj => obj.categoryProperties.category == category.category);
 
 			selectedCategory.SetFromPosition(item.transform.position);
 			item.ChangeSiblingIndex();
 
 			// Setup category info
-			selectedCategory.Set(tempCategory);
+			selectedCategory.Set(category);
 
-			Categories.Manager.SetCurrentCategory(tempCategory, selectedQuestion);
+			Categories.Manager.SetCurrentCategory(category, selectedQuestion);
 
 			selectedCategory.gameObject.SetActive(true);
 
