@@ -109,7 +109,7 @@ public class AskStevePromotionController : MonoBehaviour {
         });
     }
 
-    public void LoadInterstitialAd(int x) {
+    public void LoadInterstitialAd(int trigger) {
         if(isLoadingAd || isAdAvailable) return;
         
         isLoadingAd = true;
@@ -119,7 +119,7 @@ public class AskStevePromotionController : MonoBehaviour {
         var fields = new WWWForm();
 
         fields.AddField("access_token", SecurePlayerPrefs.GetString("access_token"));
-        fields.AddField("triggers", x);
+        fields.AddField("triggers", trigger);
 
         new WWWExt(url, fields, w => {
             if(string.IsNullOrEmpty(w.error)) {
@@ -143,7 +143,7 @@ public class AskStevePromotionController : MonoBehaviour {
                                 isLoadingAd = false;
                                 isAdAvailable = true;
 
-                                ShowInterstitial(x);
+                                ShowInterstitial(trigger);
                             }
                             else {
                                 isLoadingAd = false;
@@ -186,7 +186,7 @@ public class AskStevePromotionController : MonoBehaviour {
         }
     }
 
-    public void ShowInterstitial(int x) {
+    public void ShowInterstitial(int trigger) {
         if(User.current == null) return;
         if(User.current.is_tutorial_done == false || FTUETutorial.ftue_tutorialIndex == 3) return;
         if(AlertController.Instance.inTransition || AlertController.Instance.isActiveAndEnabled) return;
@@ -196,7 +196,7 @@ public class AskStevePromotionController : MonoBehaviour {
             
         if(time < 60f * triggerInMin) return;
 
-        if(!isAdAvailable && !isLoadingAd) LoadInterstitialAd(x);
+        if(!isAdAvailable && !isLoadingAd) LoadInterstitialAd(trigger);
         else {
             Show();
             time = 0f;
