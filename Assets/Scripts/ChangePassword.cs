@@ -104,16 +104,15 @@ public class ChangePassword : SelectableGroup, ITweenableGroup
 						
 						//Response
 						string text = w.text;
-						Dictionary<string, object> temp = new Dictionary<string, object>();
-						temp = Facebook.MiniJSON.Json.Deserialize(w.text) as Dictionary<string, object>;
+						Dictionary<string, object> response = Facebook.MiniJSON.Json.Deserialize(w.text) as Dictionary<string, object>;
 						
-						if (temp != null)
+						if (response != null)
 						{
-							if (temp.ContainsKey("error"))
-								text = temp["error"].ToString();
+							if (response.ContainsKey("error"))
+								text = response["error"].ToString();
 
-							else if (temp.ContainsKey("message"))
-								text = temp["message"].ToString();
+							else if (response.ContainsKey("message"))
+								text = response["message"].ToString();
 						}
 						
 						UIController.Instance.SetBackButton(onBack);
