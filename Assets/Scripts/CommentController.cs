@@ -37,7 +37,7 @@ public class CommentController : MonoBehaviour
         }
         else
         {
-            WWWExt wwwExt = new WWWExt(this.message.user.picture, null, delegate (WWW w) {
+            new WWWExt(this.message.user.picture, null, delegate (WWW w) {
                 Texture2D texture = string.IsNullOrEmpty(w.error) ? w.texture : null;
                 if (texture != null)
                 {

@@ -222,7 +222,7 @@ public class DeltaDnaHandler : MonoBehaviour
                 }
                 catch
                 {
-                    instance = (Instantiate(Resources.Load<GameObject>("System/DeltaDnaHandler")) as GameObject).GetComponent<DeltaDnaHandler>();
+                    instance = Instantiate(Resources.Load<GameObject>("System/DeltaDnaHandler")).GetComponent<DeltaDnaHandler>();
                     instance.gameObject.name = "DeltaDnaHandler";
                     DontDestroyOnLoad(instance.gameObject);
                 }

@@ -79,7 +79,7 @@ public class Game : MonoBehaviour
             if (!instance)
             {
                 instance = Resources.Load<Game>("System/GameManager");
-                instance = (Instantiate(instance.gameObject) as GameObject).GetComponent<Game>();
+                instance = Instantiate(instance.gameObject).GetComponent<Game>();
                 instance.gameObject.name = "GameManager";
             }
             return instance;
@@ -303,7 +303,7 @@ public class Game : MonoBehaviour
                         string resetRoute = Api.Instance.GetURLEndpoint("tutorial/reset");
                         WWWForm wwwForm = new WWWForm();
                         wwwForm.AddField("access_token", SecurePlayerPrefs.GetString("access_token"));
-                        WWWExt wFtue = new WWWExt(resetRoute, wwwForm, (w) =>
+                        new WWWExt(resetRoute, wwwForm, (w) =>
                         {
                             NorviviaDebugger.DebugLog(w.text, this);
                             User.InitProfile((er) =>
