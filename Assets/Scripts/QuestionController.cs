@@ -282,7 +282,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
             tex.Compress(false);
             image.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100f);
             image.SetNativeSize();
-            Vector2 newSize = AspectRatio.Resize(image.sprite, 1080, 500);
+            Vector2 newSize = AspectRatio.Resize(image.sprite, AskSteveUIWebview.screenWidth, 500);
             image.rectTransform.SetSizeWithCurrentAnchors(UnityEngine.RectTransform.Axis.Horizontal, newSize.x);
             image.rectTransform.SetSizeWithCurrentAnchors(UnityEngine.RectTransform.Axis.Vertical, newSize.y);
             image.color = new Color(255, 255, 255, 255);
