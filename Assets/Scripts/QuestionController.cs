@@ -111,9 +111,9 @@ public class QuestionController : SelectableGroup, ITweenableGroup
         displayName.text = (!string.IsNullOrEmpty(User.current.displayName)) ? User.current.displayName : User.current.username;
 
 
-        followers.text = UnitsUtility.ConvertNumber(User.current.follower).ToString();
+        followers.text = UnitsUtility.ConvertNumber(User.current.follower);
 
-        mocash.text = UnitsUtility.ConvertNumber(Game.Manager.MoCash).ToString();
+        mocash.text = UnitsUtility.ConvertNumber(Game.Manager.MoCash);
 
 
     }
@@ -198,18 +198,14 @@ public class QuestionController : SelectableGroup, ITweenableGroup
     public void Answer()
     {
         imageLoaded = false;
-        int height10 = AskSteveUIWebview.screenHeight / 10;
-        int width20 = AskSteveUIWebview.screenWidth / 20;
-        int height30 = AskSteveUIWebview.screenHeight / 30;
-        int width20_2 = AskSteveUIWebview.screenWidth / 20;
         if (string.IsNullOrEmpty(question.imageURL) && string.IsNullOrEmpty(question.videoURL))
         {
-            int num = 0;
+            int answerCount = 0;
             if (question.answers != null)
             {
-                num = question.answers.Count;
+                answerCount = question.answers.Count;
             }
-            if (num < 3)
+            if (answerCount < 3)
             {
                 AlertController.Instance.Alert("This question is malformed.\nPlease conctact the moderator.");
                 Debug.Log("This question is malformed.\nPlease conctact the moderator.");
@@ -222,12 +218,12 @@ public class QuestionController : SelectableGroup, ITweenableGroup
         }
         else
         {
-            int num2 = 0;
+            int answerCount = 0;
             if (question.answers != null)
             {
-                num2 = question.answers.Count;
+                answerCount = question.answers.Count;
             }
-            if (num2 == 0)
+            if (answerCount == 0)
             {
                 AlertController.Instance.Alert("This question is malformed.\nPlease conctact the moderator.");
                 Debug.Log("This question is malformed.\nPlease conctact the moderator.");
@@ -286,7 +282,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
             tex.Compress(false);
             image.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100f);
             image.SetNativeSize();
-            Vector2 newSize = AspectRatio.Resize(image.sprite, 1080, 500);
+            Vector2 newSize = AspectRatio.Resize(image.sprite, AskSteveUIWebview.screenWidth, 500);
             image.rectTransform.SetSizeWithCurrentAnchors(UnityEngine.RectTransform.Axis.Horizontal, newSize.x);
             image.rectTransform.SetSizeWithCurrentAnchors(UnityEngine.RectTransform.Axis.Vertical, newSize.y);
             image.color = new Color(255, 255, 255, 255);
@@ -382,7 +378,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void OnAnswer(Action callback)
     {
-        ((UnityEngine.UI.Button)((QAController)this.Group("QA")).repeatButton.GetComponent<Button>()).interactable = false;
+        ((QAController)this.Group("QA")).repeatButton.GetComponent<Button>().interactable = false;
 
         PlaySequenceReverse(delegate
         {
@@ -394,11 +390,11 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                 {
                     ((QAController)this.Group("QA")).repeatButton.Play(delegate
                     {
-                        ((UnityEngine.UI.Button)((QAController)this.Group("QA")).repeatButton.GetComponent<Button>()).interactable = true;
+                        ((QAController)this.Group("QA")).repeatButton.GetComponent<Button>().interactable = true;
                     }, "oncomplete");
                 }
             });
-            back = new Action<Action>(OnBackFromQA);
+            back = OnBackFromQA;
         });
     }
 
@@ -416,7 +412,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
         ((QAResultController)this.Group("QAResult")).PlaySequence(delegate
         {
             callback.Invoke();
-            back = new Action<Action>(OnBackFromQAResult);
+            back = OnBackFromQAResult;
         });
     }
 
@@ -437,7 +433,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                     WWWForm form = new WWWForm();
                     form.AddField("access_token", SecurePlayerPrefs.GetString("access_token"));
                     form.AddField("ftue", 1);
-                    var request = new WWWExt(url, form, (WWW w) =>
+                    new WWWExt(url, form, (WWW w) =>
                     {
                         if (!string.IsNullOrEmpty(w.error))
                         {
@@ -495,7 +491,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void OnHideQuestionAndAnswer(Action callback)
     {
-        ((Button)((QAController)this.Group("QA")).repeatButton.GetComponent<Button>()).interactable = false;
+        ((QAController)this.Group("QA")).repeatButton.GetComponent<Button>().interactable = false;
         ((QAController)this.Group("QA")).AnimateOut(delegate
         {
             callback.Invoke();
@@ -543,7 +539,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void AssignResultsDirectly(AnswerResponseModel response)
     {
-        mocash.text = UnitsUtility.ConvertNumber(SecurePlayerPrefs.GetInt("mocash", 0)).ToString();
+        mocash.text = UnitsUtility.ConvertNumber(SecurePlayerPrefs.GetInt("mocash", 0));
         ((QAResultController)this.Group("QAResult")).SetStatistic(response);
         ((QAResultController)this.Group("QAResult")).canvasGroup.interactable = false;
         UIController.Instance.OnShowResultsDirectly();
@@ -562,7 +558,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
 
     public void OnBackFromQA(Action callback)
     {
-        ((Button)((QAController)this.Group("QA")).repeatButton.GetComponent<Button>()).interactable = false;
+        ((QAController)this.Group("QA")).repeatButton.GetComponent<Button>().interactable = false;
 
         ((QAController)this.Group("QA")).AnimateOut(delegate
         {
@@ -606,8 +602,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
     {
         var mediaSource = string.Empty;
 
-        var pictureSource = string.Empty;
-        pictureSource = question.category.imageURL;
+        var pictureSource = question.category.imageURL;
 
 
 
@@ -640,8 +635,8 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                             ",",
                             new object().GetHashCode()
                         }));
-                        Uri pictureSource3 = new Uri(pictureSource);
-                        AskSteveFacebook.Feed(string.Empty, link, "Ask Steve", "Topic:" + this.question.category.category.ToUpper(), this.question.question, pictureSource3, mediaSource, string.Empty, string.Empty,question.category.category, FeedProperties, delegate(bool success, string message)
+                        Uri pictureUri = new Uri(pictureSource);
+                        AskSteveFacebook.Feed(string.Empty, link, "Ask Steve", "Topic:" + this.question.category.category.ToUpper(), this.question.question, pictureUri, mediaSource, string.Empty, string.Empty,question.category.category, FeedProperties, delegate(bool success, string message)
                         {
                             Debug.Log(string.Concat(new object[]
                             {
@@ -661,7 +656,7 @@ public class QuestionController : SelectableGroup, ITweenableGroup
         }
         else
         {
-            Uri link2 = new Uri(string.Concat(new object[]
+            Uri link = new Uri(string.Concat(new object[]
             {
                 this.facebookShareLink,
                 "?data=",
@@ -669,8 +664,8 @@ public class QuestionController : SelectableGroup, ITweenableGroup
                 ",",
                 new object().GetHashCode()
             }));
-            Uri pictureSource2 = new Uri(pictureSource);
-            AskSteveFacebook.Feed(string.Empty, link2, "Ask Steve", "Topic:" + this.question.category.category.ToUpper(), this.question.question, pictureSource2, mediaSource, string.Empty, string.Empty,question.category.category, FeedProperties, delegate(bool success, string message)
+            Uri pictureUri = new Uri(pictureSource);
+            AskSteveFacebook.Feed(string.Empty, link, "Ask Steve", "Topic:" + this.question.category.category.ToUpper(), this.question.question, pictureUri, mediaSource, string.Empty, string.Empty,question.category.category, FeedProperties, delegate(bool success, string message)
             {
                 Debug.Log(string.Concat(new object[]
                 {
