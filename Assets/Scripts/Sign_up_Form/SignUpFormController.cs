@@ -94,7 +94,6 @@ public class SignUpFormController : SelectableGroup, ITweenableGroup {
         ChooseNone(true);
     }
 
-    DateTime now = DateTime.Now;
     birthdate = "";
     date.text = birthdate;
   }
@@ -241,21 +240,21 @@ public class SignUpFormController : SelectableGroup, ITweenableGroup {
     }
   }
 
-  public void OnShowInfo(bool boo)
+  public void OnShowInfo(bool visible)
   {
-	hideBirthday.isOn = boo;
+	hideBirthday.isOn = visible;
 
-    if (boo == false) {
+    if (visible == false) {
       hiddenInfoImage.enabled = true;
     }
     else {
       hiddenInfoImage.enabled = false;
     }
   }
-    public void OnShowBirthday(bool boo)
+    public void OnShowBirthday(bool visible)
     {
 
-        if (boo == false)
+        if (visible == false)
         {
             hiddenBDAYImage.enabled = true;
         }
@@ -435,10 +434,10 @@ public class SignUpFormController : SelectableGroup, ITweenableGroup {
           if (updatedAvatar == true) {
             updatedAvatar = false;
 
-            var pngData = avatar.sprite.texture;
+            var avatarTexture = avatar.sprite.texture;
 
             var imageUploader = this.gameObject.AddComponent<RequestUserDefaultImageUploadController>();
-            imageUploader.UploadImage (pngData.EncodeToPNG (),
+            imageUploader.UploadImage (avatarTexture.EncodeToPNG (),
               "picture.png",
               (
                 IApiSuccess uploadSuccess) => 
@@ -451,11 +450,11 @@ public class SignUpFormController : SelectableGroup, ITweenableGroup {
                 }
               },
               (
-                IApiError upLoaderror) => 
+                IApiError uploadError) => 
               {
-                if (upLoaderror.Response () != null)
+                if (uploadError.Response () != null)
                 {
-                  Debug.Log (upLoaderror.Response ().ToString ());
+                  Debug.Log (uploadError.Response ().ToString ());
                   updateProfile ();
                 }
               }
@@ -498,7 +497,7 @@ public class SignUpFormController : SelectableGroup, ITweenableGroup {
     group.OpenGallery(() => {
       Texture2D texture = User.GetProfilePic ("user_picture_Temp_cropped");
       Sprite sprite = Sprite.Create(texture, 
-        new Rect(0f, 0f, (float) texture.width, (float) texture.height),
+        new Rect(0f, 0f, texture.width, texture.height),
         new Vector2(0.5f, 0.5f),
         200f);
 
