@@ -62,7 +62,7 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 
 		AskSteve.AskSteveFacebook.GetAllFriends ((Dictionary<string, object> data) => {
 
-			string facebookID = string.Empty;
+			string facebookIDs = string.Empty;
 
 			foreach (string _key in data.Keys) {
 
@@ -77,11 +77,10 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 						Debug.Log (_friendsDataKeys + ":" + _friendsData [_friendsDataKeys] + "\n");
 						switch (_friendsDataKeys) {
 						case "data":
-							List<object> _object =new List<object>();
-							_object = (List<object>)_friendsData[_friendsDataKeys];
+							List<object> _entries = (List<object>)_friendsData[_friendsDataKeys];
 
-							Debug.Log(_object.Count);
-							foreach(object obj in _object){
+							Debug.Log(_entries.Count);
+							foreach(object obj in _entries){
 							
 								Dictionary<string, object> _userData = (Dictionary<string, object>)obj;
 								ASFriendObject _user = new ASFriendObject(null, null, null, null, null, null, 0, 0, 0, 0, false, null, null, null);
@@ -90,7 +89,7 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 									{
 										if(item.Key == "id"){
 											if(_key == "friends"){
-												facebookID = facebookID + item.Value.ToString() + ",";
+												facebookIDs = facebookIDs + item.Value.ToString() + ",";
 											}
 											_socialData.Add(new UserInfo(item.Key, item.Value.ToString()));
 										}else if(item.Key != "picture"){
@@ -130,7 +129,7 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 
 			pagination.total = friendsList.Count;
 
-			CheckRegisteredIds(facebookID, friendsList, () => {
+			CheckRegisteredIds(facebookIDs, friendsList, () => {
 
 				var counter = 0f;
 				var start = (pagination.currentPage - 1) * pagination.perPage;
@@ -167,15 +166,15 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 	}
 
 	public void ClearList() {
-		int _default = 0;
+		int kept = 0;
 		Dictionary<string, UserItemController> temp = new Dictionary<string, UserItemController>();
 		foreach (var key in users.Keys) {
 			
 			temp.Add(key, users[key]);
 		}
 		foreach (var key in temp.Keys) {
-			if(_default < 6){
-				_default++;
+			if(kept < 6){
+				kept++;
 			}else{
 				Destroy(users[key].gameObject);
 				users.Remove(key);
@@ -258,7 +257,7 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 	void OnDisable(){
 		loadNextPage = false;
 		pagination.currentPage = 1;
-		int _default = 0;
+		int kept = 0;
 		Dictionary<string, UserItemController> temp = new Dictionary<string, UserItemController>();
 		foreach (var key in users.Keys) {
 			
@@ -266,8 +265,8 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 		}
 		if(isSearching){
 			foreach (var key in temp.Keys) {
-				if(_default < 6){
-					_default++;
+				if(kept < 6){
+					kept++;
 				}else{
 					Destroy(users[key].gameObject);
 					users.Remove(key);
@@ -277,8 +276,8 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 			currentSearch = string.Empty;
 		}else{
 			foreach (var key in temp.Keys) {
-				if(_default < 6){
-					_default++;
+				if(kept < 6){
+					kept++;
 				}else{
 					Destroy(users[key].gameObject);
 					users.Remove(key);
@@ -377,9 +376,9 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 											SocialObject _social = null;
 											List<UserInfo> _socialData = new List<UserInfo>();
 											Dictionary<string, string> _dictSocialData = _item3.ToDictionary();
-											foreach (KeyValuePair<string, string> __item3 in _dictSocialData)
+											foreach (KeyValuePair<string, string> _pair in _dictSocialData)
 											{
-												_socialData.Add(new UserInfo(__item3.Key, __item3.Value));
+												_socialData.Add(new UserInfo(_pair.Key, _pair.Value));
 											}
 											_social = new SocialObject( _key2, _socialData);
 											
@@ -404,13 +403,13 @@ public class FBFriendsList : SelectableGroup, ITweenableGroup, IListing
 							
 							foreach (SocialObject _social in _socialTemp) {
 								if(_social.key == "facebook"){
-									foreach (var _friends in friends) {
-										SocialObject _facebook = _friends.GetSocial("facebook");
+									foreach (var _friend in friends) {
+										SocialObject _facebook = _friend.GetSocial("facebook");
 										if(_facebook != null){
 											if(_facebook.GetInfo("id") != null){
 												if(_facebook.GetInfo("id") == _social.GetInfo("id")){
-													_friends.Update(user);
-													_friends.GetSocial("facebook").Update("invitable", "false");
+													_friend.Update(user);
+													_friend.GetSocial("facebook").Update("invitable", "false");
 													Debug.Log("_facebook.GetInfo(id):" + _facebook.GetInfo("id"));
 												}else{
 													continue;
