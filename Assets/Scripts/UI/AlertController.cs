@@ -535,9 +535,9 @@ public class AlertController : SelectableGroup, ITweenableGroup {
 			this.answerDetails.SetActive(true);
 		}
 
-		bool differentCategory = false;
+		bool sameCategory = false;
 		if(selectedCategory != null)
-			differentCategory = selectedCategory.category == categoryProperty.category;
+			sameCategory = selectedCategory.category == categoryProperty.category;
 
 		this.categoryName.text = categoryProperty.category;
 
@@ -569,11 +569,11 @@ public class AlertController : SelectableGroup, ITweenableGroup {
 
 		selectCategoryCallback = callback;
 
-		Action actionNull = UIController.Instance.GetOnBackButtonCallback();
+		Action onBack = UIController.Instance.GetOnBackButtonCallback();
 
 		UIController.Instance.SetBackButtonToNull();
 
-		UIController.Instance.SetBackButton(actionNull);
+		UIController.Instance.SetBackButton(onBack);
 		this.Alert(msg, AlertType.SelectCategory);
 
 	}

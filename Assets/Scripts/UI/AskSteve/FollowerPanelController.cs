@@ -111,12 +111,12 @@ public class FollowerPanelController : SelectableGroup, ITweenableGroup, IListin
 					Debug.Log ("=====================");
 					if (!followers.ContainsKey (userModel.id.ToString ())) {
 						followers.Add (userModel.id.ToString (), userModel);
-						UserItemController m = Instantiate (prefabUser).GetComponent<UserItemController> ();
+						UserItemController controller = Instantiate (prefabUser).GetComponent<UserItemController> ();
 
-						users.Add (m);
-						m.Init (userModel);
+						users.Add (controller);
+						controller.Init (userModel);
 
-						m.GetComponent<RectTransform> ().SetParent (grid.transform);
+						controller.GetComponent<RectTransform> ().SetParent (grid.transform);
 					}
 				}
 				nextPage = Mathf.Clamp (nextPage+1, 1, pagination.lastPage);
