@@ -92,8 +92,7 @@ public class ReportPanel : SelectableGroup, ITweenableGroup {
 			if(string.IsNullOrEmpty(w.error)) {
 				JSONObject json = new JSONObject(w.text);
 				if(json.type == JSONObject.Type.OBJECT) {
-					Dictionary<string, string> res = new Dictionary<string, string>();
-					res = json.ToDictionary();
+					Dictionary<string, string> res = json.ToDictionary();
 					
 					if (!res.ContainsKey("error")) {
 						

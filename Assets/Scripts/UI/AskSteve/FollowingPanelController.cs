@@ -314,7 +314,7 @@ public class FollowingPanelController : SelectableGroup, ITweenableGroup, IListi
 			int max = users.Count;
 			List<GameObject> listDestroy = new List<GameObject> ();
 			for (int i = 0; i < max; i++) {
-				if (i > ((5) - 1))
+				if (i > 4)
 					listDestroy.Add (users [i].gameObject);
 			}
 			if (users.Count > 5)

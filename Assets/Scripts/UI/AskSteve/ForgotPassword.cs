@@ -62,11 +62,9 @@ public class ForgotPassword : SelectableGroup, ITweenableGroup
 							return;
 						}
 						Debug.Log (w.text);
-						var dic = new Dictionary<string, object> ();
-						dic = Json.Deserialize (w.text) as Dictionary<string, object>;
+						var dic = Json.Deserialize (w.text) as Dictionary<string, object>;
 						if (dic != null && dic.ContainsKey ("message")) {
-							var message = string.Empty;
-							message = dic ["message"].ToString ();
+							var message = dic ["message"].ToString ();
 							if (message == "Sent!") {
 								message = "Great! We've sent the instructions to your email. Go check it!";
 							}
